@@ -1,0 +1,102 @@
+using System;
+using ClientIF=Privevex.Noah.ClientIF;
+using Data = NoahDataObjects;
+
+namespace Privevex.Noah.ClientCore
+{
+
+  /// <summary>
+  /// Holds a module category's values in internal fields set directly within the assembly.
+  /// Initialize does nothing, so an unset instance reports a null name and zero code and
+  /// cardinality.
+  /// </summary>
+  public class ModuleCategory : RemoteByRef, ClientIF.IModuleCategory, IFactory
+  {
+    #region Private Members
+
+    internal string m_Name;
+    internal int m_Code;
+    internal int m_Cardinality;
+    #endregion
+
+    public void Initialize(object o)
+    {
+    }
+
+    #region IModuleCategory Members
+    /// <summary>
+    /// Gets the name of the module category
+    /// </summary>
+    public System.String Name(int InstanceID)
+    {
+      return m_Name;
+    }
+
+    /// <summary>
+    /// Gets the category code of the module category
+    /// </summary>
+    public Int32 Code(int InstanceID)
+    {
+      return m_Code;
+    }
+
+    /// <summary>
+    /// Gets the cardinality of the module category
+    /// </summary>
+    public Int32 Cardinality(int InstanceID)
+    {
+      return m_Cardinality;
+    }
+    #endregion
+  }
+
+  /// <summary>
+  /// Holds an action category's values in internal fields set directly within the assembly.
+  /// Initialize does nothing, so unset fields return null or zero.
+  /// </summary>
+  public class ActionCategory : RemoteByRef, ClientIF.IActionCategory, IFactory
+  {
+    #region Private Members
+
+    internal int m_Code;
+    internal string m_Description;
+    internal int m_Ear;
+    internal string m_IconPath;
+    internal string m_Name;
+
+    public void Initialize(object o)
+    {
+    }
+
+    #endregion
+
+    #region IActionCategory Members
+
+    public int Code(int InstanceID)
+    {
+      return m_Code;
+    }
+
+    public string Description(int InstanceID)
+    {
+      return m_Description;
+    }
+
+    public int Ear(int InstanceID)
+    {
+      return m_Ear;
+    }
+
+    public string IconPath(int InstanceID)
+    {
+      return m_IconPath;
+    }
+
+    public string Name(int InstanceID)
+    {
+      return m_Name;
+    }
+    #endregion
+  }
+
+}

@@ -1,0 +1,1356 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Threading;
+using System.Linq;
+using System.ServiceProcess;
+using System.Runtime.Remoting.Metadata.W3cXsd2001;
+using System.Runtime.Remoting.Messaging;
+
+
+using Microsoft.Win32;
+
+using NoahDataObjects;
+
+using Privevex.Noah.NoahServerLib;
+using Privevex.Noah.NoahServerProxy;
+
+
+using Privevex.Noah.ClientIF;
+using Privevex.Utility;
+
+using PRIVEVEX.Noah.CommonUtil;
+using PrivevexEQATECLog;
+
+namespace Privevex.Noah.ClientCore
+{
+    //
+    // class NoahClient
+    //
+    // Implements the NOAH Client objects NoahClient and NOAHUti.
+    // See interfaces INoahClient, IPatient, IManufacture, IUser, IModuleCategory, IModule, INoahApp, IConnection,
+    // IDataType, ISession, IAction in NOAHClientIF.cs.
+    //
+    public class NoahClient : MarshalByRefObject, INoahClient, IClientCore, ISettings
+    {
+        // Timeout for joining event thread.
+        const int EventThreadJoinTimeout = 5000;
+
+        private ClientRoot m_Root;
+        private NoahClientSingleton m_Singleton;
+        /// <summary>
+        /// This is static, so the flag is shared by every NoahClient in the process, not kept per
+        /// instance.
+        /// </summary>
+        private static bool NoahDataLogged = false;
+        /// <summary>
+        /// This count is shared by all instances in the AppDomain, whatever InstanceID they use.
+        /// </summary>
+        private static int m_InstanceCount = 0;
+        /// <summary>
+        /// Here volatile covers the reference only. Every read sees the most recently stored boxed
+        /// bool, but storing true or false puts a new boxed object in the field rather than
+        /// changing the old one.
+        /// </summary>
+        private static volatile object AccessingPatientManager = false;
+        /// <summary>
+        /// This holds a boxed bool and is shared by all instances. Unlike the field above it is not
+        /// volatile, so reads from another thread have no freshness guarantee.
+        /// </summary>
+        private static object ModuleConnecting = false;
+        /// <summary>
+        /// These events are static, so every client instance in the process waits on the same
+        /// manager stop signal.
+        /// </summary>
+        private static AutoResetEvent UserManStopEvent = null;
+        private static AutoResetEvent PatientManStopEvent = null;
+        /// <summary>
+        /// Both lock objects are static. Locking on them serializes connection setup and user
+        /// changes across all instances, not just within one.
+        /// </summary>
+        private static object GetConnectionLock = new object();
+        private static object SetUserLock = new object();
+        /// <summary>
+        /// This is the Windows session id, held per instance. The fields above are shared by all
+        /// instances.
+        /// </summary>
+        uint m_WinSesID;
+
+
+        /// <summary>
+        /// An explicit static constructor, even an empty one, makes the runtime run the static
+        /// field initializers exactly once, at the first use of the type. Without it they could run
+        /// earlier than that.
+        /// </summary>
+        static NoahClient()
+        {
+        }
+
+        public NoahClient()
+        {
+        }
+
+        // The interface returned by Module.GetModules
+        public List<IModule> GetModules(int InstanceID)
+        {
+            return null;
+        }
+
+        // The interface returned by Module.GetManufactures
+        public List<IManufacture> GetManufatures(int InstanceID)
+        {
+            return null;
+        }
+
+        // The interface returned by Module.GetActionCategories
+        public List<IActionCategory> GetActionCategories(int InstanceID)
+        {
+            return null;
+        }
+
+        // The interface returned by Module.GetModuleCategories
+        public List<IModuleCategory> GetModuleCategories(int InstanceID)
+        {
+            return null;
+        }
+
+        // The interface returned by Module.GetActionConverters
+        public List<IActionConverter> GetActionConverters(int InstanceID)
+        {
+            return null;
+        }
+
+        // The interface returned by Module.GetDataTypes
+        public List<IDataType> GetDataTypes(int InstanceID)
+        {
+            return null;
+        }
+
+        // The interface returned by Module.GetProtocols
+        public List<IProtocol> GetProtocols(int InstanceID)
+        {
+            return null;
+        }
+
+        // The interface returned by Module.GetModuleAliases
+        public List<IModuleAlias> GetModuleAliases(int InstanceID)
+        {
+            return null;
+        }
+
+        //
+        // NoahClient CurrentPatient()
+        //
+        // Description:
+        // Returns an instance containing data about the current patient.
+        //
+        public IPatient CurrentPatient(int InstanceID)
+        {
+            return null;
+        }
+
+        //
+        // NoahClient SetCurrentPatient(Integer PatientID, out Integer LockedByUserID)
+        //
+        // Description:
+        // Sets the selected patient as the current patient for the current user.
+        //
+        // Arguments:
+        // - PatientID (in) - The patient ID.
+        // - LockedByUserID (out) - If the patient already is locked by another user, the user id of this user can be found in
+        // this variable.
+        //
+        public bool SetCurrentPatient(int InstanceID, int PatientID, out int LockedByUserID)
+        {
+            LockedByUserID = 0;
+
+            return true;
+        }
+
+        //
+        // NoahClient StartNoahGUI()
+        //
+        // Description:
+        // Opens the NOAH GUI.
+        //
+        public bool StartNoahGUI(int InstanceID)
+        {
+            return true;
+        }
+
+        //
+        // NoahClient ModulesCanSetPatient(Boolean Enable)
+        //
+        // Description:
+        // Controls whether the user can change the current patient from the Noah GUI.
+        //
+        public void ModulesCanSetPatient(int InstanceID, bool Enable)
+        {
+        }
+
+        //
+        // NoahClient SetPatientIDByInfo(Integer[] PatientIDs, out Integer PatientID)
+        //
+        // Description:
+        // Selects a patient from the given patient IDs.
+        //
+        public bool SetPatientIDByInfo(int InstanceID, int[] PatientIDs, out int PatientID)
+        {
+            // PatientIDs must hold at least one entry. A null array throws NullReferenceException
+            // and an empty one throws IndexOutOfRangeException. Only the first ID is chosen and
+            // the rest are ignored.
+            PatientID = PatientIDs[0];
+            return true;
+        }
+
+        private bool SetPatientIDByInfo2(int InstanceID, int[] PatientIDs, out int PatientID)
+        {
+            // The same precondition applies here. A null or empty PatientIDs throws before the out
+            // value is set.
+            PatientID = PatientIDs[0];
+            return true;
+        }
+
+        //
+        // NoahClient ValidateXMLFormatAction(array<Byte> data, Int16 dataType, Int16 dataFmt, ref String resultString);
+        //
+        // Description: Validates the XML format for the different Categories of action, based on the data type.
+        //
+        // Arguments:
+        // - data, (in) This is the data that is given by the user to the NOAH system.
+        // - dataType, (in) This the type of data that is used in the NOAH System (Audiogram, Image, ABR, ...).
+        // - dataFmt, (in) The dataFmt determines in which "NOAH XML" version the data is.
+        // - resultString, (ref) The String that is returned to the caller.
+        //
+        public bool ValidateXMLFormatAction(int InstanceID, byte[] data, Int16 dataType, Int16 dataFmt, ref String resultString)
+        {
+            return true;
+        }
+
+        //
+        // NoahClient ValidateXMLAudiogramFormat(Byte[] data, ref String resultString);
+        //
+        // Description: Validates the XML format for the Audiogram Action Category.
+        //
+        public bool ValidateXMLAudiogramFormat(int InstanceID, byte[] data, ref String resultString)
+        {
+            return true;
+        }
+
+
+        //
+        // NoahClient GetNumberOfConnectedNoahClients()
+        //
+        // Description: Returns the number of currently connected NoahClients.
+        //
+        public int GetNumberOfConnectedNoahClients(int InstanceID)
+        {
+            return 0;
+        }
+
+        //
+        // NoahClient GetPatientIDsByInfo(PatientInfo PatientInfo, out Integer[] PatientIDs)
+        //
+        // Description:
+        // Returns the patient IDs of the patients, who satisfy the PatientInfo criteria.
+        //
+        public bool GetPatientIDsByInfo(int InstanceID, Object PatientInfo, out int[] PatientIDs)
+        {
+            // The out array always has exactly one element, 0, whatever PatientInfo holds.
+            PatientIDs = new int[] { 0 };
+            return true;
+        }
+
+        private bool GetPatientIDsByInfo2(int InstanceID, Object PatientInfo, out int[] PatientIDs)
+        {
+            // This has the same result as the public variant: a one-element array holding 0.
+            PatientIDs = new int[] { 0 };
+            return true;
+        }
+
+
+        //
+        // NoahClient LockPatient(Integer PatientID, out Integer LockedByUserID)
+        //
+        // Description
+        // Locks the given patient for this client.
+        //
+        // Arguments:
+        // - PatientID (in) - The patient ID of the patient to lock.
+        // - LockedByUserID (out) - If the patient already is locked by another user, the user id of this user can be found in
+        // this variable.
+        //
+        public bool LockPatient(int InstanceID, int PatientID, out int LockedByUserID)
+        {
+            LockedByUserID = 0;
+            return true;
+        }
+
+
+        //
+        // NoahClient LockPatientForDelete (Integer PatientID, out Integer LockedByUserID)
+        //
+        // Description:
+        // Locks a patient for deleting the patient.
+        //
+        public bool LockPatientForDelete(int InstanceID, int PatientID, out int LockedByUserID)
+        {
+            LockedByUserID = 0;
+            return true;
+        }
+
+
+        //
+        // NoahClient UnlockPatient (Integer PatientID)
+        //
+        // Description:
+        // Unlocks a locked patient.
+        //
+        public bool UnlockPatient(int InstanceID, int PatientID)
+        {
+            return true;
+        }
+        //
+        // void NoahClient.DumpPatientLocks()
+        //
+        // Dumps the patient locks data structure for debugging purposes.
+        //
+        public void DumpPatientLocks(int InstanceID)
+        {
+        }
+
+        //
+        // void NetPerf(Integer PacketSize, Double Threshold, out Int64 ElapsedTicks, out Int64 FrequencyTicks)
+        //
+        // Description
+        // Test the performance of the client/server connection.
+        //
+        // Arguments:
+        // PacketSize (in) - Size of dummy packet transfered in both directions
+        // Threshold (in) - Threshold for the transfer time
+        // ElapsedTicks (out) - Elapsed ticks
+        // FrequencyTicks (out) - Tick frequency
+        //
+        public void NetPerf(int InstanceID, int PacketSize, double Threshold, out long ElapsedTicks, out long FrequencyTicks)
+        {
+            ElapsedTicks = 0;
+            FrequencyTicks = 0;
+        }
+
+        //
+        // void SetNetPerfThreshold(Integer ThresholdMilliSecs)
+        //
+        // Description:
+        // Sets the threshold for logging of long data transfer times.
+        //
+        public void SetNetPerfThreshold(int InstanceID, int ThresholdMilliSecs)
+        {
+        }
+
+        //
+        // NoahClient GetNetPerfThreshold()
+        //
+        // Returns the current threshold value.
+        //
+        public int GetNetPerfThreshold(int InstanceID)
+        {
+            return 0;
+        }
+
+        //
+        // IUser NoahClient.CurrentUser()
+        //
+        // Return value:
+        // The current user instance.
+        //
+        public IUser CurrentUser(int InstanceID)
+        {
+            return null;
+        }
+
+        //
+        // IUser NoahClient.GetSetCurrentUser()
+        //
+        // Return value:
+        // The user instance.
+        //
+        public IUser GetSetCurrentUser(int InstanceID)
+        {
+            return null;
+        }
+
+
+        //
+        // NoahClient SetCurrentUser(Integer userID)
+        //
+        // Description:
+        // Sets the selected user as current user.
+        //
+        public bool SetCurrentUser(int InstanceID, int userID)
+        {
+            return true;
+        }
+
+        //
+        // NoahClient LogoffCurrentUser()
+        //
+        // Description:
+        // Logs off the current user.
+        //
+        public bool LogoffCurrentUser(int InstanceID)
+        {
+            return true;
+        }
+
+
+        //
+        // void HandleNoahDataObjectWrapper(ref NoahDataObjectWrapper noahDataObjectWrapper)
+        //
+        // Arguments
+        // - noahDataObjectWrapper (ref) NoahDataObjectWrapper received by NOAHEventProc
+        //
+        public void HandleNoahDataObjectWrapper(int InstanceID, ref Object noahDataObjectWrapper)
+        {
+        }
+        //
+        // void HandleNoahEngineDataObject(ref NoahEngineDataObject noahEngineDataObject)
+        //
+        // Arguments
+        // noahEngineDataObject (ref) The NoahEngineDataObject received by NOAHEventProc
+        //
+        public void HandleNoahEngineDataObject(int InstanceID, ref Object noahEngineDataObject)
+        {
+        }
+
+        // Get the noah call context object.
+        public Object NoahCallContext(int InstanceID)
+        {
+            return null;
+        }
+
+        // Set the noah call context object.
+        public void SetNoahCallContext(int InstanceID, Object o)
+        {
+        }
+
+        // Sends a Notification object to the connected noah clients.
+        public void SendNotification(int InstanceID, Object Notification)
+        {
+        }
+
+        #region GeneralManager
+        public bool IsNoahAlive(int InstanceID)
+        {
+            return true;
+        }
+        #endregion GeneralManager
+
+
+        //
+        // NoahClient PutPatientIdentification(Integer PatientID, Integer manufactureID, String identification)
+        //
+        // Adds an alternative identification to a patient.
+        //
+        // Arguments:
+        // PatientID (in) - Primary patient identification
+        // manufactureID (in) - Manufacture identification
+        // identification (in) - Alternative patient identification
+        //
+        public void PutPatientIdentification(int InstanceID, int PatientID, int manufactureID, String identification)
+        {
+        }
+
+        //
+        // NoahClient GetPatientFromIdentification(String identification, Integer manufactureID, out Integer[] PatientIDs)
+        //
+        // Retrieves patients having a specified alternative patient identification.
+        //
+        // Arguments:
+        // identification (in) - Alternative patient identification
+        // manufactureID (in) - Manufacture identification
+        // PatientIDs (out) - Identifiers of patients having the specified alternative identification
+        //
+        public void GetPatientFromIdentification(int InstanceID, String identification, int manufactureID, out int[] PatientIDs)
+        {
+            // The out array always has length 10 with every slot 0. Its length does not report how
+            // many patients match.
+            PatientIDs = new int[10];
+        }
+
+        public PatientSetup[] GetPatientSetupForCompanyModules(int InstanceID, int moduleId)
+        {
+            return null;
+        }
+
+        public PatientSetup[] GetPatientsSetup(int InstanceID, int patientId, int moduleId)
+        {
+            return null;
+        }
+
+        // NoahClient DeletePatientIdentification( Integer PatientID,  Integer manufactureID,  String identification)
+        //
+        // Deletes an alternative identification for the specified patient and manufacture.
+        //
+        // Arguments:
+        //
+        // PatientID (in) - Patient identifier
+        // manufactureID (in) - Identifier of manufacture owning the identification
+        // identification  - External patient identification
+        //
+        public void DeletePatientIdentification(int InstanceID, int PatientID, int manufactureID, String identification)
+        {
+        }
+
+        // NoahClient ServerLocation() Retrieves a string describing the server location
+        public string ServerLocation(int InstanceID)
+        {
+            return null;
+        }
+
+        // NoahClient ConnectedToLocalHost()
+        //
+        // Returns True if database server is running locally.
+        public bool ConnectedToLocalHost(int InstanceID)
+        {
+            return true;
+        }
+
+        public NOAHConnectionState ConnectionState(int InstanceID)
+        {
+            // default of an enum is the value 0, whether or not NOAHConnectionState names a member
+            // with that value.
+            return default(NOAHConnectionState);
+        }
+
+
+
+        //
+        // NoahClient GetPreference(Integer preferenceID, out Byte[] preference)
+        //
+        // Gets the specified preference.
+        //
+        // Arguments:
+        // preferenceID (in) - ID of requested preference
+        // preference (out) - Preference
+        //
+        public void GetPreference(int InstanceID, int preferenceID, out byte[] preference)
+        {
+            // The preference comes back as a one-byte array holding 0, never null, so callers
+            // cannot use null to detect a missing preference.
+            preference = new byte[] { 0 };
+        }
+
+        //
+        // NoahClient SetPreference(Integer preferenceID, array<Byte> preference, Boolean allowUpdate)
+        //
+        // Sets the specified preference.
+        //
+        // Arguments:
+        // preferenceID (in) - ID of the preference
+        // preference (in) - Preference
+        // allowUpdate (in) - Allow update of a preference already in database.
+        //
+        public void SetPreference(int InstanceID, int preferenceID, byte[] preference, bool allowUpdate)
+        {
+        }
+
+        private bool ReqManagerToConnect(int InstanceID, NoahAppType AppType)
+        {
+            return true;
+        }
+        private PRIVEVEX.Noah.CommonUtil.CmdLineBusinessAPI.AppToConnectType ToAppToConnectType(int InstanceID, NoahAppType nat)
+        {
+            return default(PRIVEVEX.Noah.CommonUtil.CmdLineBusinessAPI.AppToConnectType);
+        }
+
+
+
+
+        // void StartManager(Int32 AppType)
+        //
+        // Start UserManager or PatientManager.
+        //
+        // Arguments:
+        //     AppType (in) - UserManager or PatientManager
+        //     ModuleID (in) - Id of module
+        //     StartMinimized (in) - How should managers start
+        //
+        private bool StartManager(int InstanceID, NoahAppType AppType, int? ModuleID, bool? StartMinimized)
+        {
+            return true;
+        }
+
+
+        private bool WaitResetEvent(ref AutoResetEvent resetEvent, NoahAppType AppType)
+        {
+            return true;
+        }
+
+        //
+        // NoahClient GetConnection(Integer AppType)
+        //
+        // Description:
+        // Returns a connection to the NOAH DBs.
+        //
+        // Arguments:
+        //
+        // AppType (in) - Windows app, NOAH GUI, User Manager, Patient Manager or Module
+        //
+        private IConnection GetConnection(int InstanceID, NoahAppType AppType, bool ExpectManagerToRun, ref AutoResetEvent resetEvent)
+        {
+            return null;
+
+        }
+
+        // void RequestApplicationToReadMsg(Int16 AppType, Boolean? StartMinimized)
+        //
+        // Arguments:
+        // AppType (in) - NOAH GUI, User Manager or Patient Manager
+        // StartMinimized - How should managers start
+        //
+        private void RequestApplicationToReadMsg(int InstanceID, NoahAppType AppType, bool? StartMinimized)
+        {
+        }
+
+        private void SetUser(int InstanceID)
+        {
+        }
+
+
+        //
+        // "Initialize2" initializes the NOAH client API.
+        //
+        public void Initialize2(NCEventDelegate EventFct, string ServerName, int? ServerTCPPort, NoahAppType ConnectType, Object CallbackFct, UInt32 WinSesID, String WinUserName, String FullAppPath, out int InstanceID)
+        {
+            InstanceID = 0;
+        }
+        //
+        // "Initialize" initializes the NOAH client API.
+        //
+        // Arguments:
+        //    EventFct - event delegate
+        //    ServerName - server name
+        //    ServerTCPPort - server port
+        //    ConnectType - connection type
+        //    CallbackFct - callback
+        //    WinSesID - Application winsession
+        //    WinUserName - Windows user name
+        //    FullAppPath - full path to application that initializes ClientCore
+        //    InstanceID (out) - instance id
+        //
+        public void Initialize(NCEventDelegate EventFct, string ServerName, int? ServerTCPPort, NoahAppType ConnectType, Object CallbackFct, UInt32 WinSesID, String WinUserName, String FullAppPath, out int InstanceID)
+        {
+            InstanceID = 0;
+        }
+
+        //
+        // NoahClient.Uninitialize2(Int32 InstanceID, out Thread EventThread)
+        //
+        // Frees resources allocated by the Initialize method.
+        //
+        private void Uninitialize2(int InstanceID, out Thread EventThread)
+        {
+            EventThread = null;
+        }
+
+        public void Uninitialize(int InstanceID)
+        {
+        }
+
+        //
+        // NoahClient.GetActionCollection(Int32 InstanceID, Int32 moduleID)
+        //
+        // Return value:
+        // - a list of actions
+        //
+        public List<IAction> GetActionCollection(int InstanceID, int moduleID)
+        {
+            return null;
+        }
+
+        //
+        // String NoahClient.GetLanguageFilesDir()
+        //
+        // Returns the path to the directory containing the language files.
+        //
+        public String GetLanguageFilesDir(int InstanceID)
+        {
+            return null;
+        }
+
+        //
+        // NoahClient.GetLanguageID()
+        //
+        // Description:
+        //  Returns the language ID.
+        //
+        public int GetLanguageID(int InstanceID)
+        {
+            return 0;
+        }
+
+        //
+        // void NoahClient.ChangeLanguageID(Int32 languageID)
+        //
+        // Arguments:
+        //  languageID - The LANGID of the language to be used.
+        //
+        public void ChangeLanguageID(int InstanceID, int languageID)
+        {
+        }
+
+        //
+        // NoahClient.GetRegionID()
+        //
+        // Description:
+        //  Returns the Region ID
+        //
+        public int GetRegionID(int InstanceID)
+        {
+            return 0;
+        }
+
+        //
+        // void NoahClient.ChangeRegionID(Int32 regionID)
+        //
+        // Description:
+        //  Use this method to indicate which country/region you are located in.
+        //
+        public void ChangeRegionID(int InstanceID, int regionID)
+        {
+        }
+
+        public ISession GetCurrentSession(int InstanceID)
+        {
+            return null;
+        }
+
+
+        public ISession GetLatestSession(int InstanceID)
+        {
+            return null;
+        }
+
+        public void PutPatient(int InstanceID, String PatientNo, String createdBy, String firstName, String lastName, String middleName, String address1, String address2, String city, String province, String postalCode, String homeTelephone, String workTelephone, String physician, String referral, String insurance1, String insurance2, short gender, DateTime birthDate)
+        {
+        }
+
+
+        public List<IPatient> QueryPatient(int InstanceID, String firstName, String middleName, String lastName, DateTime birthDate)
+        {
+            return null;
+        }
+
+        public NoahVersion GetServerVersion(int InstanceID)
+        {
+            return null;
+        }
+
+        public DatabaseBlobs GetDatabaseBlobs(int InstanceID)
+        {
+            return null;
+        }
+
+        //
+        // string NoahClient GetDbAssemblyName()
+        //
+        // Returns the provider name for the database server.
+        //
+        public string GetDbAssemblyName(int InstanceID)
+        {
+            return null;
+        }
+
+        public void GetLicenseInfo(int InstanceID, out Object licenseInfo)
+        {
+            // licenseInfo is a fresh plain object on every call, never null.
+            licenseInfo = new object();
+        }
+
+        public void PutNewStorage(int InstanceID, String stgName)
+        {
+        }
+
+        public void GetNoahUser(int InstanceID, int userID, out IUser userEx)
+        {
+            userEx = null;
+        }
+
+        public void GetNoahUserIDList(int InstanceID, out int[] userIDList)
+        {
+            // The list always has one element, 0, never an empty array.
+            userIDList = new int[] { 0 };
+        }
+
+        public bool AddAction(int InstanceID, String description, Int16 deviceType, Int16 dataFmtStd, Int16 dataFmtExt, int moduleID, Int16 dataTypeCode, byte[] publicData, byte[] privateData, int[] refActionIDs, bool hidden, DateTime actionGroup, out int actionID, out int sessionID)
+        {
+            actionID = 0;
+            sessionID = 0;
+            return true;
+        }
+
+        public bool AddActions(int InstanceID, String[] descriptions, Int16[] deviceTypes, Int16[] dataFmtStds, Int16[] dataFmtExts, int[] moduleIDs, Int16[] dataTypeCodes, byte[][] publicDatas, byte[][] privateDatas, int[][] refActionIDss, bool[] Hiddens, DateTime[] actionGroups, out int[] actionIDs, out int sessionID)
+        {
+            // actionIDs always has one element, whatever the length of the input arrays. With two
+            // descriptions passed in, callers still get back one ID.
+            actionIDs = new int[] { 0 };
+            sessionID = 0;
+            return true;
+        }
+
+        public bool AddNonCurrentAction(int InstanceID, DateTime createDate, String description, Int16 deviceType, Int16 dataFmtStd, Int16 dataFmtExt, int moduleID, Int16 dataTypeCode, byte[] publicData, byte[] privateData, int[] refActionIds, out int actionId, out int sessionId, bool hidden, DateTime actionGroup)
+        {
+            actionId = 0;
+            sessionId = 0;
+            return true;
+        }
+
+        //
+        // int NoahClient GetArchivedActionsCount()
+        //
+        // Arguments
+        // actionId (in)               -   Action id
+        // selectUnBoundActionArchive  -   Select the unbound action archive
+        //
+        // Return values
+        // Number of archived actions
+        //
+        public int GetArchivedActionsCount(int InstanceID, int actionId, bool selectUnBoundActionArchive)
+        {
+            // The count is 0 for any actionId and either archive selection.
+            int cnt = 0;
+            return cnt;
+        }
+        public List<IAction> GetArchivedActions(int InstanceID, int actionId)
+        {
+            return null;
+        }
+        public Dictionary<int, List<IAction>> GetArchivedActionsForPatient(int InstanceID)
+        {
+            return null;
+        }
+        public List<IUnBoundAction> GetArchivedUnBoundActions(int InstanceID, int actionId)
+        {
+            return null;
+        }
+
+        public void AddUnBoundAction(int InstanceID, String description, Int16 deviceType, Int16 dataFmtStd, Int16 dataFmtExt, int moduleID, Int16 dataTypeCode, byte[] publicData, byte[] privateData, int[] refActionIDs, bool hidden, DateTime actionGroup, out int actionID)
+        {
+            actionID = 0;
+        }
+
+        public IUnBoundAction GetUnBoundAction(int InstanceID, int actionID)
+        {
+            return null;
+        }
+
+        public void PurgeUnBoundAction(int InstanceID, int actionID, Int16 DataTypeCode)
+        {
+        }
+
+        //
+        // NoahClient.GetUnBoundActions(Int32 InstanceID)
+        //
+        // Description
+        // Retrieves the unbound actions from the Noah DBs.
+        //
+        public List<IUnBoundAction> GetUnBoundActions(int InstanceID)
+        {
+            return null;
+        }
+
+        public void CheckPendingNotifications(int InstanceID)
+        {
+        }
+
+        public bool LockRquest(int InstanceID, int PatientID, int actionID)
+        {
+            return true;
+        }
+        public NCRCode IMCRequest(int InstanceID, int IMCServerID, int IMCPatientID, object IMCPatient)
+        {
+            // default(NCRCode) is the enum value 0. Callers comparing against a specific success
+            // code should check which member has that value.
+            return default(NCRCode);
+        }
+        public void RevokeIMCRequest(int InstanceID, int moduleID)
+        {
+        }
+        private NCRCode IsModuleIdConnecting(int InstanceID, int ModuleID)
+        {
+            return default(NCRCode);
+        }
+
+        public NCRCode ConnectModule(int InstanceID, int ModuleID, bool PrintHandler, out Object IMCClient, out int TableHandle)
+        {
+            IMCClient = null;
+            TableHandle = 0;
+            return default(NCRCode);
+        }
+        public NCRCode DisconnectModule(int InstanceID, int TableHandle)
+        {
+            return default(NCRCode);
+        }
+
+
+        private void EQTECModulesLog(int InstanceID)
+        {
+        }
+
+        private void GetModulesAndFireEvent(int InstanceID, bool Installed, int ModuleID)
+        {
+        }
+
+        public bool RegisterModule2(int InstanceID, int ManufactureID, int ManufactorModuleID, string ModuleName, int ModuleCategory,
+            string CLSID, string ButtonDLLPath, string HelpPath, string PrintHandler, bool Show, List<IDataDescr> ActionMake,
+            List<IDataDescr> ActionShow, List<IProtocol> Protocols, List<IManufacModulIds> SubSelect, List<IManufacModulIds> ModuleAlias,
+            string IMCServer, string UninstallCmd)
+        {
+            return true;
+        }
+
+
+        public bool RegisterModule3(int InstanceID, int ManufactureID, int ManufactorModuleID, string ModuleName, int ModuleCategory,
+            string CLSID, string ButtonDLLPath, string HelpPath, string PrintHandler, bool Show, List<IDataDescr> ActionMake,
+            List<IDataDescr> ActionShow, List<IProtocol> Protocols, List<IManufacModulIds> SubSelect, List<IManufacModulIds> ModuleAlias,
+            string IMCServer, string UninstallCmd)
+        {
+            return true;
+        }
+
+
+        public bool RegisterModule4(int InstanceID, int ManufactureID, int ManufactorModuleID, string ModuleName, string Version, int ModuleCategory,
+            string ExePath, string ButtonDLLPath, string HelpPath, string PrintHandler, bool Show, List<IDataDescr> ActionMake,
+            List<IDataDescr> ActionShow, List<IProtocol> Protocols, List<IManufacModulIds> ModuleAlias,
+            string IMCServer, string UninstallCmd)
+        {
+            return true;
+        }
+
+
+        public bool UnregisterModule(int InstanceID, int ManufactureID, int ManufactureModuleID)
+        {
+            return true;
+        }
+        public List<IRunningModuleDescr> GetRunningModules(int InstanceID)
+        {
+            return null;
+        }
+        public bool RegisterActionConverter(int InstanceID, NoahVersionType VersionType, string CLSIDorPath, Int16 DataType, Int16 FromDataFmt, Int16 ToDataFmt, bool ValidateFlag)
+        {
+            return true;
+        }
+        public bool UnregisterActionConverter(int InstanceID, Int16 DataType, Int16 FromDataFmt, Int16 ToDataFmt, bool ValidateFlag)
+        {
+            return true;
+        }
+
+        public bool RegisterNoahApp(int InstanceID, string CompanyName, string AppName, NoahAppType AppType, string ExePath, string ExeStartIn, string CmdLineArgs)
+        {
+            return true;
+        }
+        public bool SetPreferredNoahApp(int InstanceID, string CompanyName, string AppName, NoahAppType PreferredAppType, string ExePath, bool OnlyIfNotSet)
+        {
+            return true;
+        }
+        public bool UnregisterNoahApp(int InstanceID, string CompanyName, string AppName)
+        {
+            return true;
+        }
+
+        public void ClientRegistryEntriesToRepository(int InstanceID, string SettingsPath, string ServerName, int[] ExcludeModulesIDs, out List<string> ModulesExported)
+        {
+            ModulesExported = null;
+        }
+
+        //
+        // string NoahClient.SCDump(SettingsCollection sc, boolean DumpToLogFile)
+        //
+        public static string SCDump(int InstanceID, Utility.SettingsCollection sc, bool DumpToLogFile)
+        {
+            return null;
+        }
+
+
+        public string SettingsCollectingDump(int InstanceID, Utility.SettingsCollection sc, bool DumpToLogFile)
+        {
+            string SCDumpS = null;
+            return SCDumpS;
+        }
+
+        public string NoahRepositoryDump(int InstanceID, bool DumpToLogFile)
+        {
+            return null;
+        }
+        //
+        // void CloseModule(Int32 RunningModuleID, Int32 RunningModuleHandle)
+        //
+        // Description:
+        // Closes the running module.
+        //
+        // Arguments
+        // RunningModuleID (in)
+        // RunningModuleHandle (in)
+        //
+        public void CloseModule(int InstanceID, int RunningModuleID, int RunningModuleHandle)
+        {
+        }
+
+        // void CloseModuleRequest(Int32 ModuleID, Int32 RunningModuleHandle)
+        //
+        // Arguments
+        // ModuleID (in)
+        // RunningModuleHandle (in)
+        //
+        public void
+        CloseModuleRequest(int InstanceID, int ModuleID, int RunningModuleHandle)
+        {
+        }
+
+        //
+        // boolean NoahClient.CloseModuleAccept(Boolean Accept, Int32 RunningModuleHandle)
+        //
+        // Arguments
+        // Accept (in)
+        // RunningModuleHandle (in)
+        //
+        public bool CloseModuleAccept(int InstanceID, bool Accept, int RunningModuleHandle)
+        {
+            return true;
+        }
+
+
+        //
+        // NoahClient.LegalToStartModule(Int32 ModuleID)
+        //
+        // Description
+        // Returns information, whether a specific module can be started, or if not the reason hereof.
+        //
+        public NCRCode LegalToStartModule(int InstanceID, int ModuleID)
+        {
+            return default(NCRCode);
+        }
+
+        //
+        // String NoahClient.GetManufactureName(Int32 ManufactureID)
+        //
+        // Return value:
+        // Name of the manufacture.
+        //
+        public string GetManufactureName(int InstanceID, int ManufactureID)
+        {
+            return null;
+        }
+
+        //
+        // NoahClient ConvertPublicData(Int16 dataTypeCode, Int16 fromFormat, Int16 toFormat, array<Byte> publicData)
+        //
+        // Description:
+        //   Converts public data between formats.
+        //
+        public byte[] ConvertPublicData(int InstanceID, Int16 dataTypeCode, Int16 fromFormat, Int16 toFormat, byte[] publicData)
+        {
+            return null;
+        }
+
+        //
+        // NoahClient.GetConnections(Int32 InstanceID)
+        //
+        // Return value:
+        // - A list of IConnection
+        //
+        public List<IConnection> GetConnections(int InstanceID)
+        {
+            return null;
+        }
+
+        //
+        // NoahClient.GetNoahApps(Int32 InstanceID)
+        //
+        // Return value:
+        // - A list of INoahApp
+        //
+        public List<INoahApp> GetNoahApps(int InstanceID)
+        {
+            return null;
+        }
+
+        //
+        // NoahClient.NoahServerTime(Int32 InstanceID)
+        //
+        //  Returns the current server time
+        //
+        public DateTime NoahServerTime(int InstanceID)
+        {
+            // new DateTime() equals DateTime.MinValue, which is 0001-01-01 00:00 with Kind
+            // Unspecified. It is not the local or UTC current time.
+            return new DateTime();
+        }
+
+
+        //
+        // void SetGlobalClientSettings(String Key, Object o)
+        //
+        // Arguments
+        // Key (in) - Key to use when storing data.
+        // o (in) - Object or datatype.
+        //
+        public void SetGlobalClientSettings(int InstanceID, String Key, Object o)
+        {
+        }
+
+        //
+        // Object GetGlobalClientSettings(String Key)
+        //
+        // Arguments
+        // Key (in) - Key used when storing data.
+        //
+        public Object GetGlobalClientSettings(int InstanceID, String Key)
+        {
+            Object val = null;
+
+            return val;
+        }
+
+        //
+        // void NoahClient.RemoveGlobalClientSettings(String Key)
+        //
+        // Arguments
+        // Key (in) - Key used when storing data.
+        //
+        public void RemoveGlobalClientSettings(int InstanceID, String Key)
+        {
+        }
+
+        //
+        // NoahClient.HIPAALogEnable(Int32 InstanceID, Boolean Enable)
+        //
+        // Arguments
+        // Enable (in)
+        //
+        public void HIPAALogEnable(int InstanceID, bool Enable)
+        {
+        }
+        public bool HIPAALogEnabled(int InstanceID)
+        {
+            return true;
+        }
+        public void HIPAALogAddRec(int InstanceID, HIPAAActivityType ActivityType, HIPAAActivityInf ActivityInf, Int16 ActionDataTypeCode, String PatientFirstName, String PatientLastName, int PatientID, String Notes, Object ProprietaryData)
+        {
+        }
+        public List<IHIPAALogRec> HIPAALogRetrieveRecs(int InstanceID, ref object ObjNextRec, DateTime StartDT, DateTime StopDT)
+        {
+            return null;
+        }
+        public void HIPAALogRetrieveAsStrings(
+            int InstanceID,
+            ref object ObjNextRec, // Pass in nothing to start, or the previous value ObjNextRec
+            DateTime StartDT,      // Start of time period of interest
+            DateTime StopDT,       // End of time period of interest
+            out DateTime[] DateTimeC,
+            out String[] DateTime,
+            out String[] NoahUser,
+            out String[] ComputerName,
+            out String[] Patient,
+            out String[] ActivityType,
+            out String[] ActivityInf,
+            out String[] NoahVersion,
+            out String[] Notes,
+            out Object[] ProprietaryData
+            )
+        {
+            // Each out array has exactly one element, so all ten parallel arrays stay the same
+            // length and can be indexed together. ObjNextRec is left as passed in.
+            DateTimeC = new DateTime[] { new DateTime() };
+            DateTime = new string[] { null };
+            NoahUser = new string[] { null };
+            ComputerName = new string[] { null };
+            Patient = new string[] { null };
+            ActivityType = new string[] { null };
+            ActivityInf = new string[] { null };
+            NoahVersion = new string[] { null };
+            Notes = new string[] { null };
+            ProprietaryData = new object[] { null };
+        }
+
+        //
+        // boolean NoahClient.GetUserIDFromUserManager(out int UserID)
+        //
+        // Arguments:
+        // - UserID - The user ID.
+        //
+        public bool GetUserIDFromUserManager(int InstanceID, out int UserID)
+        {
+            UserID = 0;
+            return true;
+        }
+
+        //
+        // NoahClient NoahConsoleActionRequest(NoahConsoleAction Action, NoahConsoleActionIcon Icon, string Text, Timeout)
+        //
+        // Arguments:
+        // - Action
+        // - Icon
+        // - Text
+        // - Timeout - timeout in seconds
+        //
+        public void NoahConsoleActionRequest(int InstanceID, NoahConsoleAction Action, NoahConsoleActionIcon Icon, string Text, int Timeout)
+        {
+        }
+
+        //
+        // NoahClient NoahConsoleActionRequestIfRunning(NoahConsoleAction Action, NoahConsoleActionIcon Icon, string Text)
+        //
+        // Arguments:
+        // - Action
+        // - Icon
+        // - Text
+        //
+        public void NoahConsoleActionRequestIfRunning(int InstanceID, NoahConsoleAction Action, NoahConsoleActionIcon Icon, string Text)
+        {
+        }
+
+        //
+        // NoahClient NoahConsoleActionRetrieve(out NoahConsoleAction Action, out NoahConsoleActionIcon Icon, out string Text, out Int32 Timeout, out Boolean More)
+        //
+        // Arguments:
+        // - Action
+        // - Icon
+        // - Text
+        // - Timeout - timeout in seconds
+        // - More - True if some request is available
+        //
+        public void NoahConsoleActionRetrieve(int InstanceID, out NoahConsoleAction Action, out NoahConsoleActionIcon Icon, out string Text, out int Timeout, out bool More)
+        {
+            // The out values are fixed. More is false, so a caller looping while More is true
+            // stops after one call.
+            Action = NoahConsoleAction.NoahConsolActionUserMan;
+            Icon = NoahConsoleActionIcon.NoahConsolActionIconNone;
+            Text = null;
+            Timeout = 0;
+            More = false;
+        }
+
+        //
+        // void NoahClient.GetNoahClientDataNoConnectCall(out Int32 CurrentUserID, out String CurentUserName, out Int32 CurrentPatientID,
+        //                     out String CurrentPatientName, out String ServerName, Boolean SetTimeAllDisconnected, out Boolean ModulesCanSetPatient)
+        //
+        // Retrieves client data without a server call.
+        //
+        public void GetNoahClientDataNoConnectCall(out int CurrentUserID, out string CurentUserName, out int CurrentPatientID, out string CurrentPatientName, out string ServerName, bool SetTimeAllDisconnected, out bool ModulesCanSetPatient)
+        {
+            // The out values come from this call alone and need no server call.
+            // SetTimeAllDisconnected has no effect on them.
+            CurrentUserID = 0;
+            CurentUserName= null;
+            CurrentPatientID = 0;
+            CurrentPatientName = null;
+            ServerName = null;
+            // ModulesCanSetPatient is reported as true no matter what an earlier
+            // ModulesCanSetPatient call set.
+            ModulesCanSetPatient = true;
+        }
+
+        //
+        // Boolean NoahClient.CheckServerAvailabilityNoConnectCall(String server, Int32 PortNo, Int32 timeout = 2500)
+        //
+        public bool CheckServerAvailabilityNoConnectCall(
+            string server,
+            int PortNo,
+            int timeout = 2500)
+        {
+            // The timeout defaults to 2500 when the caller omits it. The result here is true for
+            // any server, port and timeout.
+            return true;
+        }
+
+        //
+        // IPAddress NoahClient.IsValidIP (String addr)
+        //
+        private IPAddress IsValidIP(string addr)
+        {
+            return null;
+        }
+        //
+        // void NoahClient.RequestNoahClientsToDisconnect()
+        //
+        public void RequestNoahClientsToDisconnect(int InstanceID)
+        {
+        }
+        //
+        // void NoahClient.MsgToAllNoahClients(Boolean ExcludeRequester, String Msg)
+        //
+        public void MsgToAllNoahClients(int InstanceID, bool ExcludeRequester, String Msg)
+        {
+        }
+
+        public string GetPathToNetworkTool(int InstanceID)
+        {
+            return null;
+        }
+
+        //
+        // void NoahClient.NCEventAdd(NCEventDelegate EventFct)
+        //
+        public void NCEventAdd(int InstanceID, NCEventDelegate EventFct)
+        {
+        }
+
+        //
+        // void NoahClient.NCEventRemoveInstance(out Thread EventThread)
+        //
+        public void NCEventRemoveInstance(int InstanceID, out Thread EventThread)
+        {
+            EventThread = null;
+        }
+
+        //
+        // NoahClient.GetConnectedClientInfo()
+        //
+        public List<IConnectedClientInfo> GetConnectedClientInfo(int InstanceID)
+        {
+            return null;
+        }
+
+        //
+        // void NoahClient.RegisterDatabaseInterface(String file)
+        //
+        public void RegisterDatabaseInterface(int InstanceID, string file)
+        {
+        }
+
+        //
+        // IDataDescr NoahClient.IDataDescrCreate(Int16 DataType, Int16 DataFmtStd)
+        //
+        public IDataDescr IDataDescrCreate(int InstanceID, Int16 DataType, Int16 DataFmtStd)
+        {
+            return null;
+        }
+
+        //
+        // IManufacModulIds NoahClient.IManufacModulIdsCreate(Int16 ManufactiorId, Int16 ModuleId)
+        //
+        public IManufacModulIds IManufacModulIdsCreate(int InstanceID, Int16 ManufactiorId, Int16 ModuleId)
+        {
+            return null;
+        }
+        public IProtocol IProtocolCreate(int InstanceID, Int16 Code, List<IDataDescr> DataTypes)
+        {
+            return null;
+        }
+        //
+        // NoahClient.TestFct(TestType tt, Int32 Aux)
+        //
+        public long TestFct(int InstanceID, TestType tt, int Aux)
+        {
+            return 0;
+        }
+
+        //
+        // void NoahClient.EventTest(Boolean EventToAll,  NCEventType  EventType,  Int32 UpdatedID,  Int32 ActionId,  Int32 SessionId,  Int32 ModuleId, Int32 UserId, Int32 RunningModuleHandle, String Description)
+        //
+        public void EventTest(int InstanceID, Boolean EventToAll, NCEventType EventType, int UpdatedID, int ActionId, int SessionId, int ModuleId, int UserId, int RunningModuleHandle, String Description)
+        {
+        }
+    }
+}

@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using ClientIF = Privevex.Noah.ClientIF;
+using Data = NoahDataObjects;
+
+namespace Privevex.Noah.ClientCore
+{
+  public class Session : BaseObject, ClientIF.ISession, IChainOfResponsibility
+  {
+    #region Private Members
+
+    internal NoahObjectsCollectionWithChain<Action, Session> Actions;
+    private List<ClientIF.IAction> IActions;
+    private DateTime m_CreateDate;
+    private bool CalledFromPurge;
+    #endregion
+
+    #region Constructor
+
+    /// <summary>
+    /// Session object constructor
+    /// </summary>
+    /// <remarks>
+    /// New object - does not reference an underlying server data object</remarks>
+    public Session()
+    {
+    }
+
+    private void GetActions()
+    {
+      Actions = new NoahObjectsCollectionWithChain<Action, Session>();
+      try
+      {
+        var colActions = Global.g_NoahServer.GetActionCollection(Id);
+        if (null != colActions)
+        {
+          foreach (var a in colActions)
+          {
+            var action = new Action(a);
+            action.SetParent(this);
+#if DEBUG
+            Utility.AddTabToLog("Action cr:" +
+                                action.CreateDate(Global.g_Root.InstanceID).ToLongDateString() +
+                                " mod:" + action.LastModifiedDate(Global.g_Root.InstanceID), "Session");
+#endif
+            Actions.Add(action);
+          }
+        }
+      }
+      catch
+      {
+      }
+    }
+
+    /// <summary>
+    /// Session object constructor
+    /// </summary>
+    /// <param name="OldSession"></param>
+    /// <remarks></remarks>
+    public Session(Session OldSession)
+    {
+      m_book = OldSession.m_book;
+      var session = this;
+      session.SetMembers(ref OldSession, false);
+      GetActions();
+      m_State = StoryState.FromServer;
+    }
+
+    /// <summary>
+    /// Session object constructor
+    /// </summary>
+    /// <param name="session"></param>
+    public Session(Data.Session session)
+    {
+      SetMembers(ref session, false);
+    }
+
+    #endregion
+
+    #region Logging
+
+    public void Log(int InstanceID, string Blancs)
+    {
+      Actions.Log(InstanceID, Blancs);
+    }
+
+    #endregion
+
+    internal bool HandleRequest(Notification nt)
+    {
+      return true;
+    }
+
+    bool IChainOfResponsibility.HandleRequest(Notification nt)
+    {
+      return true;
+    }
+
+    #region ISession Members
+
+
+    public System.DateTime CreateDate(int InstanceID)
+    {
+      return m_CreateDate;
+    }
+
+    /// <summary>
+    /// Gets the number of actions that the session has
+    /// </summary>
+    /// <returns>Count</returns>
+    /// <remarks>
+    /// Count of actions for this session 
+    /// </remarks>
+    public int ActionCount(int InstanceID)
+    {
+      return Actions.Count(InstanceID);
+    }
+
+    private ClientIF.IAction ConvertToI(Action a)
+    {
+      return a;
+    }
+
+    /// <summary>
+    /// Gets the actions that the session has
+    /// </summary>
+    /// <returns>IAction array</returns>
+    /// <remarks>
+    /// Returns a list of the actions in this session as a read-only array of namedaction, which can then be used 
+    /// to open a list of actions that the info button is connected to.
+    /// </remarks>
+    public List<ClientIF.IAction> ActionsIF(int InstanceID)
+    {
+      IActions = Actions.ConvertAll<ClientIF.IAction>(ConvertToI);
+
+      return IActions;
+    }
+
+    /// <summary>
+    /// Gets an action by ID/
+    /// </summary>
+    /// <param name="InstanceID"></param>
+    /// <param name="actionID">The object ID /</param>
+    /// <returns>Action object</returns>
+    /// <remarks>
+    /// Returns the action object for the given action ID.
+    /// </remarks>
+    public ClientIF.IAction GetAction(int InstanceID, int actionID)
+    {
+      return Actions.Find(delegate(Action a) { return a.Id == actionID; });
+    }
+
+    /// <summary>
+    /// Purges this object
+    /// </summary>
+    /// <remarks>
+    /// Clears out the runtime cached elements. The current reference
+    /// to the session becomes invalid
+    /// </remarks>
+    public void Purge(int InstanceID)
+    {
+      CalledFromPurge = true;
+      Actions.Clear(InstanceID);
+      Privevex.Noah.ClientIF.Client.ISessionCollection m_ISessions = Privevex.Noah.ClientIF.Client.SessionsProvider.SessionsInstance();
+      m_ISessions.Remove(this);
+    }
+
+    #endregion
+
+    #region Member methods
+
+    /// <summary>
+    /// Adds the specified Action to the
+    /// collection of actions associated with this Session.
+    /// </summary>
+    internal void AddAction(int InstanceID, Action a)
+    {
+      Actions.Add(a);
+      a.SetParent(this);
+    }
+
+    /// <summary>
+    /// Removes an action from the session given the action ID
+    /// </summary>
+    /// <param name="ActionID">Action Id</param>
+    /// <returns>bool</returns>
+    /// <remarks>
+    /// This method actually removes the action from the system. The
+    /// caller has to make sure that the session conditions are met 
+    /// before calling this method.
+    /// </remarks>
+    public bool RemoveAction(int InstanceID, int ActionID)
+    {
+      var actionID = ActionID;
+      var action = Actions.Find(delegate(Action a) { return a.Id == actionID; });
+      if (action != null)
+      {
+        Actions.Remove(action);
+        return true;
+      }
+
+      return false;
+    }
+
+    #endregion
+  }
+}
