@@ -1,5 +1,7 @@
 using System;
 using System.Data.SqlServerCe;
+using System.IO;
+using System.Linq;
 
 namespace NoahDatabaseCoreCE {
     /// <summary>
@@ -90,6 +92,29 @@ namespace NoahDatabaseCoreCE {
         internal static object GetSQLDataNotNull(DateTime dt) {
             // Unlike GetSQLData, early dates are raised to MinSqlDate instead of becoming DBNull.
             return (dt < MinSqlDate) ? MinSqlDate : ((dt > MaxSqlDate) ? MaxSqlDate : (object)(dt));
+        }
+
+        /// <summary>
+        /// The text of a resource embedded in this assembly, or null when there is none of that name.
+        /// </summary>
+        internal static string GetFromResources(string resourceName) {
+            using (Stream stream = typeof(SQLUtility).Assembly.GetManifestResourceStream(resourceName)) {
+                if (stream == null)
+                    return null;
+                using (StreamReader reader = new StreamReader(stream))
+                    return reader.ReadToEnd();
+            }
+        }
+
+        /// <summary>
+        /// Free bytes on the drive (on Linux the mount) that holds the path.
+        /// </summary>
+        internal static double GetFreeDiskSpace(string path) {
+            string fullPath = Path.GetFullPath(path);
+            return DriveInfo.GetDrives()
+                .Where(d => fullPath.StartsWith(d.Name, StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(d => d.Name.Length)
+                .First().AvailableFreeSpace;
         }
 
     }

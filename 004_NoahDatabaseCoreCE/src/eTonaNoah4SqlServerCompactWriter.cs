@@ -32,12 +32,13 @@ namespace NoahDatabaseCoreCE
 
         /// <summary>
         /// The database lives in a fixed file under the common program files folder, so every user
-        /// and process on the machine shares the same file.
+        /// and process on the machine shares the same file. Where that folder is unknown (it is ""
+        /// on Linux) the path is relative: "PRIVEVEX Shared" under the working directory.
         /// </summary>
         public eTonaNoah4SqlServerCompactWriter()
         {
-            DatabasePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonProgramFiles)
-                 + "\\PRIVEVEX Shared\\" + DatabaseName;
+            DatabasePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonProgramFiles),
+                 "PRIVEVEX Shared", DatabaseName);
             ConnectionString = String.Format("Data Source='{0}'", DatabasePath);
             // The size limits go into the connection string, so they apply to every connection
             // this writer opens, including the one used by CreateDatabase.
@@ -73,6 +74,7 @@ namespace NoahDatabaseCoreCE
                 // is never asked to overwrite an existing file.
                 if (!File.Exists(DatabasePath))
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(DatabasePath)));
                     SqlCeEngine en = new SqlCeEngine(ConnectionString);
                     en.CreateDatabase();
 
@@ -84,7 +86,7 @@ namespace NoahDatabaseCoreCE
                         using (SqlCeCommand cmd = new SqlCeCommand())
                         {
                             cmd.Connection = conn;
-                            string sql = Utility.GetFromResources("Noah4MigrationWizardPrototype.eTONADatabaseSqlCompact.Sql");
+                            string sql = SQLUtility.GetFromResources("Noah4MigrationWizardPrototype.eTONADatabaseSqlCompact.Sql");
                             if (sql != null)
                             {
                                 StringBuilder batchBuilder = new StringBuilder();
@@ -228,22 +230,22 @@ namespace NoahDatabaseCoreCE
                     command1.Parameters.Add("@actionid", System.Data.SqlDbType.Int).Value = data.ActionID;
                     command1.Parameters.Add("@state", System.Data.SqlDbType.Int).Value = data.State;
                     command1.Parameters.Add("@status", System.Data.SqlDbType.Int).Value = data.Status;
-                    // Utility.GetDataForSql converts each nullable field to the value stored in
+                    // SQLUtility.GetSQLData converts each nullable field to the value stored in
                     // the parameter; the ID and flag fields are assigned directly.
-                    command1.Parameters.Add("@manufacturername", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.ManufacturerName);
+                    command1.Parameters.Add("@manufacturername", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.ManufacturerName);
                     command1.Parameters.Add("@clientid", System.Data.SqlDbType.Int).Value = data.ClientID;
                     command1.Parameters.Add("@orphan", System.Data.SqlDbType.Bit).Value = data.Orphan;
-                    command1.Parameters.Add("@clientfirstname", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.ClientFirstName);
-                    command1.Parameters.Add("@clientlastname", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.ClientLastName);
+                    command1.Parameters.Add("@clientfirstname", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.ClientFirstName);
+                    command1.Parameters.Add("@clientlastname", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.ClientLastName);
                     command1.Parameters.Add("@usertype", System.Data.SqlDbType.Int).Value = data.UserType;
-                    command1.Parameters.Add("@noahusername", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.NoahUserName);
+                    command1.Parameters.Add("@noahusername", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.NoahUserName);
                     command1.Parameters.Add("@ordertype", System.Data.SqlDbType.Int).Value = data.OrderType;
-					command1.Parameters.Add("@datafile", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.DataFile);                                       
-                    command1.Parameters.Add("@recipientadr", System.Data.SqlDbType.VarBinary).Value = Utility.GetDataForSql(data.RecipientAdr);
-                    command1.Parameters.Add("@updatesadr", System.Data.SqlDbType.VarBinary).Value = Utility.GetDataForSql(data.UpdatesAdr);
-                    command1.Parameters.Add("@closeddate", System.Data.SqlDbType.DateTime).Value = Utility.GetDataForSql(data.ClosedDate);
+					command1.Parameters.Add("@datafile", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.DataFile);                                       
+                    command1.Parameters.Add("@recipientadr", System.Data.SqlDbType.VarBinary).Value = SQLUtility.GetSQLData(data.RecipientAdr);
+                    command1.Parameters.Add("@updatesadr", System.Data.SqlDbType.VarBinary).Value = SQLUtility.GetSQLData(data.UpdatesAdr);
+                    command1.Parameters.Add("@closeddate", System.Data.SqlDbType.DateTime).Value = SQLUtility.GetSQLData(data.ClosedDate);
                     command1.Parameters.Add("@createdbymoduleid", System.Data.SqlDbType.Int).Value = data.CreatedByModuleID;
-                    command1.Parameters.Add("@lastreceivedupdate", System.Data.SqlDbType.DateTime).Value = Utility.GetDataForSql(data.LastReceivedUpdate);
+                    command1.Parameters.Add("@lastreceivedupdate", System.Data.SqlDbType.DateTime).Value = SQLUtility.GetSQLData(data.LastReceivedUpdate);
                     command1.Parameters.Add("@orderitemdetailsid", System.Data.SqlDbType.Int).Value = data.OrderItemDetailsID;
                     command1.ExecuteNonQuery();
                 }
@@ -271,10 +273,10 @@ namespace NoahDatabaseCoreCE
                     command1.Parameters.Add("@transactionid", System.Data.SqlDbType.Int).Value = data.TransactionID;
                     command1.Parameters.Add("@currentstatus", System.Data.SqlDbType.Int).Value = data.CurrentStatus;
                     command1.Parameters.Add("@itemtype", System.Data.SqlDbType.Int).Value = data.ItemType;
-                    command1.Parameters.Add("@filename", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.FileName);
-                    command1.Parameters.Add("@filepath", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.FilePath);
-                    command1.Parameters.Add("@datafile", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.DataFile);                    
-                    command1.Parameters.Add("@lastreceivedupdate", System.Data.SqlDbType.DateTime).Value = Utility.GetDataForSql(data.LastReceivedUpdate);
+                    command1.Parameters.Add("@filename", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.FileName);
+                    command1.Parameters.Add("@filepath", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.FilePath);
+                    command1.Parameters.Add("@datafile", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.DataFile);                    
+                    command1.Parameters.Add("@lastreceivedupdate", System.Data.SqlDbType.DateTime).Value = SQLUtility.GetSQLData(data.LastReceivedUpdate);
                     command1.Parameters.Add("@orderitemdetailsid", System.Data.SqlDbType.Int).Value = data.OrderItemDetailsID;
                     command1.ExecuteNonQuery();
                 }
@@ -300,7 +302,7 @@ namespace NoahDatabaseCoreCE
                     command1.Parameters.Add("@status", System.Data.SqlDbType.Int).Value = data.Status;
                     command1.Parameters.Add("@highimportance", System.Data.SqlDbType.Bit).Value = data.HighImportance;
                     command1.Parameters.Add("@waitingtransmit", System.Data.SqlDbType.Bit).Value = data.WaitingTransmit;
-                    command1.Parameters.Add("@message", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.Message);                    
+                    command1.Parameters.Add("@message", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.Message);                    
                     // This parameter is added, but the statement above never references it, so its
                     // value is not stored.
                     command1.Parameters.Add("@acknowledgeid", System.Data.SqlDbType.Int).Value = data.AcknowledgeID;
@@ -356,7 +358,7 @@ namespace NoahDatabaseCoreCE
                     // A null Data is written as DBNull explicitly, because a parameter whose Value
                     // is null is treated as missing rather than as SQL NULL.
                     if (data.Data != null)
-                        command1.Parameters.Add("@data", System.Data.SqlDbType.VarBinary).Value = Utility.GetDataForSql(data.Data);
+                        command1.Parameters.Add("@data", System.Data.SqlDbType.VarBinary).Value = SQLUtility.GetSQLData(data.Data);
                     else
                         command1.Parameters.Add("@data", System.Data.SqlDbType.VarBinary).Value = System.DBNull.Value;
                     command1.ExecuteNonQuery();
@@ -383,14 +385,14 @@ namespace NoahDatabaseCoreCE
                     command1.Parameters.Add("@failuretype", System.Data.SqlDbType.Int).Value = data.FailureType;
                     command1.Parameters.Add("@failurecode", System.Data.SqlDbType.Int).Value = data.FailureCode;
                     command1.Parameters.Add("@failurecounts", System.Data.SqlDbType.Int).Value = data.FailureCounts;
-                    command1.Parameters.Add("@firstfailure", System.Data.SqlDbType.DateTime).Value = Utility.GetDataForSql(data.FirstFailure);
-                    command1.Parameters.Add("@lastfailure", System.Data.SqlDbType.DateTime).Value = Utility.GetDataForSql(data.LastFailure);
+                    command1.Parameters.Add("@firstfailure", System.Data.SqlDbType.DateTime).Value = SQLUtility.GetSQLData(data.FirstFailure);
+                    command1.Parameters.Add("@lastfailure", System.Data.SqlDbType.DateTime).Value = SQLUtility.GetSQLData(data.LastFailure);
                     command1.Parameters.Add("@closed", System.Data.SqlDbType.Bit).Value = data.Closed;
-                    command1.Parameters.Add("@manufacturername", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.ManufacturerName);
-                    command1.Parameters.Add("@clientfirstname", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.ClientFirstName);
-                    command1.Parameters.Add("@clientlastname", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.ClientLastName);
-                    command1.Parameters.Add("@reattempuntil", System.Data.SqlDbType.DateTime).Value = Utility.GetDataForSql(data.ReattempUntil);
-                    command1.Parameters.Add("@details", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.Details);
+                    command1.Parameters.Add("@manufacturername", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.ManufacturerName);
+                    command1.Parameters.Add("@clientfirstname", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.ClientFirstName);
+                    command1.Parameters.Add("@clientlastname", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.ClientLastName);
+                    command1.Parameters.Add("@reattempuntil", System.Data.SqlDbType.DateTime).Value = SQLUtility.GetSQLData(data.ReattempUntil);
+                    command1.Parameters.Add("@details", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.Details);
                     command1.Parameters.Add("@notify", System.Data.SqlDbType.Bit).Value = data.Notify;
                     command1.ExecuteNonQuery();
                 }
@@ -407,7 +409,7 @@ namespace NoahDatabaseCoreCE
         {
             // The name passed here is the one SET IDENTITY_INSERT uses, and it must match the
             // table named in the INSERT below.
-            SetIdentityInsertOn("Adresses");
+            SetIdentityInsertOn("Addresses");
             try
             {
                 using (SqlCeCommand command1 = new SqlCeCommand())
@@ -415,7 +417,7 @@ namespace NoahDatabaseCoreCE
                     command1.Connection = Connection;
                     command1.CommandText = "INSERT INTO Addresses (ID, AddressBlob ) VALUES (@id, @addressblob)";
                     command1.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = data.ID;
-                    command1.Parameters.Add("@addressblob", System.Data.SqlDbType.VarBinary).Value = Utility.GetDataForSql(data.AddressBlob);
+                    command1.Parameters.Add("@addressblob", System.Data.SqlDbType.VarBinary).Value = SQLUtility.GetSQLData(data.AddressBlob);
                     command1.ExecuteNonQuery();
                 }
             }
@@ -438,9 +440,9 @@ namespace NoahDatabaseCoreCE
                     
                     command1.Parameters.Add("@id", System.Data.SqlDbType.Int).Value = data.ID;
 
-                    command1.Parameters.Add("@shippingservice", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.ShippingService);
-                    command1.Parameters.Add("@trackingnumber", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.TrackingNumber);
-                    command1.Parameters.Add("@url", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.URL);
+                    command1.Parameters.Add("@shippingservice", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.ShippingService);
+                    command1.Parameters.Add("@trackingnumber", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.TrackingNumber);
+                    command1.Parameters.Add("@url", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.URL);
                     command1.ExecuteNonQuery();
                 }
             }
@@ -467,8 +469,8 @@ namespace NoahDatabaseCoreCE
                     command1.Parameters.Add("@updated", System.Data.SqlDbType.Bit).Value = data.Updated;
                     command1.Parameters.Add("@actionid", System.Data.SqlDbType.Int).Value = data.ActionID;
                     command1.Parameters.Add("@sessionid", System.Data.SqlDbType.Int).Value = data.SessionID;                    
-                    command1.Parameters.Add("@createdate", System.Data.SqlDbType.DateTime).Value = Utility.GetDataForSql(data.CreateDate);
-                    command1.Parameters.Add("@lastmodifieddate", System.Data.SqlDbType.DateTime).Value = Utility.GetDataForSql(data.LastModifiedDate);
+                    command1.Parameters.Add("@createdate", System.Data.SqlDbType.DateTime).Value = SQLUtility.GetSQLData(data.CreateDate);
+                    command1.Parameters.Add("@lastmodifieddate", System.Data.SqlDbType.DateTime).Value = SQLUtility.GetSQLData(data.LastModifiedDate);
                     // @userid, @moduleid and @hidden are added, but the INSERT text does not
                     // reference them, so those values are not written.
                     command1.Parameters.Add("@userid", System.Data.SqlDbType.Int).Value = data.UserID;
@@ -477,13 +479,13 @@ namespace NoahDatabaseCoreCE
                     command1.Parameters.Add("@datatypecode", System.Data.SqlDbType.SmallInt).Value = data.DataTypeCode;
                     command1.Parameters.Add("@datafmtcodestd", System.Data.SqlDbType.SmallInt).Value = data.DataFmtCodeStd;
                     command1.Parameters.Add("@datafmtcodepriv", System.Data.SqlDbType.SmallInt).Value = data.DataFmtCodePriv;
-                    command1.Parameters.Add("@description", System.Data.SqlDbType.NVarChar).Value = Utility.GetDataForSql(data.Description);
-                    command1.Parameters.Add("@publicdata", System.Data.SqlDbType.VarBinary).Value = Utility.GetDataForSql(data.PublicData);
-                    command1.Parameters.Add("@privatedata", System.Data.SqlDbType.VarBinary).Value = Utility.GetDataForSql(data.PrivateData);
+                    command1.Parameters.Add("@description", System.Data.SqlDbType.NVarChar).Value = SQLUtility.GetSQLData(data.Description);
+                    command1.Parameters.Add("@publicdata", System.Data.SqlDbType.VarBinary).Value = SQLUtility.GetSQLData(data.PublicData);
+                    command1.Parameters.Add("@privatedata", System.Data.SqlDbType.VarBinary).Value = SQLUtility.GetSQLData(data.PrivateData);
                     command1.Parameters.Add("@removed", System.Data.SqlDbType.Bit).Value = data.Removed;
                     command1.Parameters.Add("@hidden", System.Data.SqlDbType.Bit).Value = data.Hidden;
                     
-                    command1.Parameters.Add("@actiongroup", System.Data.SqlDbType.DateTime).Value = Utility.GetDataForSql(data.ActionGroup);
+                    command1.Parameters.Add("@actiongroup", System.Data.SqlDbType.DateTime).Value = SQLUtility.GetSQLData(data.ActionGroup);
                     command1.ExecuteNonQuery();
                 }
             }
@@ -523,7 +525,7 @@ namespace NoahDatabaseCoreCE
                     command1.Parameters.Add("@dbguid", System.Data.SqlDbType.UniqueIdentifier).Value = data.DBGuid;
                     command1.Parameters.Add("@userid", System.Data.SqlDbType.Int).Value = data.UserID;
                     command1.Parameters.Add("@keyext", System.Data.SqlDbType.Int).Value = data.KeyExt;
-                    command1.Parameters.Add("@data", System.Data.SqlDbType.VarBinary).Value = Utility.GetDataForSql(data.Data);                    
+                    command1.Parameters.Add("@data", System.Data.SqlDbType.VarBinary).Value = SQLUtility.GetSQLData(data.Data);                    
                     command1.ExecuteNonQuery();
                 }
 
@@ -550,41 +552,14 @@ namespace NoahDatabaseCoreCE
 
 
         /// <summary>
-        /// Parses the database_size text from the first result set, expected in the form
-        /// "&lt;number&gt; &lt;unit&gt;". The last two characters are the unit, and the last three
-        /// are cut off to remove the unit and the space before it. For example, "2.5 MB" becomes
-        /// "2,5" and is multiplied by 1,000,000. Decimal units are used, not 1024-based ones. A
-        /// unit that is neither MB nor GB leaves the number unscaled.
+        /// The size the database file has reached, in bytes. SQL Server Compact has no
+        /// sp_spaceused to ask, so the file itself is measured.
         /// </summary>
         public double MaxDatabaseSize
         {
             get
             {
-                String sqlCommand = "use eTONA.sdf\nexec sp_spaceused\nuse master";
- 
-                using (SqlCeDataAdapter adapter = new SqlCeDataAdapter(sqlCommand, Connection))
-                {
-                    using (DataSet ds = new DataSet())
-                    {
-                        adapter.Fill(ds);
-                        // Both result sets must be present, or indexing throws; only the first one
-                        // is read.
-                        DataRow drDatabaseSize = ds.Tables[0].Rows[0];
-                        DataRow drLogSize = ds.Tables[1].Rows[0];
-                        double result = 0;
-                        String dbSize = Utility.GetDataAsString( drDatabaseSize["database_size"]);
-                        String lastTwo = dbSize.Substring(dbSize.Length - 2);
-                        dbSize = dbSize.Substring(0, dbSize.Length - 3);
-                        dbSize = dbSize.Replace(".", ",");
-                        Convert.ToDouble("2,5");
-                        result = Convert.ToDouble(dbSize);
-                        if (lastTwo == "MB" || lastTwo == "Mb" || lastTwo == "mB" || lastTwo == "mb")
-                            result = result * 1000000;
-                        if (lastTwo == "GB" || lastTwo == "Gb" || lastTwo == "gB" || lastTwo == "gb")
-                            result = result * 1000000000;
-                        return result;
-                    }
-                }
+                return new FileInfo(DatabasePath).Length;
             }
         }
 
@@ -595,7 +570,7 @@ namespace NoahDatabaseCoreCE
         {
             get
             {
-                return Utility.GetFreeDiskSpace(DatabasePath);
+                return SQLUtility.GetFreeDiskSpace(DatabasePath);
             }
         }
 
