@@ -9,6 +9,7 @@ using NoahDatabaseCommon;
 using log4net;
 using System.Security.Principal;
 using System.Security.AccessControl;
+using System.Xml;
 using CommonUtil;
 
 
@@ -37,14 +38,14 @@ namespace NoahDatabaseCoreCE
         {
             get
             {                
-                return 0;
+                return m_CompressBlobAt;
             }
         }
         internal static string DatabaseName
         {
             get
             {
-                return null;
+                return m_DatabaseName;
             }
         }
         internal static bool SimpleSearchInString
@@ -63,10 +64,22 @@ namespace NoahDatabaseCoreCE
         /// </summary>
         static Settings()
         {
+            LoadOptionalConfiguration();
         }
 
+        /// <summary>
+        /// The appSettings section of the config file, when there is one, overrides the defaults.
+        /// </summary>
         private static void LoadOptionalConfiguration()
         {
+            NameValueCollection section = GetNameValueCollectionSection("appSettings", CondigFilePath);
+            if (section != null)
+            {
+                m_CompressBlobAt = getValue(section, "CompressBlobAt", m_CompressBlobAt);
+                m_DatabaseName = getValue(section, "DatabaseName", m_DatabaseName);
+                m_SimpleSearchInString = getValue(section, "SimpleSearchInString", m_SimpleSearchInString);
+            }
+            bInitialized = true;
         }
 
         /// <summary>
@@ -75,22 +88,35 @@ namespace NoahDatabaseCoreCE
         /// </summary>
         private static string getValue(NameValueCollection section, string key, string defaultvalue)
         {
-            return null;
+            return section[key] ?? defaultvalue;
         }
 
         private static int getValue(NameValueCollection section, string key, int defaultvalue)
         {
-            return 0;
+            int value;
+            return int.TryParse(section[key], out value) ? value : defaultvalue;
         }
 
         private static bool getValue(NameValueCollection section, string key, bool defaultvalue)
         {
-            return true;
+            bool value;
+            return bool.TryParse(section[key], out value) ? value : defaultvalue;
         }
 
+        /// <summary>
+        /// The &lt;add key="..." value="..."/&gt; entries of one section of a config file, or null
+        /// when the file is missing.
+        /// </summary>
         private static NameValueCollection GetNameValueCollectionSection(String sSection, string sfilePath)
         {
-            return null;
+            if (!File.Exists(sfilePath))
+                return null;
+            XmlDocument document = new XmlDocument();
+            document.Load(sfilePath);
+            NameValueCollection section = new NameValueCollection();
+            foreach (XmlElement add in document.SelectNodes("/configuration/" + sSection + "/add"))
+                section[add.GetAttribute("key")] = add.GetAttribute("value");
+            return section;
         }
     }
 

@@ -2,6 +2,7 @@ using System.Data.SqlServerCe;
 using log4net;
 using System;
 using System.Data;
+using System.Diagnostics;
 
 using System.Runtime.CompilerServices;
 
@@ -16,11 +17,13 @@ namespace NoahDatabaseCoreCE
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal SqlCeCommandWrapper(SqlCeCommand command = null)
         {
+            _cmd = command ?? new SqlCeCommand();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal SqlCeCommandWrapper(string commandText, SqlCeConnection connection)
         {
+            _cmd = new SqlCeCommand(commandText, connection);
         }
 
         public string CommandText
@@ -28,11 +31,12 @@ namespace NoahDatabaseCoreCE
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return null;
+                return _cmd.CommandText;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                _cmd.CommandText = value;
             }
         }
 
@@ -41,11 +45,12 @@ namespace NoahDatabaseCoreCE
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return 0;
+                return _cmd.CommandTimeout;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                _cmd.CommandTimeout = value;
             }
         }
 
@@ -54,11 +59,12 @@ namespace NoahDatabaseCoreCE
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return default(CommandType);
+                return _cmd.CommandType;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                _cmd.CommandType = value;
             }
         }
 
@@ -68,11 +74,12 @@ namespace NoahDatabaseCoreCE
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return null;
+                return _cmd.Connection;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                _cmd.Connection = value;
             }
         }
 
@@ -85,32 +92,32 @@ namespace NoahDatabaseCoreCE
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return null;
+                return _cmd.Parameters;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int ExecuteNonQuery()
         {
-            return 0;
+            return Logged("ExecuteNonQuery", () => _cmd.ExecuteNonQuery());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SqlCeDataReader ExecuteReader()
         {
-            return null;
+            return Logged("ExecuteReader", () => _cmd.ExecuteReader());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SqlCeDataReader ExecuteReader(CommandBehavior behavior)
         {
-            return null;
+            return Logged("ExecuteReader", () => _cmd.ExecuteReader(behavior));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SqlCeResultSet ExecuteResultSet(ResultSetOptions options)
         {
-            return null;
+            return Logged("ExecuteResultSet", () => _cmd.ExecuteResultSet(options));
         }
 
         /// <summary>
@@ -120,24 +127,40 @@ namespace NoahDatabaseCoreCE
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SqlCeResultSet ExecuteResultSet(ResultSetOptions options, SqlCeResultSet resultSet)
         {
-            return null;
+            return Logged("ExecuteResultSet", () => _cmd.ExecuteResultSet(options, resultSet));
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public object ExecuteScalar()
         {
-            return null;
+            return Logged("ExecuteScalar", () => _cmd.ExecuteScalar());
+        }
+
+        /// <summary>
+        /// Runs one call of the command, writing the command and the time it took to the SQL log.
+        /// </summary>
+        private T Logged<T>(String methodName, Func<T> call)
+        {
+            WriteCommandToLog(methodName, _cmd);
+            Stopwatch watch = Stopwatch.StartNew();
+            T result = call();
+            WriteTimeConsumptionToLog(watch.Elapsed);
+            return result;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteCommandToLog(String methodName, SqlCeCommand cmd)
         {
+            if (SqlLog.IsDebugEnabled)
+                SqlLog.Debug(methodName + ": " + cmd.CommandText);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteTimeConsumptionToLog(TimeSpan timeSpan)
         {
+            if (SqlLog.IsDebugEnabled)
+                SqlLog.Debug("took " + timeSpan.TotalMilliseconds + " ms");
         }
 
         #region IDispose Interface Impl
@@ -152,11 +175,18 @@ namespace NoahDatabaseCoreCE
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void Dispose(bool disposing)
         {
+            if (!disposedValue)
+            {
+                if (disposing)
+                    _cmd.Dispose();
+                disposedValue = true;
+            }
         }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
+            Dispose(true);
         }
 
         #endregion IDispose Interface Impl

@@ -2,6 +2,7 @@ using System.Data.SqlServerCe;
 using log4net;
 using System;
 using System.Data;
+using System.Diagnostics;
 
 using System.Runtime.CompilerServices;
 
@@ -15,6 +16,7 @@ namespace NoahDatabaseCoreCE
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal SqlCeDataAdapterWrapper(string selectCommandText, SqlCeConnection selectConnection)
         {
+            _adapter = new SqlCeDataAdapter(selectCommandText, selectConnection);
         }
         
         public SqlCeCommand SelectCommand
@@ -22,11 +24,12 @@ namespace NoahDatabaseCoreCE
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return null;
+                return _adapter.SelectCommand;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                _adapter.SelectCommand = value;
             }
         }
 
@@ -41,17 +44,25 @@ namespace NoahDatabaseCoreCE
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int Fill(DataSet dataSet, string srcTable = null)
         {
-            return 0;
+            WriteCommandToLog("Fill", _adapter);
+            Stopwatch watch = Stopwatch.StartNew();
+            int rows = srcTable == null ? _adapter.Fill(dataSet) : _adapter.Fill(dataSet, srcTable);
+            WriteTimeConsumptionToLog(watch.Elapsed);
+            return rows;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteCommandToLog(String methodName, SqlCeDataAdapter adapter)
         {
+            if (SqlLog.IsDebugEnabled)
+                SqlLog.Debug(methodName + ": " + adapter.SelectCommand.CommandText);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteTimeConsumptionToLog(TimeSpan timeSpan)
         {
+            if (SqlLog.IsDebugEnabled)
+                SqlLog.Debug("took " + timeSpan.TotalMilliseconds + " ms");
         }
 
         #region IDispose Interface Impl
@@ -68,11 +79,18 @@ namespace NoahDatabaseCoreCE
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void Dispose(bool disposing)
         {
+            if (!disposedValue)
+            {
+                if (disposing)
+                    _adapter.Dispose();
+                disposedValue = true;
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
+            Dispose(true);
         }
 
         #endregion IDispose Interface Impl
