@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using Privevex.Noah.ClientIF;
 using NOAHErrorHandling;
+using NoahDataObjects;
 
 namespace Privevex.Noah.ClientCore
 {
@@ -40,6 +41,11 @@ namespace Privevex.Noah.ClientCore
 
         internal NoahDataObjects.Action m_NDOAction;
         private bool UpdateActionWhenUpdateRefIds;
+
+        /// <summary>
+        /// The root object, Global.g_Root.
+        /// </summary>
+        private static ClientRoot ClientRoot { get { return Global.g_Root; } }
 
         /// <summary>
         /// This method is for log purposes only.

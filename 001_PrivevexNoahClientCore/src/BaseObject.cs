@@ -31,6 +31,20 @@ namespace Privevex.Noah.ClientCore
         {
             m_ID = ID;
         }
+
+        /// <summary>
+        /// The ID under the names Session and UnBoundAction use.
+        /// </summary>
+        public int Id
+        {
+            get { return m_ID; }
+        }
+
+        internal int m_Id
+        {
+            get { return m_ID; }
+            set { m_ID = value; }
+        }
     }
 
     /// <summary>

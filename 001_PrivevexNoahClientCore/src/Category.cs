@@ -6,9 +6,7 @@ namespace Privevex.Noah.ClientCore
 {
 
   /// <summary>
-  /// Holds a module category's values in internal fields set directly within the assembly.
-  /// Initialize does nothing, so an unset instance reports a null name and zero code and
-  /// cardinality.
+  /// Holds a module category's values, taken from the server's data object by Initialize.
   /// </summary>
   public class ModuleCategory : RemoteByRef, ClientIF.IModuleCategory, IFactory
   {
@@ -21,6 +19,10 @@ namespace Privevex.Noah.ClientCore
 
     public void Initialize(object o)
     {
+      Data.ModuleCategory mc = (Data.ModuleCategory)o;
+      m_Name = mc.Name;
+      m_Code = mc.Code;
+      m_Cardinality = mc.Cardinality;
     }
 
     #region IModuleCategory Members
@@ -51,8 +53,7 @@ namespace Privevex.Noah.ClientCore
   }
 
   /// <summary>
-  /// Holds an action category's values in internal fields set directly within the assembly.
-  /// Initialize does nothing, so unset fields return null or zero.
+  /// Holds an action category's values, taken from the server's data object by Initialize.
   /// </summary>
   public class ActionCategory : RemoteByRef, ClientIF.IActionCategory, IFactory
   {
@@ -66,6 +67,12 @@ namespace Privevex.Noah.ClientCore
 
     public void Initialize(object o)
     {
+      Data.ActionCategory ac = (Data.ActionCategory)o;
+      m_Code = ac.Code;
+      m_Description = ac.Description;
+      m_Ear = ac.Ear;
+      m_IconPath = ac.IconPath;
+      m_Name = ac.Name;
     }
 
     #endregion

@@ -62,10 +62,8 @@ namespace Privevex.Noah.ClientCore
 
 				// If testing, register a client tracking handler to
 				// observe activation of remote objects.
-				if (TempDeb.Use)
+				if (RegistryBrowser.TrackRemoteObjects)
 					{
-					// This tracker is never referenced again.
-					ClientTracker ct = new ClientTracker();
 					TrackingServices.RegisterTrackingHandler(new NCTrackingHandler());
 					}
 

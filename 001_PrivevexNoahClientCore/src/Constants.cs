@@ -25,5 +25,12 @@ namespace Privevex.Noah.ClientCore
 		internal const int DefaultServerTCPPort = 8200;
 
 		public const int S_OK = 0;
+
+		/// <summary>
+		/// Name of the settings lock the client service processes share.
+		/// </summary>
+		public static string MMFPath = "PRIVEVEX_NoahClient_Settings";
+		public static string clientUserName = System.Environment.UserName;
+		public static string NoahPath = System.AppDomain.CurrentDomain.BaseDirectory;
 		}
 	}

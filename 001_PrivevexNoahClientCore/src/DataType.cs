@@ -21,19 +21,23 @@ namespace Privevex.Noah.ClientCore
 		public DataType() { }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void Initialize( object o ) { }
+		public void Initialize( object o )
+			{
+			NoahDataObjects.DataType dt = (NoahDataObjects.DataType)o;
+			m_DataTypeCode = dt.DataTypeCode;
+			m_DataFormatTypeStd = dt.DataFormatTypeStd;
+			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public short DataTypeCode( int InstanceID )
 			{
-			return (0);
+			return (m_DataTypeCode);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public short[] DataFormatTypeStd( int InstanceID )
 			{
-			// Always returns null, so callers must handle a missing format list.
-			return (null);
+			return (m_DataFormatTypeStd);
 			}
 		}
 	}

@@ -1,9 +1,7 @@
 using System.Runtime.Remoting;
 using System.Runtime.CompilerServices;
 
-using Privevex.Noah.Util;
 using Privevex.Noah.ClientIF;
-using Privevex.Noah.ClientProxy;
 
 namespace Privevex.Noah.ClientCore
 	{
@@ -11,30 +9,40 @@ namespace Privevex.Noah.ClientCore
 	//
 	// DataDescr
 
-	public class DataDescr : RemoteByRef, IDataDescr
+	public class DataDescr : RemoteByRef, IDataDescr, IFactory
 		{
-		/// <summary>
-		/// Fields are public but the constructor does not assign them, so they stay 0.
-		/// </summary>
 		public short m_DataType;
 		public short m_DataFmtStd;
+
+		public DataDescr() { }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public DataDescr( short dataType, short dataFmtStd )
 			{
+			m_DataType = dataType;
+			m_DataFmtStd = dataFmtStd;
+			}
+
+		/// <summary>
+		/// Takes the data type and format of a NoahServerProxy.NoahDataDescr.
+		/// </summary>
+		public void Initialize( object o )
+			{
+			NoahServerProxy.NoahDataDescr d = (NoahServerProxy.NoahDataDescr)o;
+			m_DataType = d.DataType;
+			m_DataFmtStd = d.DataFmtStd;
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public short DataType( int InstanceID )
 			{
-			// Returns 0 regardless of the stored field or the InstanceID passed.
-			return (0);
+			return (m_DataType);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public short DataFmtStd( int InstanceID )
 			{
-			return (0);
+			return (m_DataFmtStd);
 			}
 		}
 
@@ -42,29 +50,48 @@ namespace Privevex.Noah.ClientCore
 	//
 	// ManufacModulIds
 
-	public class ManufacModulIds : RemoteByRef, IManufacModulIds
+	public class ManufacModulIds : RemoteByRef, IManufacModulIds, IFactory
 		{
-		/// <summary>
-		/// Left at 0, because the constructor ignores its arguments.
-		/// </summary>
 		public short m_ManufactureID;
 		public short m_ManufactureModuleID;
+
+		public ManufacModulIds() { }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public ManufacModulIds( short ManufactureID, short ManufactureModuleID )
 			{
+			m_ManufactureID = ManufactureID;
+			m_ManufactureModuleID = ManufactureModuleID;
+			}
+
+		/// <summary>
+		/// The ids are 16-bit values; larger ones are cut to their low 16 bits.
+		/// </summary>
+		internal ManufacModulIds( int ManufactureID, int ManufactureModuleID )
+			: this( unchecked((short)ManufactureID), unchecked((short)ManufactureModuleID) )
+			{
+			}
+
+		/// <summary>
+		/// Takes the ids of a NoahServerProxy.NoahManufacturerPerModule.
+		/// </summary>
+		public void Initialize( object o )
+			{
+			NoahServerProxy.NoahManufacturerPerModule m = (NoahServerProxy.NoahManufacturerPerModule)o;
+			m_ManufactureID = unchecked((short)m.ManufacturerID);
+			m_ManufactureModuleID = unchecked((short)m.ManufactureModuleID);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public short ManufactureID( int InstanceID )
 			{
-			return (0);
+			return (m_ManufactureID);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public short ManufactureModuleID( int InstanceID )
 			{
-			return (0);
+			return (m_ManufactureModuleID);
 			}
 		}
 
@@ -86,19 +113,20 @@ namespace Privevex.Noah.ClientCore
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public RunningModuleDescr( int moduleID, int tableHandle )
 			{
+			m_ModuleID = moduleID;
+			m_TableHandle = tableHandle;
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int ModuleID( int InstanceID )
 			{
-			// Returns 0 whatever m_ModuleID holds.
-			return (0);
+			return (m_ModuleID);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int TableHandle( int InstanceID )
 			{
-			return (0);
+			return (m_TableHandle);
 			}
 		}
 	}

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 
-using Privevex.Noah.Util;
 using Privevex.Noah.ClientCore;
 
 namespace Privevex.Noah.ClientCore

@@ -1,9 +1,7 @@
 using System.Threading;
 using log4net;
 
-using Privevex.Noah.Util;
 
-using Util;
 
 using System.Runtime.CompilerServices;
 

@@ -520,11 +520,6 @@ public class ConvertNoahAction : MarshalByRefObject {
 						, short toFormat
 						, byte[] publicData) {
 
-        // Refresh remoting before building the chain so the converters and the later log call use
-        // current channels.
-        CoreApp coreApp = CoreApp.AppInstance(InstanceID);
-        coreApp.RefreshRemoting();
-
         // The built-in converter sits at the end of the chain; each supplied converter wraps the
         // previous one, so the last in the list is called first. An empty list converts with the
         // built-in one alone.
@@ -541,7 +536,7 @@ public class ConvertNoahAction : MarshalByRefObject {
 
 		// The log entry records the input bytes, not the result, and uses activity type
 		// ApplicationInitialized with data type code 0.
-		CoreApp.AppInstance(InstanceID).LastPatientDetails.AddHIPAALog(
+		Global.g_Root.AddHIPAALog(InstanceID,
             HIPAAActivityType.ApplicationInitialized
           , HIPAAActivityInf.ActivityInfNotSpecified
           , 0

@@ -35,12 +35,43 @@ namespace Privevex.Noah.ClientCore
         internal string m_UnregistrationCmd;
         internal string m_PrintHandler;
         internal List<IManufacModulIds> m_ModuleAlias;
+        /// <summary>
+        /// The IMC client of this module's category that its IMC server serves.
+        /// </summary>
+        internal int activeClientID;
 
         /// <summary>
         /// Parameterless constructor is required by the new() constraint of GoList and GoList2.
         /// </summary>
         public Module()
         {
+        }
+
+        /// <summary>
+        /// A module as RegistryBrowser reads or registers it in the settings file. Ids above 0x7FFF
+        /// are kept as their 16-bit values.
+        /// </summary>
+        internal Module(ManufacModulIds Mmi, string Name, string Version, int Category, string PathOrCLSID, NoahVersionType ExeType, string ButtonDLLPath, string HelpPath,
+            List<IDataDescr> ActionMake, List<IDataDescr> ActionShow, string PrintHandler, bool Show, List<IManufacModulIds> SubSelect, List<IManufacModulIds> ModuleAlias, string Uninstall, string IMCServer)
+        {
+            m_ManufacturerID = (ushort)Mmi.m_ManufactureID;
+            m_ManufactureModuleID = (ushort)Mmi.m_ManufactureModuleID;
+            m_ModuleID = Util.MakeModuleID(m_ManufacturerID, m_ManufactureModuleID);
+            m_ModuleName = Name;
+            m_Version = Version;
+            m_ModuleCategory = Category;
+            m_ClassPath = PathOrCLSID;
+            m_ExeType = ExeType;
+            m_ButtonDLLPath = ButtonDLLPath;
+            m_HelpPath = HelpPath;
+            m_ActionMake = ActionMake;
+            m_ActionShow = ActionShow;
+            m_PrintHandler = PrintHandler;
+            m_Show = Show;
+            m_SubSelect = SubSelect;
+            m_ModuleAlias = ModuleAlias;
+            m_UnregistrationCmd = Uninstall;
+            m_IMCServer = IMCServer;
         }
         
         /// <summary>
@@ -199,6 +230,50 @@ namespace Privevex.Noah.ClientCore
         public List<IManufacModulIds> ModuleAlias(Int32 InstanceID)
         {
             return m_ModuleAlias;
+        }
+
+        /// <summary>
+        /// How many modules of this module's category may run at once, from the server's category
+        /// list; 0 when the category is not known.
+        /// </summary>
+        public Int32 Cardinality(Int32 InstanceID)
+        {
+            List<IModuleCategory> categories = Global.g_Root == null ? null : Global.g_Root.GetModuleCategories(InstanceID);
+            IModuleCategory c = categories == null ? null : categories.Find(x => x.Code(InstanceID) == m_ModuleCategory);
+            return c == null ? 0 : c.Cardinality(InstanceID);
+        }
+
+        /// <summary>
+        /// The interfaces the module registered, its print handler and its IMC server, the asked
+        /// category first; a module that registered neither has one entry of category nciNone.
+        /// </summary>
+        internal List<ModuleInterface> Interfaces(Int32 InstanceID, Privevex.Noah.ClientIF.Client.SDKInterfaceCategory Category, string Name, bool AskedFirst)
+        {
+            List<ModuleInterface> list = new List<ModuleInterface>();
+            if (!String.IsNullOrEmpty(m_PrintHandler))
+                list.Add(new ModuleInterface(Privevex.Noah.ClientIF.Client.SDKInterfaceCategory.nciPrintHandlerLink, m_PrintHandler));
+            if (!String.IsNullOrEmpty(m_IMCServer))
+                list.Add(new ModuleInterface(Privevex.Noah.ClientIF.Client.SDKInterfaceCategory.nciIMCLink, m_IMCServer));
+            if (list.Count == 0)
+                list.Add(new ModuleInterface(Privevex.Noah.ClientIF.Client.SDKInterfaceCategory.nciNone, String.Empty));
+            if (AskedFirst)
+                list.Sort((a, b) => (b.category == Category).CompareTo(a.category == Category));
+            return list;
+        }
+    }
+
+    /// <summary>
+    /// One interface a module registered.
+    /// </summary>
+    internal class ModuleInterface
+    {
+        internal Privevex.Noah.ClientIF.Client.SDKInterfaceCategory category;
+        internal string name;
+
+        internal ModuleInterface(Privevex.Noah.ClientIF.Client.SDKInterfaceCategory category, string name)
+        {
+            this.category = category;
+            this.name = name;
         }
     }
 }

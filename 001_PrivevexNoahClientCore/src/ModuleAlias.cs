@@ -28,7 +28,7 @@ namespace Privevex.Noah.ClientCore
 
                 // Copies the two IDs into a client-side ManufacModulIds instead of keeping the
                 // proxy object.
-                m_ManModIds = new ManufacModulIds() { ManufactureModuleID = nma.ManModIds.ManufactureModuleID, ManufacturerID = nma.ManModIds.ManufacturerID };
+                m_ManModIds = new ManufacModulIds(nma.ManModIds.ManufacturerID, nma.ManModIds.ManufactureModuleID);
                 m_CanReplaceManModIds = GoList2<ManufacModulIds, IManufacModulIds,NoahServerProxy.NoahManufacturerPerModule>.createObjects(nma.CanReplaceManModIds);
             }
             else

@@ -5,7 +5,6 @@ using System.Runtime.Remoting.Proxies;
 using System.Runtime.Remoting.Services;
 using System.Runtime.CompilerServices;
 
-using Privevex.Noah.Util;
 using Privevex.Noah.ClientCore;
 
 namespace Privevex.Noah.ClientCore

@@ -12,12 +12,14 @@ using Microsoft.Win32;
 
 using NoahDataObjects;
 
-using Privevex.Noah.NoahServerLib;
-using Privevex.Noah.NoahServerProxy;
+using NoahServerLib;
+using NoahServerProxy;
 
 
 using Privevex.Noah.ClientIF;
 using Privevex.Utility;
+using HIPAAActivityType = Privevex.Noah.ClientIF.HIPAAActivityType;
+using HIPAAActivityInf = Privevex.Noah.ClientIF.HIPAAActivityInf;
 
 using PRIVEVEX.Noah.CommonUtil;
 using PrivevexEQATECLog;

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Remoting;
 using System.Runtime.CompilerServices;
 
-using Util;
 
 namespace Privevex.Noah.ClientCore
 	{

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 
 using Privevex.Noah.ClientIF;
-using Privevex.Noah.NoahServerProxy;
+using PrivevexEQATECLog;
+using NOAHErrorHandling;
+using NoahServerProxy;
 
 namespace Privevex.Noah.ClientCore {
 /// <summary>
@@ -88,29 +90,6 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 
     #region IFactory implementation
     // -----------------------------------------------------------------------------
-    internal bool HandleRequest(Notification nt) {
-        // Only session refresh and add-session are handled; either way this object unregisters
-        // itself from the chain below.
-        if (nt.RequestType == RequestType.SESSION_REFRESH) {
-            nt.Result = RequestResult.NO_ERROR;
-            nt.BreakChain = true;
-            this.Sessions.Refresh(nt.InstanceID);
-            this.Refresh(nt.InstanceID);
-        }
-        else if (nt.RequestType == RequestType.ADD_SESSION) {
-            nt.Result = RequestResult.NO_ERROR;
-            nt.BreakChain = true;
-            // Expects a "Session" parameter of type Session; any other type throws
-            // InvalidCastException.
-            Session s = (Session)nt.GetParam("Session");
-            this.Sessions.AddObject(nt.InstanceID, s);
-        }
-        
-        nt.UnRegisterIChainOfResponsibilityObject(this);    // break the chain ASAP
-        return true;
-    }
-
-    // -----------------------------------------------------------------------------
     private int GetIndexUserSetupSHA1List(int ModuleID) {
         int i;
         for (i = 0; i < PatientSetupSHA1.Count; i++) {
@@ -145,6 +124,14 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 	// -----------------------------------------------------------------------------
 	bool IChainOfResponsibility.HandleRequest(Notification nt) {
 		return true;
+	}
+
+	// -----------------------------------------------------------------------------
+	/// <summary>
+	/// Loads the patient's sessions from the server.
+	/// </summary>
+	private void Update() {
+		throw new NotImplementedException("C4");
 	}
 
 	#endregion IFactory implementation
@@ -286,15 +273,15 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 	public void Refresh(int InstanceID, int patientId) {
 		// A patient that no longer exists clears the current patient and leaves this object's
 		// fields as they were.
-		GetN4().GetPatient(InstanceID, patientId, out NoahDataObjects.Patient patient);
+		Global.g_NoahServer.GetPatient(InstanceID, patientId, out NoahDataObjects.Patient patient);
 		if (patient == null) {
-            CoreApp.ACEContext.ClearPatient();
+            Global.g_Root.ClearPatient();
 		}
 		else {
             // Sessions refresh before the fields are replaced, under the patient state as it
             // stood.
-            this.Sessions.Refresh(InstanceID);
-            CoreApp.ACEContext.ClearPatient();
+            Update();
+            Global.g_Root.ClearPatient();
             SetPatientMembers(patient);
 			CheckPatientSetupChanged(false); // avoid event rising
 		}
@@ -341,7 +328,7 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 	public byte[] GetPatientSetup(int InstanceID, int moduleID) {
         // Any non-SUCCESS result is returned as null, so callers cannot tell a missing setup from
         // a failed call.
-        short result = GetN4().GetPatientSetup(InstanceID, this.m_PatientGUID, moduleID, out byte[] patientSetup);
+        short result = Global.g_NoahServer.GetPatientSetup(InstanceID, this.m_PatientGUID, moduleID, out byte[] patientSetup);
         if (result == NoahServerProxy.Constants.SUCCESS) {
             return patientSetup;
         }
@@ -359,24 +346,24 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 	public void SetPatientSetup(int InstanceID, int moduleID, byte[] clientSetup) {
 		// The hash is taken from clientSetup before it is sent, so both see the same bytes.
 		UpdatePatientSetupSHA1List(moduleID, clientSetup);
-		GetN4().UpdatePatientSetup(InstanceID, moduleID, clientSetup);
+		Global.g_NoahServer.UpdatePatientSetup(InstanceID, this.m_PatientGUID, moduleID, clientSetup);
 	}
 
 	// -----------------------------------------------------------------------------
 	public void Refresh(int InstanceID) {
-        Refresh(InstanceID, CoreApp.ACEContext.CurrentPatientID);
+        Refresh(InstanceID, Global.g_Root.CurrentPatientID);
     }
 	#endregion Methods
 
 	// -----------------------------------------------------------------------------
 	private ISession ConvertToI(Session s) {
-		return (ISession)TheCoreApp.GetICore(s.InstanceID).GetSession(1, s.CurrentSessionID);
+		return s;
 	}
 
 	// -----------------------------------------------------------------------------
 	public List<ISession> SessionsIF(int InstanceID) {
         var iSessions = new List<ISession>();
-        foreach (var session in Sessions.objects) {
+        foreach (var session in Sessions) {
             iSessions.Add( ConvertToI(session));
         }
         return iSessions ;
@@ -386,7 +373,7 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 	public ISession GetSession(int InstanceID,int SessionId) {
         // A null session means no session with that ID under this instance; callers get null, not
         // an exception.
-        Session session = Sessions.GetObject(InstanceID , SessionId);
+        Session session = Sessions.getObject(SessionId);
 
         if (session == null)
             return null;
@@ -396,18 +383,14 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 
 	// -----------------------------------------------------------------------------
 	public void AddSession(int InstanceID, Session s) {
-        this.Sessions.AddObject(InstanceID, s);
+        this.Sessions.Add(s);
     }
 
 	// -----------------------------------------------------------------------------
 	public bool RemoveSession(int InstanceID, int SessionID) {
 		ISession ISes = GetSession(InstanceID, SessionID);
 		if (ISes != null) {
-            Session s = (Session)CoreApp.AppInstance(InstanceID).GetSession(SessionID);
-			// Dispose removes the session from this patient's collection, so it is not removed
-			// here.
-			s.Dispose(4) ;
-            // no need to remove it, Session dispose does this job.
+            Sessions.remove(SessionID);
 			return true;
         }
         return false ;
@@ -419,7 +402,7 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
         // A NoahException here means there is no current session; it is treated like a missing
         // session and gives null.
         try {
-            ISes = this.GetSession(InstanceID, TheCoreApp.GetICore(InstanceID).CurrentSessionID);
+            ISes = this.GetSession(InstanceID, Global.g_Root.CurrentSessionID(InstanceID));
         }
         catch (NoahException) {
             // no session available

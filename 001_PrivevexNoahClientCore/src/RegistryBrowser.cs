@@ -3,13 +3,9 @@ using System.Text;
 using System.IO;
 using System.Linq;
 using System.Globalization;
-using System.ServiceProcess;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Privevex.Noah.ClientIF;
-using Privevex.Noah.ActionConverterIF;
-using Privevex.Noah.ServerIF;
-using Privevex.Noah.ClientCore.NoahApp;
 using Privevex.Utility;
 
 namespace Privevex.Noah.ClientCore
@@ -19,9 +15,10 @@ namespace Privevex.Noah.ClientCore
         #region Constants
         /// <summary>
         /// The settings file lives under the machine-wide application data folder, so every user on
-        /// the computer shares one set of registrations.
+        /// the computer shares one set of registrations. The environment variable
+        /// NOAH_SETTINGS_PATH, when set, names another folder.
         /// </summary>
-        private static readonly string SettingsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PRIVEVEX");
+        private static readonly string SettingsPath = Environment.GetEnvironmentVariable("NOAH_SETTINGS_PATH") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PRIVEVEX");
         private static readonly string ClientSettingsFilePath = Path.Combine(SettingsPath, "NoahSettings.xml");
 
         /// <summary>
@@ -33,7 +30,7 @@ namespace Privevex.Noah.ClientCore
         /// This path is relative, so backups land under the process's current directory and not
         /// under SettingsPath.
         /// </summary>
-        private static readonly string RelativeBackupPath = @"Data\Backups";
+        private static readonly string RelativeBackupPath = Path.Combine("Data", "Backups");
 
         private const string MutexName = @"Global\PRIVEVEX_NOAH_ClientApplicationStorage_GlobalLock";
 
@@ -238,6 +235,7 @@ namespace Privevex.Noah.ClientCore
             FixModuleEntries(sc, null, out ExportedModules);
             FixActionConverterEntries(sc);
             FixServerComunicationEntries(sc, null);
+            sc.SetSetting(SettingsKey, RepositoryVersionKey, RepositoryVersion);
             ClientSettingsSave();
         }
 
@@ -461,19 +459,19 @@ namespace Privevex.Noah.ClientCore
             switch (kvp.Key)
             {
                 case NameKey:
-                    m.ModuleName = (string)kvp.Value;
+                    m.m_ModuleName = (string)kvp.Value;
                     return true;
                 case CategoryKey:
-                    m.ModuleCategory = (int)kvp.Value;
+                    m.m_ModuleCategory = (int)kvp.Value;
                     return true;
                 case ActionMakeKey:
-                    m.ActionMake = MakeDataDescrList(DecodeWordPairs((byte[])kvp.Value));
+                    m.m_ActionMake = MakeDataDescrList(DecodeWordPairs((byte[])kvp.Value));
                     return true;
                 case ActionShowKey:
-                    m.ActionShow = MakeDataDescrList(DecodeWordPairs((byte[])kvp.Value));
+                    m.m_ActionShow = MakeDataDescrList(DecodeWordPairs((byte[])kvp.Value));
                     return true;
                 case ManufactureModuleIDKey:
-                    m.Mmi.ModuleID = (int)kvp.Value;
+                    m.m_ManufactureModuleID = (int)kvp.Value;
                     return true;
                 // ModuleID, CLSID and RegistrationDate are recognised but have no field on Module,
                 // so they are accepted and dropped.
@@ -482,34 +480,34 @@ namespace Privevex.Noah.ClientCore
                 case CLSIDKey:
                     return true;
                 case IMCServerKey:
-                    m.IMCServer = NormalizeString((string)kvp.Value);
+                    m.m_IMCServer = NormalizeString((string)kvp.Value);
                     return true;
                 case UninstallCmdKey:
-                    m.Uninstall = NormalizeString((string)kvp.Value);
+                    m.m_UnregistrationCmd = NormalizeString((string)kvp.Value);
                     return true;
                 case VersionKey:
-                    m.Version = NormalizeString((string)kvp.Value);
+                    m.m_Version = NormalizeString((string)kvp.Value);
                     return true;
                 case NoahVersionTypeKey:
-                    m.ExeType = (NoahVersionType)kvp.Value;
+                    m.m_ExeType = (NoahVersionType)kvp.Value;
                     return true;
                 case CLSIDorPathKey:
-                    m.PathOrCLSID = (string)kvp.Value;
+                    m.m_ClassPath = (string)kvp.Value;
                     return true;
                 case ButtonDLLPathKey:
-                    m.ButtonDLLPath = (string)kvp.Value;
+                    m.m_ButtonDLLPath = (string)kvp.Value;
                     return true;
                 case HelpPathKey:
-                    m.HelpPath = (string)kvp.Value;
+                    m.m_HelpPath = (string)kvp.Value;
                     return true;
                 case ShowKey:
                     // Only the stored value 1 counts as shown; any other number is hidden.
-                    m.Show = (int)kvp.Value == 1;
+                    m.m_Show = (int)kvp.Value == 1;
                     return true;
                 case RegistrationDateKey:
                     return true;
                 case ManufactureIDKey:
-                    m.Mmi.ManufactureID = (int)kvp.Value;
+                    m.m_ManufacturerID = (int)kvp.Value;
                     return true;
             }
 
@@ -533,7 +531,7 @@ namespace Privevex.Noah.ClientCore
         {
             foreach (Module m in OldM)
             {
-                if (m.Mmi.IsEqual(mmi))
+                if (m.m_ManufacturerID == mmi.m_ManufactureID && m.m_ManufactureModuleID == mmi.m_ManufactureModuleID)
                     return m;
             }
             return null;
@@ -553,11 +551,11 @@ namespace Privevex.Noah.ClientCore
         /// </summary>
         private static bool ExistSubslectInInstalled(Module Mod, Module[] OldM, int Count)
         {
-            if (Mod.SubSelect != null && Mod.SubSelect.Count > 0)
+            if (Mod.m_SubSelect != null && Mod.m_SubSelect.Count > 0)
             {
-                foreach (IManufacModulIds im in Mod.SubSelect)
+                foreach (IManufacModulIds im in Mod.m_SubSelect)
                 {
-                    if (!ModuleIDInPRIVEVEXKeys(im.ModuleID, OldM, Count))
+                    if (!ModuleIDInPRIVEVEXKeys(im.ManufactureModuleID(0), OldM, Count))
                         return false;
                 }
             }
@@ -610,7 +608,8 @@ namespace Privevex.Noah.ClientCore
         }
 
         /// <summary>
-        /// Removes from the settings each module whose path or CLSID is not an existing file. If a
+        /// Removes from the settings each module whose path is not an existing file; a CLSID or
+        /// ProgID (no folder separator) and the empty slots of FixSubSelect are not checked. If a
         /// ".dll" with the same base name exists, the module is kept under a rebuilt entry with the
         /// DLL as its button DLL path.
         /// </summary>
@@ -623,18 +622,16 @@ namespace Privevex.Noah.ClientCore
             {
                 foreach (Module m in OldM)
                 {
-                    // A CLSID is not a file path, so entries registered by CLSID also fail this
-                    // check.
-                    if (!FileExists(m.PathOrCLSID))
+                    if (m.m_ClassPath != null && m.m_ClassPath.IndexOfAny(new char[] { '\\', '/' }) >= 0 && !FileExists(m.m_ClassPath))
                     {
                         // checks if there exists associated dll
                         ModsToDel.Add(m);
                         // Only the lowercase ".exe" is replaced, so a path ending in ".EXE"
                         // produces the same name and the DLL check repeats the failed test.
-                        string DLLname = m.PathOrCLSID.Replace(".exe", ".dll");
+                        string DLLname = m.m_ClassPath.Replace(".exe", ".dll");
                         if (FileExists(DLLname))
                         {
-                            NewMods.Add(new Module(new ManufacModulIds(m.Mmi.ManufactureID, m.Mmi.ModuleID), m.ModuleName, m.Version, m.ModuleCategory, m.PathOrCLSID, m.ExeType, DLLname, m.HelpPath, m.ActionMake, m.ActionShow, m.PrintHandler, m.Show, m.SubSelect, m.ModuleAlias, m.Uninstall, m.IMCServer));
+                            NewMods.Add(new Module(new ManufacModulIds(m.m_ManufacturerID, m.m_ManufactureModuleID), m.m_ModuleName, m.m_Version, m.m_ModuleCategory, m.m_ClassPath, m.m_ExeType, DLLname, m.m_HelpPath, m.m_ActionMake, m.m_ActionShow, m.m_PrintHandler, m.m_Show, m.m_SubSelect, m.m_ModuleAlias, m.m_UnregistrationCmd, m.m_IMCServer));
                         }
                     }
                 }
@@ -645,14 +642,14 @@ namespace Privevex.Noah.ClientCore
                 // Settings are removed from the version-4 key built from the ids, which may differ
                 // from the subkey name the module was read from.
                 SettingsCollection Settings = ClientSettingsCollection();
-                string key = MakeModuleKey(ModulesRepositoryKey4, m.Mmi.ManufactureID, m.Mmi.ModuleID);
+                string key = MakeModuleKey(ModulesRepositoryKey4, m.m_ManufacturerID, m.m_ManufactureModuleID);
                 Settings.RemoveKey(key);
             }
 
             // Saves even when nothing was removed.
             ClientSettingsSave();
 
-            OldM = MakeUnique(OldM, NewMods.ToArray());
+            OldM = MakeUnique(OldM.Except(ModsToDel).ToArray(), NewMods.ToArray());
             return OldM;
         }
 
@@ -686,7 +683,8 @@ namespace Privevex.Noah.ClientCore
                     string Name = smod.GetSetting<string>(NameKey, "");
                     string Version = smod.GetSetting<string>(VersionKey, "");
                     int ModuleCategory = smod.GetSetting<int>(CategoryKey, 0);
-                    string PathOrCLSID = smod.GetSetting<string>(CLSIDorPathKey, "");
+                    // RegisterModule stores the path under CLSID, migrated entries under CLSIDorPath.
+                    string PathOrCLSID = smod.GetSetting<string>(CLSIDorPathKey, smod.GetSetting<string>(CLSIDKey, ""));
                     NoahVersionType ExeType = (NoahVersionType)smod.GetSetting<int>(NoahVersionTypeKey, 0);
                     string ButtonDLLPath = smod.GetSetting<string>(ButtonDLLPathKey, "");
                     string HelpPath = smod.GetSetting<string>(HelpPathKey, "");
@@ -702,20 +700,21 @@ namespace Privevex.Noah.ClientCore
 
                     List<IManufacModulIds> SubSelect = MakeModuleDescrList(SubSelectRaw);
                     List<IManufacModulIds> ModuleAlias = MakeModuleDescrList(ModuleAliasRaw);
-                    // Looks up the manufacturer in the host's list. When it is null,
+                    // Looks up the manufacturer in ClientRoot's list. When it is null,
                     // MakeModuleDescriptor is still called, and the result only decides whether
                     // the entry may be removed below.
-                    IManufacture im = Program.ProgramObject.HSMngr.ManufactureList.FirstOrDefault(imanu => imanu.ManufactureId == mmi.ManufactureID);
+                    IManufacture im = Manufactures(InstanceID).FirstOrDefault(imanu => imanu.Code(InstanceID) == mmi.m_ManufactureID);
                     bool FoundManufacture = im != null;
 
-                    if (MakeModuleDescriptor(mmi, im, new IModuleCategory(ModuleCategory), InstanceID, mmi.ModuleID, Name, Version, PathOrCLSID, ExeType, ButtonDLLPath, HelpPath, MakeDataDescrList(ActionMake), MakeDataDescrList(ActionShow), PrintHandler, Show, SubSelect, ModuleAlias, Uninstall, IMCServer))
+                    if (MakeModuleDescriptor(mmi, im, new ModuleCategory { m_Code = ModuleCategory }, InstanceID, mmi.m_ManufactureModuleID, Name, Version, PathOrCLSID, ExeType, ButtonDLLPath, HelpPath, MakeDataDescrList(ActionMake), MakeDataDescrList(ActionShow), PrintHandler, Show, SubSelect, ModuleAlias, Uninstall, IMCServer))
                     {
                         mm[NoOfMods++] = new Module(mmi, Name, Version, ModuleCategory, PathOrCLSID, ExeType, ButtonDLLPath, HelpPath, MakeDataDescrList(ActionMake), MakeDataDescrList(ActionShow), PrintHandler, Show, SubSelect, ModuleAlias, Uninstall, IMCServer);
                     }
-                    else if (RemoveBadKeys)
+                    else if (RemoveBadKeys && Manufactures(InstanceID).Count > 0)
                     {
-                        // An entry rejected for another reason stays in the file and is just left
-                        // out of the result.
+                        // An entry rejected for another reason, or read while no manufacturer list
+                        // is known (not connected), stays in the file and is just left out of the
+                        // result.
                         if (!FoundManufacture)
                         {
                             // manufacturer not found, remove corresponding key
@@ -793,7 +792,7 @@ namespace Privevex.Noah.ClientCore
             if (wpl != null)
             {
                 foreach (WordPair w in wpl)
-                    mdl.Add(new IManufacModulIds(w.m_w1, w.m_w2));
+                    mdl.Add(new ManufacModulIds(w.m_w1, w.m_w2));
             }
             return mdl;
         }
@@ -811,7 +810,7 @@ namespace Privevex.Noah.ClientCore
             {
                 // The shift puts the manufacturer in the upper half. For example, manufacturer
                 // 0x0102 and module 0x0304 give 0x01020304.
-                AddTwoBytes(i, ba, BitConverter.GetBytes((Int32)(((imm.ManufactureID & 0xFFFF) << 16) + (imm.ModuleID & 0xFFFF))));
+                AddTwoBytes(i, ba, BitConverter.GetBytes((Int32)(((imm.ManufactureID(0) & 0xFFFF) << 16) + (imm.ManufactureModuleID(0) & 0xFFFF))));
                 i += 4;
             }
             return ba;
@@ -824,7 +823,7 @@ namespace Privevex.Noah.ClientCore
             if (wpl != null)
             {
                 foreach (WordPair w in wpl)
-                    iddl.Add(new IDataDescr(w.m_w1, w.m_w2));
+                    iddl.Add(new DataDescr(w.m_w1, w.m_w2));
             }
 
             return iddl;
@@ -841,7 +840,7 @@ namespace Privevex.Noah.ClientCore
             int i = 0;
             foreach (IDataDescr imm in iddl)
             {
-                AddTwoBytes(i, ba, BitConverter.GetBytes((Int32)(((imm.Datatype & 0xFFFF) << 16) + (imm.DataFmt & 0xFFFF))));
+                AddTwoBytes(i, ba, BitConverter.GetBytes((Int32)(((imm.DataType(0) & 0xFFFF) << 16) + (imm.DataFmtStd(0) & 0xFFFF))));
                 i += 4;
             }
             return ba;
@@ -870,8 +869,8 @@ namespace Privevex.Noah.ClientCore
         {
             for (int i = NMakeProt; i <= monNomakeProt; i++)
             {
-                if (ClientIF.Protocols[i].Code == Code)
-                    return ClientIF.Protocols[i].Name;
+                if (ProtocolTable[i].Code == Code)
+                    return ProtocolTable[i].Name;
             }
             return "";
         }
@@ -885,15 +884,15 @@ namespace Privevex.Noah.ClientCore
             if (Protocols != null)
             {
                 foreach (IProtocol ip in Protocols)
-                    ip.Save(sc, Key + "\\" + MakeProtocolName(ip.Code));
+                    SaveProtocol(sc, Key + "\\" + MakeProtocolName(ip.Code(0)), ip);
             }
             else
             {
                 // legacy module, install default protocols
                 for (int i = NMakeProt; i <= monNomakeProt; i++)
                 {
-                    IProtocol ip = ClientIF.Protocols[i];
-                    ip.Save(sc, Key + "\\" + MakeProtocolName(ip.Code));
+                    IProtocol ip = new Protocol(ProtocolTable[i].Code, new List<IDataDescr>());
+                    SaveProtocol(sc, Key + "\\" + MakeProtocolName(ip.Code(0)), ip);
                 }
             }
         }
@@ -910,9 +909,8 @@ namespace Privevex.Noah.ClientCore
 
 
         /// <summary>
-        /// Validates the manufacturer and category, adds the module to the host, writes its
-        /// settings, saves, then refreshes the host's module list only if the server reports
-        /// Started. A validation failure returns before anything is written.
+        /// Validates the manufacturer and category, adds the module to ClientRoot's module list,
+        /// writes its settings and saves. A validation failure returns before anything is written.
         /// </summary>
         public static bool RegisterModule(int InstanceID, string ModuleRespositoryKey, int ManufactureID, int ManufactureModuleID, string ModuleName, string Version, int ModuleCategory, string CLSIDorPath,
             NoahVersionType ExeType, string ButtonDLLPath, string HelpPath, string PrintHandler, bool Show,
@@ -920,23 +918,23 @@ namespace Privevex.Noah.ClientCore
         {
             ManufacModulIds mmi = new ManufacModulIds(ManufactureID, ManufactureModuleID);
 
-            IManufacture imanu = Program.ProgramObject.HSMngr.ManufactureList.FirstOrDefault(im => im.ManufactureId == ManufactureID);
+            IManufacture imanu = Manufactures(InstanceID).FirstOrDefault(im => im.Code(InstanceID) == ManufactureID);
             if (imanu == null)
-                return CheckMethods.Report(Program.ProgramObject, true, CheckMethods.MethEnum.RegisterModule, 10, false, InstanceID, "", "", "", "Argument", "ManufactureID");
+                return Report(true, MethEnum.RegisterModule, 10, false, InstanceID, "", "", "", "Argument", "ManufactureID");
 
-            object o = Program.ProgramObject.HSMngr.ModuleCategoryList.FirstOrDefault(delegate(IModuleCategory imc) { return imc.ModuleCategoryId == ModuleCategory; });
+            object o = ModuleCategories(InstanceID).FirstOrDefault(delegate(IModuleCategory imc) { return imc.Code(InstanceID) == ModuleCategory; });
             if (o == null)
-                return CheckMethods.Report(Program.ProgramObject, true, CheckMethods.MethEnum.RegisterModule, 10, false,
+                return Report(true, MethEnum.RegisterModule, 10, false,
                 InstanceID, "", "", "", "Argument", "ModuleCategory");
 
-            if (!MakeModuleDescriptor(mmi, imanu, new IModuleCategory(ModuleCategory), InstanceID, ManufactureModuleID, ModuleName, Version, CLSIDorPath, ExeType,
+            if (!MakeModuleDescriptor(mmi, imanu, new ModuleCategory { m_Code = ModuleCategory }, InstanceID, ManufactureModuleID, ModuleName, Version, CLSIDorPath, ExeType,
                 ButtonDLLPath, HelpPath, ActionMake, ActionShow, PrintHandler, Show, SubSelect, ModuleAlias, UninstallCmd, IMCServer))
                 return false;
 
             Module m = new Module(mmi, ModuleName, Version, ModuleCategory, CLSIDorPath, ExeType, ButtonDLLPath, HelpPath, ActionMake, ActionShow, PrintHandler, Show, SubSelect, ModuleAlias, UninstallCmd, IMCServer);
-            // The module is added to the host before the file is written, so a later failure in
-            // the settings write leaves the host and the file out of step.
-            Program.ProgramObject.HSMngr.AddModule(m);
+            // The module is added to ClientRoot before the file is written, so a later failure in
+            // the settings write leaves the list and the file out of step.
+            Global.g_Root?.Modules.AddModule(m);
 
             SettingsCollection sc = ClientSettingsCollection();
             string Key = MakeModuleKey(ModuleRespositoryKey, ManufactureID, ManufactureModuleID);
@@ -969,11 +967,6 @@ namespace Privevex.Noah.ClientCore
 
             ClientSettingsSave();
 
-            ServerState ss = Program.ConnectToManager(InstanceID);
-
-            if (ss == ServerState.Started)
-                Program.ProgramObject.HSMngr.RefreshExecutableModuleList(InstanceID);
-
             return true;
         }
 
@@ -983,7 +976,7 @@ namespace Privevex.Noah.ClientCore
         {
             // Registers a legacy module with no version under the version-4 key.
             return RegisterModule(InstanceID, ModulesRepositoryKey4, ManufactureID, ManufactureModuleID, ModuleName, "", ModuleCategory, ClassPath, NoahVersionType.Legacy,
-                ButtonDLLPath, HelpPath, PrintHandler, Show, ActionMake, ActionShow, Protocols, SubSelect, ModuleAlias, UninstallCmd, IMCServer);
+                ButtonDLLPath, HelpPath, PrintHandler, Show, ActionMake, ActionShow, Protocols, SubSelect, ModuleAlias, IMCServer, UninstallCmd);
         }
 
         public static bool RegisterModule3(int InstanceID, int ManufactureID, int ManufactureModuleID, string ModuleName, int ModuleCategory, string ClassPath,
@@ -991,7 +984,7 @@ namespace Privevex.Noah.ClientCore
             List<IManufacModulIds> SubSelect, List<IManufacModulIds> ModuleAlias, string IMCServer, string UninstallCmd)
         {
             return RegisterModule(InstanceID, ModulesRepositoryKey4, ManufactureID, ManufactureModuleID, ModuleName, "", ModuleCategory, ClassPath, NoahVersionType.Pure,
-                ButtonDLLPath, HelpPath, PrintHandler, Show, ActionMake, ActionShow, Protocols, SubSelect, ModuleAlias, UninstallCmd, IMCServer);
+                ButtonDLLPath, HelpPath, PrintHandler, Show, ActionMake, ActionShow, Protocols, SubSelect, ModuleAlias, IMCServer, UninstallCmd);
         }
 
         public static bool RegisterModule4(int InstanceID, int ManufactureID, int ManufactureModuleID, string ModuleName, string Version, int ModuleCategory, string ExePath,
@@ -1001,40 +994,34 @@ namespace Privevex.Noah.ClientCore
             // Native modules are always registered with a null SubSelect, so they pass the
             // SubSelect filter unconditionally.
             return RegisterModule(InstanceID, ModulesRepositoryKey4, ManufactureID, ManufactureModuleID, ModuleName, Version, ModuleCategory, ExePath, NoahVersionType.Native,
-                ButtonDLLPath, HelpPath, PrintHandler, Show, ActionMake, ActionShow, Protocols, null, ModuleAlias, UninstallCmd, IMCServer);
+                ButtonDLLPath, HelpPath, PrintHandler, Show, ActionMake, ActionShow, Protocols, null, ModuleAlias, IMCServer, UninstallCmd);
 
 
         }
 
         /// <summary>
-        /// Removes the module from the host, or forces unregistration when no host manager exists,
-        /// and deletes its settings only if that succeeded. The caller is responsible for saving.
+        /// Removes the module from ClientRoot's module list and deletes its settings, if it is
+        /// either in that list or in the settings file. The caller is responsible for saving.
         /// </summary>
         public static bool UnregisterModule2(int InstanceID, int ManufactureID, int ManufactureModuleID, SettingsCollection sc)
         {
             bool ret = false;
-            IManufacture mfc = Program.ProgramObject.HSMngr.ManufactureList.FirstOrDefault(delegate(IManufacture im) { return im.ManufactureId == ManufactureID; });
+            IManufacture mfc = Manufactures(InstanceID).FirstOrDefault(delegate(IManufacture im) { return im.Code(InstanceID) == ManufactureID; });
             if (mfc == null)
-                return CheckMethods.Report(Program.ProgramObject, true, CheckMethods.MethEnum.UnregisterModule, 10, false, InstanceID, "", "", "", "Argument", "ManufactureID");
+                return Report(true, MethEnum.UnregisterModule, 10, false, InstanceID, "", "", "", "Argument", "ManufactureID");
             if (sc == null)
-                return CheckMethods.Report(Program.ProgramObject, true, CheckMethods.MethEnum.RegisterModule, 20, false, InstanceID, "", "", "", "Key", ClientSettingsFilePath);
+                return Report(true, MethEnum.UnregisterModule, 20, false, InstanceID, "", "", "", "Key", ClientSettingsFilePath);
             ManufacModulIds mmi = new ManufacModulIds(ManufactureID, ManufactureModuleID);
+            int ModuleID = Util.MakeModuleID(ManufactureID, ManufactureModuleID);
+            Module mTmp = Global.g_Root.Modules.GetModule(InstanceID, ModuleID);
 
-            if (Program.ProgramObject.HSMngr == null)
+            // the module is neither loaded nor registered in the settings file
+            if (mTmp == null && !IsModuleRegistered3(mmi))
             {
-                ret = Program.ProgramObject.Noah4ForcedUnregistration(mmi);
+                return Report(true, MethEnum.UnregisterModule, 10, false, InstanceID, "", "", "", "Argument", "ManufactureModuleID");
             }
-            else
-            {
-                Module mTmp = Program.ProgramObject.HSMngr.GetModule(mmi);
-
-                // the module is neither loaded nor registered as legacy (noah3) module
-                if (mTmp == null && !IsModuleRegistered3(mmi))
-                {
-                    return CheckMethods.Report(Program.ProgramObject, true, CheckMethods.MethEnum.UnregisterModule, 10, false, InstanceID, "", "", "", "Argument", "ManufactureModuleID");
-                }
-                ret = Program.ProgramObject.HSMngr.RemoveModule(mmi, true);
-            }
+            // A module only in the settings file is not in the list; it is still unregistered.
+            ret = Global.g_Root.Modules.RemoveModule(ModuleID) || mTmp == null;
 
             if (ret)
             {
@@ -1056,12 +1043,6 @@ namespace Privevex.Noah.ClientCore
             bool ret = UnregisterModule2(InstanceID, ManufactureID, ManufactureModuleID, sc);
             ClientSettingsSave();
             return ret;
-        }
-
-        private static string MakeActionConverterName(int DataType, short FromDataFmt, short ToDataFmt, bool ValidateFlag)
-        {
-            IDataType d = ClientIF.DataTypes[DataType];
-            return d.Name + ", FromDataFmt = " + FromDataFmt + ", ToDataFmt = " + ToDataFmt + ", ValidateFlag = " + (ValidateFlag ? "1" : "0");
         }
 
         /// <summary>
@@ -1090,7 +1071,7 @@ namespace Privevex.Noah.ClientCore
 
                 foreach (string s in ConverterKeys)
                 {
-                    IActionConverter iac = new IActionConverter();
+                    RegisteredActionConverter iac = new RegisteredActionConverter();
                     if (iac.Load(Settings, ActionConverterRepositoryKey4 + "\\" + s))
                         iacl.Add(iac);
                 }
@@ -1120,15 +1101,15 @@ namespace Privevex.Noah.ClientCore
         {
             // check input of DataType to be between 1 & 7
             if (DataType < 1 || DataType > 7)
-                return CheckMethods.Report(Program.ProgramObject, true, CheckMethods.MethEnum.RegisterActionConverter, 10, false, InstanceID, "", "", "", "Argument", "DataType");
+                return Report(true, MethEnum.RegisterActionConverter, 10, false, InstanceID, "", "", "", "Argument", "DataType");
 
             if (CheckInput)
             {
                 if (FromDataFmt != InvalidDataFormat && !DataFmtStdExists(FromDataFmt, DataTypeToDataFmtStd[DataType]))
-                    return CheckMethods.Report(Program.ProgramObject, true, CheckMethods.MethEnum.RegisterActionConverter, 20, false, InstanceID, "", "", "", "Argument", "FromDataFormat");
+                    return Report(true, MethEnum.RegisterActionConverter, 20, false, InstanceID, "", "", "", "Argument", "FromDataFormat");
 
                 if (ToDataFmt != InvalidDataFormat && !DataFmtStdExists(ToDataFmt, DataTypeToDataFmtStd[DataType]))
-                    return CheckMethods.Report(Program.ProgramObject, true, CheckMethods.MethEnum.RegisterActionConverter, 30, false, InstanceID, "", "", "", "Argument", "DataFormat");
+                    return Report(true, MethEnum.RegisterActionConverter, 30, false, InstanceID, "", "", "", "Argument", "DataFormat");
             }
 
             SettingsCollection Settings = ClientSettingsCollection();
@@ -1143,9 +1124,6 @@ namespace Privevex.Noah.ClientCore
             Settings.SetSetting(Key, FromDataFormatKey, FromDataFmt);
             Settings.SetSetting(Key, ValidateFlagKey, ValidateFlag ? 1 : 0);
 
-            // Register with Action Repository class
-            Program.ProgramObject.RunSpecial("ActionCnvRegister", new object[] { RegistryBrowser.GetLastKey(Key), VersionType, CLSIDorPath, DataType, FromDataFmt, ToDataFmt, ValidateFlag });
-
             return true;
         }
 
@@ -1156,8 +1134,6 @@ namespace Privevex.Noah.ClientCore
                 if (RegisterActionConverter(InstanceID, true, VersionType, CLSIDorPath, DataType, FromDataFmt, ToDataFmt, ValidateFlag))
                 {
                     ClientSettingsSave();
-                    // Register with Action Repository class
-                    Program.ProgramObject.RunSpecial("ActionCnvRegistered", new object[] { VersionType, DataType, FromDataFmt, ToDataFmt, ValidateFlag });
                     return true;
                 }
                 return false;
@@ -1165,23 +1141,17 @@ namespace Privevex.Noah.ClientCore
             }
             catch (Exception ex)
             {
-                return CheckMethods.Report(Program.ProgramObject, false, CheckMethods.MethEnum.RegisterActionConverter, 40, false, InstanceID, "", "", "", "Name", "Caught System Exception: " + ex.Message);
+                return Report(false, MethEnum.RegisterActionConverter, 40, false, InstanceID, "", "", "", "Name", "Caught System Exception: " + ex.Message);
             }
 
         }
 
         public static bool RegisterActionConverterUnchecked(int InstanceID, NoahVersionType VersionType, string CLSIDorPath, short DataType, short FromDataFmt, short ToDataFmt, bool ValidateFlag)
         {
-            // Skips the format checks. The "registered" notice is sent only when a CLSID or path
-            // was given.
+            // Skips the format checks.
             if (RegisterActionConverter(InstanceID, false, (NoahVersionType)VersionType, CLSIDorPath, DataType, FromDataFmt, ToDataFmt, ValidateFlag))
             {
                 ClientSettingsSave();
-                // Register with Action Repository class
-                if (CLSIDorPath.Length != 0)
-                {
-                    Program.ProgramObject.RunSpecial("ActionCnvRegistered", new object[] { VersionType, DataType, FromDataFmt, ToDataFmt, ValidateFlag });
-                }
                 return true;
             }
 
@@ -1189,8 +1159,7 @@ namespace Privevex.Noah.ClientCore
         }
 
         /// <summary>
-        /// Always returns true. The host is notified and the file saved only when a key was
-        /// actually removed.
+        /// Always returns true. The file is saved only when a key was actually removed.
         /// </summary>
         public static bool UnregisterActionConverter(short DataType, short FromDataFmt, short ToDataFmt, bool ValidateFlag)
         {
@@ -1198,7 +1167,6 @@ namespace Privevex.Noah.ClientCore
             string Key = ActionConverterRepositoryKey4 + "\\" + MakeActionConverterKey(DataType, FromDataFmt, ToDataFmt, ValidateFlag);
             if (sc.RemoveKey(Key))
             {
-                Program.ProgramObject.RunSpecial("ActionCnvUnregister", new object[] { GetLastKey(Key), DataType, FromDataFmt, ToDataFmt, ValidateFlag });
                 ClientSettingsSave();
             }
             return true;
@@ -1428,19 +1396,19 @@ namespace Privevex.Noah.ClientCore
         /// </summary>
         private static void MakeNoah4ModuleEntries(SettingsCollection sc)
         {
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), CLSIDKey, "NOAH4.MDALITY");
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), ButtonDLLPathKey, "OK");
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), CategoryKey, 5);
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), HelpPathKey, null);
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), ManufactureIDKey, 1);
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), ManufactureModuleIDKey, 0);
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), ModuleIDKey, 0);
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), NameKey, "Mdality Driver");
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), NoahVersionTypeKey, 2);
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), PrintHandlerKey, null);
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), RegistrationDateKey, "nothing");
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), ShowKey, 1);
-            sc.SetSetting(Path.Combine(ModulesRepositoryKey4, "{1, 0}"), VersionKey, "NOT USED");
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", CLSIDKey, "NOAH4.MDALITY");
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", ButtonDLLPathKey, "OK");
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", CategoryKey, 5);
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", HelpPathKey, null);
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", ManufactureIDKey, 1);
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", ManufactureModuleIDKey, 0);
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", ModuleIDKey, 0);
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", NameKey, "Mdality Driver");
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", NoahVersionTypeKey, 2);
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", PrintHandlerKey, null);
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", RegistrationDateKey, "nothing");
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", ShowKey, 1);
+            sc.SetSetting(ModulesRepositoryKey4 + "\\{1, 0}", VersionKey, "NOT USED");
         }
         private static bool Rename(SettingsCollection sc, string OldKey, string NewKey)
         {
@@ -1500,8 +1468,11 @@ namespace Privevex.Noah.ClientCore
             if (!(CurValue.Contains("{") && CurValue.Contains("}")))
                 return;
 
-            // Reads the first four hex digits after "{". For example, "{00120003}" gives 0x12.
-            int ManufactureID = int.Parse(CurValue.Substring(1, 4), System.Globalization.NumberStyles.AllowHexSpecifier);
+            // Reads the first four hex digits after "{". For example, "{00120003}" gives 0x12. Other
+            // names, such as the built-in "{1, 0}", are left alone.
+            int ManufactureID;
+            if (CurValue.Length < 6 || !int.TryParse(CurValue.Substring(1, 4), System.Globalization.NumberStyles.AllowHexSpecifier, null, out ManufactureID))
+                return;
             if (ManufactureID > ushort.MaxValue)
             {
                 int ModuleInstanceID = int.Parse(CurValue.Substring(5, 4), System.Globalization.NumberStyles.AllowHexSpecifier);
@@ -1563,7 +1534,7 @@ namespace Privevex.Noah.ClientCore
         {
             foreach (Module m in OldM)
             {
-                if (m != null && ModuleID == m.Mmi.ModuleID)
+                if (m != null && ModuleID == m.m_ManufactureModuleID)
                     return true;
             }
             return false;
@@ -1582,8 +1553,8 @@ namespace Privevex.Noah.ClientCore
             //Rename PRIVEVEX to Noah4
             string ModulesBaseKeyOld = ModulesRepositoryKey3;
             string ModulesBaseKey = ModulesRepositoryKey4;
-            string OldModulesBaseKey = ModulesBaseKeyOld + "\\" + ModulesKey;
-            string NewModulesBaseKey = ModulesBaseKey + "\\" + ModulesKey;
+            string OldModulesBaseKey = ModulesBaseKeyOld;
+            string NewModulesBaseKey = ModulesBaseKey;
 
             if (sc.HasAllSubKeyNames(OldModulesBaseKey))
             {
@@ -1626,7 +1597,7 @@ namespace Privevex.Noah.ClientCore
             if (sc.RemoveKey1(ModulesBaseKey + "\\" + "Mdality") > 0)
                 Fixed = true;
 
-            if (!sc.HasKey(Path.Combine(ModulesBaseKey, "{0, 0}")))
+            if (!sc.HasKey(ModulesBaseKey + "\\{1, 0}"))
             {
                 MakeNoah4ModuleEntries(sc);
                 Fixed = true;

@@ -131,7 +131,7 @@ namespace Privevex.Noah.ClientCore
 
       if (null != m)
       {
-        var ModuleCategory = m.Category(InstanceID);
+        var ModuleCategory = m.ModuleCategory(InstanceID);
 
         var NoOfInstances = NoOfModuleCategory(ModuleCategory);
 
@@ -146,7 +146,7 @@ namespace Privevex.Noah.ClientCore
         TableHandle = t;
 
         var NewModule = new RunningModule(t, InstanceID, St, 
-          m.NoahVersionType(InstanceID), ModuleID, 
+          m.ExeType(InstanceID), ModuleID, 
           ModuleCategory, IsPrintHandler, IsIMCServer);
         LogRunningModule("AddToTable: ", NewModule);
         m_RunningModules.Add(NewModule);
@@ -221,7 +221,7 @@ namespace Privevex.Noah.ClientCore
           //There can be only one IMC server of a certain category. 
           //Check for this and cleanup old server request if not cleaned up...unexpectedly.  	
           var Count = 0;
-          var Category = m.Category(InstanceID);
+          var Category = m.ModuleCategory(InstanceID);
           m_IMCServerRequests.ForEach(delegate(IMCServerRequest req)
                                          {
                                            var ModuleInList = GetModuleID(req.m_IMCServerID);
@@ -264,7 +264,7 @@ namespace Privevex.Noah.ClientCore
                   // Ret is overwritten by each notification, so the caller receives the result of
                   // the last one. IMCServerID is looked up here as a table handle, and
                   // GetInstanceID throws if no row has it.
-                  Ret = Utility.NotifyModule(rm.m_InstanceID,
+                  Ret = Util.NotifyModule(rm.m_InstanceID,
                     ClientIF.Client.NCEventType.ncStartIMCServer,
                     new ClientIF.Client.ModuleIDEvent(IMCServerID, IMCClientID));
                 }
@@ -302,7 +302,7 @@ namespace Privevex.Noah.ClientCore
       {
 				foreach (var r in ClientIDRemove)
         {
-          Utility.NotifyModule(rm.m_InstanceID,
+          Util.NotifyModule(rm.m_InstanceID,
             ClientIF.Client.NCEventType.ncClosingIMCServer,
             new ClientIF.Client.ModuleIDEvent(ModuleID, 
             r.m_IMCClientID));
@@ -435,8 +435,7 @@ namespace Privevex.Noah.ClientCore
 
 			foreach (var rm in m_RunningModules)
       {
-        var md = Caller.CreateRunningModuleDescr(rm.m_InstanceID, rm.m_ModuleId, 
-          rm.m_ModuleCategory);
+        var md = new RunningModuleDescr(rm.m_ModuleId, rm.m_TableHandle);
 
         Running.Add(md);
       }
@@ -553,7 +552,7 @@ namespace Privevex.Noah.ClientCore
         // Starts at 1 to count the module being started. With cardinality 2 and two of the
         // category running, the count is 3 > 2 and the start is denied.
         var NoOfInstances = 1;
-        var Category = m.Category(InstanceID);
+        var Category = m.ModuleCategory(InstanceID);
         var ModuleAlreadyRunningThisCategory = false;
 
         m_RunningModules.ForEach(delegate(RunningModule r)

@@ -127,7 +127,7 @@ namespace Privevex.Noah.ClientCore
         private void HandleBackupFailures(NoahBackupFaileurs Fail)
         {
             StringBuilder sb = new StringBuilder();
-            IModuleInstance instance = m_Root.m_modules.GetModule(Fail.ModuleID);
+            Module instance = m_Root.Modules.GetModule(0, Fail.ModuleID);
 
             string ModuleName = instance.ModuleName(InstanceID:0);
             // Short module text: "CCGXContainer" and "INXContainer" both become "X". A prefix is

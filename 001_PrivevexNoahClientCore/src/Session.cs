@@ -28,7 +28,7 @@ namespace Privevex.Noah.ClientCore
 
     private void GetActions()
     {
-      Actions = new NoahObjectsCollectionWithChain<Action, Session>();
+      Actions = new NoahObjectsCollectionWithChain<Action, Session>(this);
       try
       {
         var colActions = Global.g_NoahServer.GetActionCollection(Id);
@@ -37,9 +37,8 @@ namespace Privevex.Noah.ClientCore
           foreach (var a in colActions)
           {
             var action = new Action(a);
-            action.SetParent(this);
 #if DEBUG
-            Utility.AddTabToLog("Action cr:" +
+            Util.AddTabToLog("Action cr:" +
                                 action.CreateDate(Global.g_Root.InstanceID).ToLongDateString() +
                                 " mod:" + action.LastModifiedDate(Global.g_Root.InstanceID), "Session");
 #endif
@@ -59,11 +58,9 @@ namespace Privevex.Noah.ClientCore
     /// <remarks></remarks>
     public Session(Session OldSession)
     {
-      m_book = OldSession.m_book;
       var session = this;
       session.SetMembers(ref OldSession, false);
       GetActions();
-      m_State = StoryState.FromServer;
     }
 
     /// <summary>
@@ -81,7 +78,7 @@ namespace Privevex.Noah.ClientCore
 
     public void Log(int InstanceID, string Blancs)
     {
-      Actions.Log(InstanceID, Blancs);
+      foreach (Action a in Actions) a.Log(Blancs);
     }
 
     #endregion
@@ -113,7 +110,7 @@ namespace Privevex.Noah.ClientCore
     /// </remarks>
     public int ActionCount(int InstanceID)
     {
-      return Actions.Count(InstanceID);
+      return Actions.Count;
     }
 
     private ClientIF.IAction ConvertToI(Action a)
@@ -131,7 +128,7 @@ namespace Privevex.Noah.ClientCore
     /// </remarks>
     public List<ClientIF.IAction> ActionsIF(int InstanceID)
     {
-      IActions = Actions.ConvertAll<ClientIF.IAction>(ConvertToI);
+      IActions = Actions.ObjectList.ConvertAll<ClientIF.IAction>(ConvertToI);
 
       return IActions;
     }
@@ -147,7 +144,7 @@ namespace Privevex.Noah.ClientCore
     /// </remarks>
     public ClientIF.IAction GetAction(int InstanceID, int actionID)
     {
-      return Actions.Find(delegate(Action a) { return a.Id == actionID; });
+      return Actions.ObjectList.Find(delegate(Action a) { return a.Id == actionID; });
     }
 
     /// <summary>
@@ -160,9 +157,7 @@ namespace Privevex.Noah.ClientCore
     public void Purge(int InstanceID)
     {
       CalledFromPurge = true;
-      Actions.Clear(InstanceID);
-      Privevex.Noah.ClientIF.Client.ISessionCollection m_ISessions = Privevex.Noah.ClientIF.Client.SessionsProvider.SessionsInstance();
-      m_ISessions.Remove(this);
+      Actions.ObjectList.Clear();
     }
 
     #endregion
@@ -176,7 +171,6 @@ namespace Privevex.Noah.ClientCore
     internal void AddAction(int InstanceID, Action a)
     {
       Actions.Add(a);
-      a.SetParent(this);
     }
 
     /// <summary>
@@ -192,14 +186,33 @@ namespace Privevex.Noah.ClientCore
     public bool RemoveAction(int InstanceID, int ActionID)
     {
       var actionID = ActionID;
-      var action = Actions.Find(delegate(Action a) { return a.Id == actionID; });
+      var action = Actions.ObjectList.Find(delegate(Action a) { return a.Id == actionID; });
       if (action != null)
       {
-        Actions.Remove(action);
+        Actions.remove(action);
         return true;
       }
 
       return false;
+    }
+
+    /// <summary>
+    /// Copies the members of another Session object.
+    /// </summary>
+    private void SetMembers(ref Session session, bool FireEvent)
+    {
+      m_ID = session.m_ID;
+      m_CreateDate = session.m_CreateDate;
+    }
+
+    /// <summary>
+    /// Copies the members of the server's data object and loads the session's actions.
+    /// </summary>
+    private void SetMembers(ref Data.Session session, bool FireEvent)
+    {
+      m_ID = session.ID;
+      m_CreateDate = session.CreateDate;
+      GetActions();
     }
 
     #endregion

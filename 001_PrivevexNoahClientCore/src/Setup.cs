@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Collections.Generic;
 
-using SettingsCollection;
 using CommonUtil;
 using Privevex.Noah.ClientIF;
 
@@ -43,10 +42,7 @@ public class ClientApp {
 
 	// -----------------------------------------------------------------------------
 	private static void MyUnhandledExceptionHandler(Object sender, UnhandledExceptionEventArgs args) {
-        AppErrorInfo info = new AppErrorInfo(0, args.ExceptionObject , false, "", "", "Unhandled exception in ClientApp execution ", true);
-        EventRouting.FireError( ref info ) ;
-        Common common = new Common();
-        common.ExceptionManager(info);
+        Trace.WriteLine("Unhandled exception in ClientApp execution: " + args.ExceptionObject);
 
 	}
 
@@ -169,50 +165,16 @@ public class ClientApp {
 
         NoahDataObjects.Constants.MMFPath = Constants.MMFPath;
         NoahDataObjects.Constants.clientUserName = Constants.clientUserName;
-        Remoting = new ClientRemoting(Constants.MMFPath) ;
+        Remoting = new ClientRemoting() ;
+        Remoting.Initialize();
         TrackHandler = new NCTrackingHandler();
 
-        CoreApp coreImpl = new CoreApp();
-        ACEContext db = new ACEContext();
-        coreImpl.Start(0, db);
-
-        // create a new instance if a new client id is required
-        // like those for multiple NICloned client.
-        if (GlobalSetting.Default.ClientInstanceFactory > 0) {
-            int id = coreImpl.GetNewInstanceID(0);
-            coreImpl.FinishDeferedStart(id);
-            this.InstanceID = id;
-            ClientIF = (INoahClient)coreImpl.GetICore(id);
-
-
-            ClientCoreIF = (INoahClient)this.ClientIF;
-        } else {
+        NoahClient coreImpl = new NoahClient();
             this.InstanceID = 0;
             ClientIF = coreImpl;
             ClientCoreIF = (INoahClient)this.ClientIF;
 
-            ((CoreApp)coreImpl).FinishDeferedStart(this.InstanceID);
-        }
-
-        Constants.ClientCoreIF = ClientCoreIF;
-
         IID = this.InstanceID;
-
-        // A port of 0 means no remoting channel is set up; Start reports it and returns false
-        // after the client count was already raised.
-        if (ClientCoreIF.GetArenaPort() == 0) {
-			AppErrorInfo info = new AppErrorInfo(0
-							, null
-                            , false
-							, @"Please register NoahClient channel in the network configuration file : ({exec}\.exe.config)"
-							, "Remoting channel initialization"
-							, "No Remoting channel is defined, please edit the configuration file."
-							, true ) ;
-            ClientCoreIF.RaiseError(ref info) ;
-			return false ;
-		}
-
-		coreImpl.WarnUserIfStaleConfiguration() ;
 
 		if (GlobalSetting.Default.BackupIsScheduled) {
             Thread backupThread = new Thread(SettingsBackupThread);
@@ -227,20 +189,8 @@ public class ClientApp {
 					: DateTime.MaxValue.ToFileTimeUtc() ;
         }
 
-		if( NoahDataObjects.Constants.NeedToShowStaleConfiguration ) {
-			AppErrorInfo info = new AppErrorInfo(0
-							, null
-                            , false
-							, "Setup information is missing"
-							, @"Setup information is missing, please visit \Templates"
-							, @"Your existing Setup information for actions doesn't match with Proclases's. Please visit \Templates to get the latest version."
-							, false 
-						) ;
-			ClientCoreIF.RaiseError(ref info) ;
-		}
-
 		if (NoahDataObjects.Constants.CreateMissingSetup) {
-            ClientCoreIF.GeneratePatientSetupItems();
+            RegistryBrowser.ClientSettingsSave();
 		}
 
 		return true ;
@@ -266,7 +216,7 @@ public class ClientApp {
 			}
 		}
 
-        this.ClientIF.Log(this.InstanceID);
+        Remoting.Uninitialize();
     }
 	#endregion private methods
 }
@@ -363,8 +313,8 @@ public class User : BaseObject, IUser {
 	// -----------------------------------------------------------------------------
 	public byte[] GetUserSetup(int InstanceID, int ModuleID)  {
         byte[] userSetup;
-        var res = TheCoreApp.GetN4().GetUserSetup(InstanceID, this.m_UserInitials, ModuleID, out userSetup);
-        if (res == Constants.SUCCESS) {
+        var res = Global.g_NoahServer.GetUserSetup(InstanceID, this.m_UserInitials, ModuleID, out userSetup);
+        if (res == Constants.S_OK) {
             return userSetup;
         }
         return null;
@@ -372,19 +322,19 @@ public class User : BaseObject, IUser {
 
 	// -----------------------------------------------------------------------------
 	public void DeleteUserSetup(int InstanceID, int ModuleId)  {
-        TheCoreApp.GetN4().DeleteUserSetup(InstanceID, this.m_UserInitials, ModuleId);
+        Global.g_NoahServer.DeleteUserSetup(InstanceID, this.m_UserInitials, ModuleId);
     }
 
 	// -----------------------------------------------------------------------------
 	public void PutUserSetup(int InstanceID, int ModuleID, byte[] newVal) {
         UpdateUserSetupSHA1List(ModuleID, newVal);
-		GetN4().PutUserSetup(InstanceID, this.m_UserInitials, ModuleID, newVal);
+		Global.g_NoahServer.PutUserSetup(InstanceID, this.m_UserInitials, ModuleID, newVal);
 	}
 
 	// -----------------------------------------------------------------------------
 	public void UserUpdated(int InstanceID)  {
         NoahDataObjects.User u = new NoahDataObjects.User();
-		GetN4().GetUser(InstanceID, this.m_UserInitials, out u);
+		Global.g_NoahServer.GetUser(InstanceID, this.m_UserInitials, out u);
         this.m_UserName = u.UserName;
         this.m_CreateDate = u.CreateDate;
     }
@@ -398,7 +348,7 @@ public class User : BaseObject, IUser {
 
         byte[] setup ;
         // A failed read is treated as no setup, which stores an empty hash.
-        if (TheCoreApp.GetN4().GetUserSetup(InstanceID, this.m_UserInitials, ModuleID, out setup) != NoahServerProxy.Constants.SUCCESS) {
+        if (Global.g_NoahServer.GetUserSetup(InstanceID, this.m_UserInitials, ModuleID, out setup) != Constants.S_OK) {
             setup = null;
         }
         this.UpdateUserSetupSHA1List(ModuleID, setup);

@@ -696,7 +696,7 @@ namespace Privevex.Noah.ClientCore
       // instance, and every other status returns null.
       var publicData = PublicData(InstanceID);
       byte[] convertedData;
-      switch (Utility.ConvertXferStd(InstanceID, DataFmtStd(InstanceID), toFormat, publicData, out convertedData))
+      switch (Util.ConvertXferStd(InstanceID, DataFmtStd(InstanceID), toFormat, publicData, out convertedData))
       {
         case (short)ClientIF.ConvDataStatus.cdFormatConverted:
           return convertedData;

@@ -14,12 +14,13 @@ namespace Privevex.Noah.ClientCore
 		private const string CLSIDKey = @"CLSID\";
 
 		/// <summary>
-		/// Currently every string is accepted as valid.
+		/// True for a GUID such as a CLSID, with or without braces.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsGUID(string s)
 			{
-			bool valid = true;
+			Guid g;
+			bool valid = Guid.TryParse(s, out g);
 
 			return valid;
 			}
@@ -37,8 +38,8 @@ namespace Privevex.Noah.ClientCore
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Int32 MakeModuleID(Int32 ManufactureID, Int32 ManufactureModuleID)
 			{
-			// Always returns 0 here, so callers get the same module ID for every pair.
-			return 0;
+			// The manufacturer in the upper 16 bits, as the settings file packs the pairs.
+			return ((ManufactureID & 0xFFFF) << 16) | (ManufactureModuleID & 0xFFFF);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -97,6 +98,51 @@ namespace Privevex.Noah.ClientCore
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Util()
 			{
+			}
+
+		/// <summary>
+		/// The folder of the executable, with a trailing separator.
+		/// </summary>
+		public static string GetExecPath()
+			{
+			return AppDomain.CurrentDomain.BaseDirectory;
+			}
+
+		/// <summary>
+		/// Brings the settings repository up to this version.
+		/// </summary>
+		public static void UpgradeNoahSettings()
+			{
+			RegistryBrowser.ReadConfiguration();
+			CommonUtil.GlobalSetting.Default.InstalledVersion = CommonUtil.GlobalSetting.Default.ThisVersion;
+			}
+
+		/// <summary>
+		/// The bytes as hex digits; "null" for no data.
+		/// </summary>
+		public static string DataToHex(byte[] data)
+			{
+			return data == null ? "null" : BitConverter.ToString(data).Replace("-", "");
+			}
+
+		public static void AddTabToLog(string text, string category)
+			{
+			System.Diagnostics.Trace.WriteLine("\t" + text, category);
+			}
+
+		public static byte[] ConvertSpectrum(ClientRoot root, int InstanceID, byte[] data, short DataTypeCode, short DataFmtStd, short DataFmtExt, int ManufacturerID, int ModuleID)
+			{
+			throw new NotImplementedException("C7");
+			}
+
+		public static short ConvertXferStd(int InstanceID, short fromFmt, short toFmt, byte[] data, out byte[] converted)
+			{
+			throw new NotImplementedException("C9");
+			}
+
+		public static NCRCode NotifyModule(int InstanceID, Privevex.Noah.ClientIF.Client.NCEventType ev, Privevex.Noah.ClientIF.Client.ModuleIDEvent arg)
+			{
+			throw new NotImplementedException("C12");
 			}
 		}
 	}

@@ -1,0 +1,44 @@
+using System;
+using Privevex.Noah.ClientIF;
+
+namespace Privevex.Noah.ClientCore
+{
+    public partial class ClientRoot
+    {
+        /// <summary>
+        /// The current patient's ID, 0 when none is selected.
+        /// </summary>
+        internal int CurrentPatientID
+        {
+            get { throw new NotImplementedException("C4"); }
+        }
+
+        internal void ClearPatient()
+        {
+            throw new NotImplementedException("C4");
+        }
+
+        /// <summary>
+        /// The current session of the instance; NoahException when there is none.
+        /// </summary>
+        internal int CurrentSessionID(int InstanceID)
+        {
+            throw new NotImplementedException("C7");
+        }
+
+        internal NoahVersionType NoahVersionType(int InstanceID)
+        {
+            throw new NotImplementedException("C9");
+        }
+
+        internal void UpdateUnBoundActionFromServer(int InstanceID, int Id, bool Reload = false)
+        {
+            throw new NotImplementedException("C9");
+        }
+
+        internal void AddHIPAALog(int InstanceID, HIPAAActivityType ActivityType, HIPAAActivityInf ActivityInf, short ActionDataTypeCode, byte[] Data, string Notes)
+        {
+            throw new NotImplementedException("C19");
+        }
+    }
+}
