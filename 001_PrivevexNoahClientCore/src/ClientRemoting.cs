@@ -7,6 +7,7 @@ using System.Runtime.Remoting.Services;
 using System.Diagnostics;               // For Debug.Assert
 using System.Security.Principal;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization.Formatters;
 
 namespace Privevex.Noah.ClientCore
 	{
@@ -19,7 +20,7 @@ namespace Privevex.Noah.ClientCore
 		const string ChannelText = ".NET IPC channel";
 		const string ObjectActivationText = "server activated objects";
 
-		IpcServerChannel channel;
+		IpcChannel channel;
 
 		bool InitCalled = false;
 
@@ -44,8 +45,11 @@ namespace Privevex.Noah.ClientCore
 				channelProperties["authorizedGroup"] = userName;
 				channelProperties["exclusiveAddressUse"] = true;
 
-				// A null sink provider leaves the channel with its default formatter sinks.
-				channel = new IpcServerChannel(channelProperties, null);
+				// The channel also calls client applications back (their event delegates), and
+				// its server side accepts the references they hand in.
+				BinaryServerFormatterSinkProvider serverSinks = new BinaryServerFormatterSinkProvider();
+				serverSinks.TypeFilterLevel = TypeFilterLevel.Full;
+				channel = new IpcChannel(channelProperties, new BinaryClientFormatterSinkProvider(), serverSinks);
 
 				// Register the channel with ChannelServices.
 				ChannelServices.RegisterChannel(channel,false);

@@ -90,6 +90,8 @@ namespace Privevex.Noah.ClientCore
 
         public NoahClient()
         {
+            m_Singleton = NoahClientSingleton.Instance;
+            m_Root = m_Singleton.GetClientRoot(this);
         }
 
         // The interface returned by Module.GetModules

@@ -31,8 +31,15 @@ namespace Privevex.Noah.ClientCore
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 				{
-				// Always returns null here, not a created instance.
-				return null;
+				if (instance == null)
+					{
+					lock (locker)
+						{
+						if (instance == null)
+							instance = new NoahClientSingleton();
+						}
+					}
+				return instance;
 				}
 			}
 
@@ -44,8 +51,15 @@ namespace Privevex.Noah.ClientCore
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public ClientRoot GetClientRoot( NoahClient nc )
 			{
-			// Returns null, so callers get no ClientRoot from this method.
-			return null;
+			lock (locker)
+				{
+				if (m_Root == null)
+					{
+					m_Root = new ClientRoot(nc);
+					Global.g_Root = m_Root;
+					}
+				return m_Root;
+				}
 			}
 		}
 	}

@@ -9,6 +9,10 @@ using System.Security.Permissions;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using log4net;
+using log4net.Config;
+using System.IO;
+using Privevex.Noah.ClientCore;
+using Privevex.Noah.ClientIF;
 
 namespace Privevex.Noah.ClientService
 {
@@ -21,13 +25,54 @@ namespace Privevex.Noah.ClientService
         static string NoahClientMutexName = "Global\\NoahClientMutex"/*tp:MarkFor(Translate, Ignore)*/;
         static bool Locked = false;
         static Mutex mutex = null;
+        /// <summary>
+        /// The switch that runs the service as a console program.
+        /// </summary>
+        const string ConsoleSwitch = "/console";
+        /// <summary>
+        /// Set by Ctrl+C or a termination signal; the console program then stops.
+        /// </summary>
+        static ManualResetEvent StopEvent = new ManualResetEvent(false);
 
         private static void CtrlCHandler(object sender, ConsoleCancelEventArgs args)
         {
+            LogInfo("Program::CtrlCHandler(), stopping");
+            args.Cancel = true;
+            StopEvent.Set();
+        }
+
+        /// <summary>
+        /// Sets StopEvent on SIGINT or SIGTERM; Mono delivers them with or without a terminal.
+        /// </summary>
+        private static void WaitForSignal()
+        {
+            Mono.Unix.UnixSignal[] signals = {
+                new Mono.Unix.UnixSignal(Mono.Unix.Native.Signum.SIGINT),
+                new Mono.Unix.UnixSignal(Mono.Unix.Native.Signum.SIGTERM) };
+            int i = Mono.Unix.UnixSignal.WaitAny(signals);
+            LogInfo("Program::WaitForSignal(), " + signals[i].Signum + ", stopping");
+            StopEvent.Set();
         }
 
         private static int RunAsConsoleProgram(string[] args)
         {
+            LoadConfigFile();
+            Console.CancelKeyPress += CtrlCHandler;
+            if (Type.GetType("Mono.Runtime") != null)
+                new Thread(WaitForSignal) { IsBackground = true }.Start();
+
+            ClientApp nc = new ClientApp();
+            INoahClient server;
+            int InstanceID;
+            if (!nc.Start(args, out server, out InstanceID))
+            {
+                LogError("Program::RunAsConsoleProgram(), NoahClient did not start");
+                return 1;
+            }
+            LogInfo("Program::RunAsConsoleProgram(), running, thread=" + Thread.CurrentThread.ManagedThreadId);
+            StopEvent.WaitOne();
+            nc.Stop();
+            LogInfo("Program::RunAsConsoleProgram(), stopped");
             return 0;
         }
 
@@ -91,25 +136,69 @@ namespace Privevex.Noah.ClientService
             return mutexNoah;
         }
 
+        /// <summary>
+        /// Takes the named mutex; true when another holder has it. MutexSessionIndepend gives null
+        /// where Mutex has no such constructor (Mono), and a plain named mutex is used then.
+        /// </summary>
         private static bool IsNoahClientRunning()
         {
-            return true;
+            bool created;
+            mutex = MutexSessionIndepend(true, NoahClientMutexName, out created);
+            if (mutex == null)
+                mutex = new Mutex(false, NoahClientMutexName);
+            try
+            {
+                Locked = mutex.WaitOne(0, false);
+            }
+            catch (AbandonedMutexException)
+            {
+                Locked = true;
+            }
+            return !Locked;
         }
 
         private static void Cleanup()
         {
+            try
+            {
+                if (mutex != null)
+                {
+                    if (Locked)
+                        mutex.ReleaseMutex();
+                    mutex.Close();
+                }
+            }
+            catch (Exception e)
+            {
+                LogError("Program::Cleanup()", e);
+            }
+            mutex = null;
+            Locked = false;
         }
 
         internal static void LogInfo(string s) {
+            LogManager.GetLogger("Privevex.Noah").Info(s);
         }
 
         internal static void LogError(string s) {
+            LogManager.GetLogger("Privevex.Noah").Error(s);
         }
 
         internal static void LogError(string s, Exception err) {
+            LogManager.GetLogger("Privevex.Noah").Error(s, err);
         }
 
+        /// <summary>
+        /// Configures log4net from the executable's config file, or to the console when that file
+        /// has no log4net section.
+        /// </summary>
         internal static void LoadConfigFile() {
+            log4net.Repository.ILoggerRepository repo = LogManager.GetRepository(typeof(Program).Assembly);
+            FileInfo config = new FileInfo(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            if (config.Exists)
+                XmlConfigurator.Configure(repo, config);
+            if (!repo.Configured)
+                BasicConfigurator.Configure(repo);
         }
 
         /// <summary>
@@ -119,8 +208,35 @@ namespace Privevex.Noah.ClientService
             return Main2(args);
         }
 
+        /// <summary>
+        /// Runs as a console program with the console switch, else as the NoahClient service
+        /// (under mono-service). A second instance is refused.
+        /// </summary>
         private static int Main2(string[] args) {
-            return 0;
+            bool console = Array.Exists(args, a => a.ToLower() == ConsoleSwitch);
+            if (console)
+                LoadConfigFile();
+            try
+            {
+                if (IsNoahClientRunning())
+                {
+                    LogError("Program::Main2(), NoahClient is already running");
+                    return 2;
+                }
+                if (console)
+                    return RunAsConsoleProgram(Array.FindAll(args, a => a.ToLower() != ConsoleSwitch));
+                ServiceBase.Run(new NCService());
+                return 0;
+            }
+            catch (Exception e)
+            {
+                LogError("Program::Main2()", e);
+                return 1;
+            }
+            finally
+            {
+                Cleanup();
+            }
         }
     }
 }

@@ -10,15 +10,10 @@ using Xunit;
 
 namespace NoahClient.Tests
 {
+    [Collection("Core")]
     public class RegistryBrowserTests
     {
-        // RegistryBrowser reads NOAH_SETTINGS_PATH once, when it is first used.
-        private static readonly string SettingsDir = Path.Combine(Path.GetTempPath(), "NoahClientTests-" + Guid.NewGuid().ToString("N"));
-
-        static RegistryBrowserTests()
-        {
-            Environment.SetEnvironmentVariable("NOAH_SETTINGS_PATH", SettingsDir);
-        }
+        private static readonly string SettingsDir = CoreFixture.SettingsDir;
 
         private static object Call(string method, object arg)
         {

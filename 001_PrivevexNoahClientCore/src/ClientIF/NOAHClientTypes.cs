@@ -43,6 +43,31 @@ namespace Privevex.Noah.ClientIF
     /// </summary>
     public delegate void NCEventDelegate(NCEventType EventType, int UpdatedID, int ActionId, int SessionId, int ModuleId, int UserId, int RunningModuleHandle, string Description);
 
+    /// <summary>
+    /// Forwards the service's events to a client application's handler. The service can load this
+    /// type, so a delegate to Fire crosses the IPC link where a delegate to a method of the
+    /// application could not.
+    /// </summary>
+    public class NCEventSink : MarshalByRefObject
+    {
+        private NCEventDelegate m_Handler;
+
+        public NCEventSink(NCEventDelegate Handler)
+        {
+            m_Handler = Handler;
+        }
+
+        public void Fire(NCEventType EventType, int UpdatedID, int ActionId, int SessionId, int ModuleId, int UserId, int RunningModuleHandle, string Description)
+        {
+            m_Handler(EventType, UpdatedID, ActionId, SessionId, ModuleId, UserId, RunningModuleHandle, Description);
+        }
+
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+    }
+
     public enum NoahVersionType
     {
         Undefined,
