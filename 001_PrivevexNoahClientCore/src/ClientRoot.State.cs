@@ -6,6 +6,12 @@ namespace Privevex.Noah.ClientCore
     public partial class ClientRoot
     {
         /// <summary>
+        /// The current user and patient, shared by every client application; null when none.
+        /// </summary>
+        internal User m_CurrentUser;
+        internal Patient m_CurrentPatient;
+
+        /// <summary>
         /// The current patient's ID, 0 when none is selected.
         /// </summary>
         internal int CurrentPatientID
