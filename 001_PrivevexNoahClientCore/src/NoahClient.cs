@@ -228,7 +228,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool ValidateXMLFormatAction(int InstanceID, byte[] data, Int16 dataType, Int16 dataFmt, ref String resultString)
         {
-            return true;
+            return ActionXmlSchemas.Validate(data, dataType, dataFmt, out resultString);
         }
 
         //
@@ -238,7 +238,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool ValidateXMLAudiogramFormat(int InstanceID, byte[] data, ref String resultString)
         {
-            return true;
+            return ValidateXMLFormatAction(InstanceID, data, ActionXmlSchemas.AudiogramDataType, ActionXmlSchemas.AudiogramXmlFmt, ref resultString);
         }
 
 
@@ -337,8 +337,14 @@ namespace Privevex.Noah.ClientCore
         //
         public void NetPerf(int InstanceID, int PacketSize, double Threshold, out long ElapsedTicks, out long FrequencyTicks)
         {
-            ElapsedTicks = 0;
-            FrequencyTicks = 0;
+            byte[] packet = new byte[PacketSize];
+            System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+            Global.g_NoahServer.NetPerfEcho(packet);
+            sw.Stop();
+            ElapsedTicks = sw.ElapsedTicks;
+            FrequencyTicks = System.Diagnostics.Stopwatch.Frequency;
+            if (sw.Elapsed.TotalMilliseconds > Threshold)
+                System.Diagnostics.Trace.WriteLine("NetPerf: " + PacketSize + " bytes each way took " + sw.Elapsed.TotalMilliseconds + " ms, threshold " + Threshold + " ms");
         }
 
         //
@@ -349,6 +355,8 @@ namespace Privevex.Noah.ClientCore
         //
         public void SetNetPerfThreshold(int InstanceID, int ThresholdMilliSecs)
         {
+            RegistryBrowser.NetPerfThreshold = ThresholdMilliSecs;
+            RegistryBrowser.ClientSettingsSave();
         }
 
         //
@@ -358,7 +366,7 @@ namespace Privevex.Noah.ClientCore
         //
         public int GetNetPerfThreshold(int InstanceID)
         {
-            return 0;
+            return RegistryBrowser.NetPerfThreshold;
         }
 
         //
@@ -445,7 +453,8 @@ namespace Privevex.Noah.ClientCore
         #region GeneralManager
         public bool IsNoahAlive(int InstanceID)
         {
-            return true;
+            NoahServerProxyManager proxy = Global.g_NoahServerProxy;
+            return proxy != null && proxy.Ping();
         }
         #endregion GeneralManager
 
@@ -508,7 +517,8 @@ namespace Privevex.Noah.ClientCore
         // NoahClient ServerLocation() Retrieves a string describing the server location
         public string ServerLocation(int InstanceID)
         {
-            return null;
+            NoahServerProxyManager proxy = Global.g_NoahServerProxy;
+            return proxy == null ? null : proxy.ServerName + ":" + proxy.ServerTCPPort;
         }
 
         // NoahClient ConnectedToLocalHost()
@@ -516,14 +526,15 @@ namespace Privevex.Noah.ClientCore
         // Returns True if database server is running locally.
         public bool ConnectedToLocalHost(int InstanceID)
         {
-            return true;
+            NoahServerProxyManager proxy = Global.g_NoahServerProxy;
+            IPAddress addr = proxy == null ? null : IsValidIP(proxy.ServerName);
+            return addr != null && (IPAddress.IsLoopback(addr) || Dns.GetHostAddresses(Dns.GetHostName()).Contains(addr));
         }
 
         public NOAHConnectionState ConnectionState(int InstanceID)
         {
-            // default of an enum is the value 0, whether or not NOAHConnectionState names a member
-            // with that value.
-            return default(NOAHConnectionState);
+            NoahServerProxyManager proxy = Global.g_NoahServerProxy;
+            return Global.g_NoahServer != null && proxy != null && proxy.Connected ? NOAHConnectionState.Connected : NOAHConnectionState.NotConnected;
         }
 
 
@@ -539,9 +550,8 @@ namespace Privevex.Noah.ClientCore
         //
         public void GetPreference(int InstanceID, int preferenceID, out byte[] preference)
         {
-            // The preference comes back as a one-byte array holding 0, never null, so callers
-            // cannot use null to detect a missing preference.
-            preference = new byte[] { 0 };
+            // null when the preference was never set.
+            preference = Global.g_NoahServer.GetPreference(preferenceID);
         }
 
         //
@@ -556,6 +566,8 @@ namespace Privevex.Noah.ClientCore
         //
         public void SetPreference(int InstanceID, int preferenceID, byte[] preference, bool allowUpdate)
         {
+            if (!Global.g_NoahServer.SetPreference(preferenceID, preference, allowUpdate))
+                System.Diagnostics.Trace.WriteLine("SetPreference: preference " + preferenceID + " exists and allowUpdate is false; kept");
         }
 
         private bool ReqManagerToConnect(int InstanceID, NoahAppType AppType)
@@ -747,12 +759,12 @@ namespace Privevex.Noah.ClientCore
 
         public NoahVersion GetServerVersion(int InstanceID)
         {
-            return null;
+            return Global.g_NoahServer.GetServerVersion();
         }
 
         public DatabaseBlobs GetDatabaseBlobs(int InstanceID)
         {
-            return null;
+            return Global.g_NoahServer.GetDatabaseBlobs();
         }
 
         //
@@ -762,17 +774,18 @@ namespace Privevex.Noah.ClientCore
         //
         public string GetDbAssemblyName(int InstanceID)
         {
-            return null;
+            return Global.g_NoahServer.GetDbAssemblyName();
         }
 
         public void GetLicenseInfo(int InstanceID, out Object licenseInfo)
         {
-            // licenseInfo is a fresh plain object on every call, never null.
-            licenseInfo = new object();
+            // null when the server has no licence.
+            licenseInfo = Global.g_NoahServer.GetLicenseInfo();
         }
 
         public void PutNewStorage(int InstanceID, String stgName)
         {
+            Global.g_NoahServer.PutNewStorage(stgName);
         }
 
         public void GetNoahUser(int InstanceID, int userID, out IUser userEx)
@@ -1086,9 +1099,7 @@ namespace Privevex.Noah.ClientCore
         //
         public DateTime NoahServerTime(int InstanceID)
         {
-            // new DateTime() equals DateTime.MinValue, which is 0001-01-01 00:00 with Kind
-            // Unspecified. It is not the local or UTC current time.
-            return new DateTime();
+            return Global.g_NoahServer.GetServerTime();
         }
 
 
@@ -1263,17 +1274,47 @@ namespace Privevex.Noah.ClientCore
             int PortNo,
             int timeout = 2500)
         {
-            // The timeout defaults to 2500 when the caller omits it. The result here is true for
-            // any server, port and timeout.
-            return true;
+            // The timeout (ms) defaults to 2500 when the caller omits it.
+            IPAddress addr = IsValidIP(server);
+            if (addr == null)
+                return false;
+            using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient(addr.AddressFamily))
+            {
+                try
+                {
+                    IAsyncResult ar = client.BeginConnect(addr, PortNo, null, null);
+                    if (!ar.AsyncWaitHandle.WaitOne(timeout))
+                        return false;
+                    client.EndConnect(ar);
+                    return true;
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    return false;
+                }
+            }
         }
 
         //
         // IPAddress NoahClient.IsValidIP (String addr)
         //
+        // The address addr names, an IPv4 one first when a name resolves to several; null when it
+        // names none.
+        //
         private IPAddress IsValidIP(string addr)
         {
-            return null;
+            IPAddress ip;
+            if (IPAddress.TryParse(addr, out ip))
+                return ip;
+            try
+            {
+                IPAddress[] addrs = Dns.GetHostAddresses(addr);
+                return addrs.FirstOrDefault(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork) ?? addrs.FirstOrDefault();
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return null;
+            }
         }
         //
         // void NoahClient.RequestNoahClientsToDisconnect()
@@ -1288,9 +1329,10 @@ namespace Privevex.Noah.ClientCore
         {
         }
 
+        // The folder of the Noah installation, where the network tool is installed.
         public string GetPathToNetworkTool(int InstanceID)
         {
-            return null;
+            return Constants.NoahPath;
         }
 
         //
@@ -1319,8 +1361,10 @@ namespace Privevex.Noah.ClientCore
         //
         // void NoahClient.RegisterDatabaseInterface(String file)
         //
+        // Makes the assembly in file the database server's interface to its database.
         public void RegisterDatabaseInterface(int InstanceID, string file)
         {
+            Global.g_NoahServer.RegisterDatabaseInterface(file);
         }
 
         //
