@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using log4net;
 
@@ -50,10 +51,10 @@ namespace Privevex.Noah.ClientCore
 		private Lock() { }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Lock( string name ) { }
+		public Lock( string name ) { LockName = name; }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Lock( string name, LockRecursionPolicy lrp ) { }
+		public Lock( string name, LockRecursionPolicy lrp ) : base( lrp ) { LockName = name; }
 
 		#region Logging 
 
@@ -61,16 +62,32 @@ namespace Privevex.Noah.ClientCore
 		/// InstanceID and FctName tag every log line, letting a stuck lock be traced to its caller.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void ThrowAndLogTimeoutError( int InstanceID, string LockFctName, string FctName ) { }
+		void ThrowAndLogTimeoutError( int InstanceID, string LockFctName, string FctName )
+			{
+			string Msg = LockName + " " + LockFctName + " timed out after " + LockTimeout + " ms: InstanceID " + InstanceID + " " + FctName;
+			LogLock.Error(Msg);
+			throw new TimeoutException(Msg);
+			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void LogEnter( int InstanceID, string LockFctName, string FctName ) { }
+		void LogEnter( int InstanceID, string LockFctName, string FctName )
+			{
+			if (LogLock.IsDebugEnabled)
+				LogLock.Debug(LockName + " " + LockFctName + " entered: InstanceID " + InstanceID + " " + FctName);
+			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void LogExit( int InstanceID, string LockFctName, string FctName ) { }
+		void LogExit( int InstanceID, string LockFctName, string FctName )
+			{
+			if (LogLock.IsDebugEnabled)
+				LogLock.Debug(LockName + " " + LockFctName + " left: InstanceID " + InstanceID + " " + FctName);
+			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void LogSynchronizationLockException( int InstanceID, string LockFctName, string FctName ) { }
+		void LogSynchronizationLockException( int InstanceID, string LockFctName, string FctName )
+			{
+			LogLock.Error(LockName + " " + LockFctName + " without holding the lock: InstanceID " + InstanceID + " " + FctName);
+			}
 		#endregion
 
 		#region Lock/unlock functions
@@ -81,31 +98,70 @@ namespace Privevex.Noah.ClientCore
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void EnterReadLock( int InstanceID, string FctName )
 			{
+			if (!TryEnterReadLock(LockTimeout))
+				ThrowAndLogTimeoutError(InstanceID, "EnterReadLock", FctName);
+			LogEnter(InstanceID, "EnterReadLock", FctName);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void EnterUpgradeableReadLock( int InstanceID, string FctName )
 			{
+			if (!TryEnterUpgradeableReadLock(LockTimeout))
+				ThrowAndLogTimeoutError(InstanceID, "EnterUpgradeableReadLock", FctName);
+			LogEnter(InstanceID, "EnterUpgradeableReadLock", FctName);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void EnterWriteLock( int InstanceID, string FctName )
 			{
+			if (!TryEnterWriteLock(LockTimeout))
+				ThrowAndLogTimeoutError(InstanceID, "EnterWriteLock", FctName);
+			LogEnter(InstanceID, "EnterWriteLock", FctName);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ExitReadLock( int InstanceID, string FctName )
 			{
+			try
+				{
+				ExitReadLock();
+				}
+			catch (SynchronizationLockException)
+				{
+				LogSynchronizationLockException(InstanceID, "ExitReadLock", FctName);
+				throw;
+				}
+			LogExit(InstanceID, "ExitReadLock", FctName);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ExitUpgradeableReadLock( int InstanceID, string FctName )
 			{
+			try
+				{
+				ExitUpgradeableReadLock();
+				}
+			catch (SynchronizationLockException)
+				{
+				LogSynchronizationLockException(InstanceID, "ExitUpgradeableReadLock", FctName);
+				throw;
+				}
+			LogExit(InstanceID, "ExitUpgradeableReadLock", FctName);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ExitWriteLock( int InstanceID, string FctName )
 			{
+			try
+				{
+				ExitWriteLock();
+				}
+			catch (SynchronizationLockException)
+				{
+				LogSynchronizationLockException(InstanceID, "ExitWriteLock", FctName);
+				throw;
+				}
+			LogExit(InstanceID, "ExitWriteLock", FctName);
 			}
 		#endregion
 		}
