@@ -249,7 +249,8 @@ namespace Privevex.Noah.ClientCore
         //
         public int GetNumberOfConnectedNoahClients(int InstanceID)
         {
-            return 0;
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            return m_Root.GetConnectedClients().Length;
         }
 
         //
@@ -421,8 +422,12 @@ namespace Privevex.Noah.ClientCore
         // Arguments
         // - noahDataObjectWrapper (ref) NoahDataObjectWrapper received by NOAHEventProc
         //
+        // A server data object in it (action, session, unbound action, patient) is replaced by its client object.
+        //
         public void HandleNoahDataObjectWrapper(int InstanceID, ref Object noahDataObjectWrapper)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            noahDataObjectWrapper = m_Root.ToClientObject(InstanceID, noahDataObjectWrapper);
         }
         //
         // void HandleNoahEngineDataObject(ref NoahEngineDataObject noahEngineDataObject)
@@ -430,24 +435,33 @@ namespace Privevex.Noah.ClientCore
         // Arguments
         // noahEngineDataObject (ref) The NoahEngineDataObject received by NOAHEventProc
         //
+        // A server data object in it is replaced by its client object, as in HandleNoahDataObjectWrapper.
+        //
         public void HandleNoahEngineDataObject(int InstanceID, ref Object noahEngineDataObject)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            noahEngineDataObject = m_Root.ToClientObject(InstanceID, noahEngineDataObject);
         }
 
-        // Get the noah call context object.
+        // Get the noah call context object of the instance.
         public Object NoahCallContext(int InstanceID)
         {
-            return null;
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            return m_Root.GetCallContext(InstanceID);
         }
 
-        // Set the noah call context object.
+        // Set the noah call context object of the instance.
         public void SetNoahCallContext(int InstanceID, Object o)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            m_Root.SetCallContext(InstanceID, o);
         }
 
-        // Sends a Notification object to the connected noah clients.
+        // Sends a Notification object (a server event, INotifyEventArgs) to the connected noah clients.
         public void SendNotification(int InstanceID, Object Notification)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            Global.g_NoahServer.SendNotification((INotifyEventArgs)Notification);
         }
 
         #region GeneralManager
@@ -638,7 +652,10 @@ namespace Privevex.Noah.ClientCore
         //
         public void Initialize2(NCEventDelegate EventFct, string ServerName, int? ServerTCPPort, NoahAppType ConnectType, Object CallbackFct, UInt32 WinSesID, String WinUserName, String FullAppPath, out int InstanceID)
         {
-            InstanceID = 0;
+            m_Root.Connect(ServerName, ServerTCPPort);
+            InstanceID = Interlocked.Increment(ref m_InstanceCount);
+            m_Root.AddConnection(new Connection(InstanceID, ConnectType, CallbackFct, WinSesID, WinUserName, FullAppPath));
+            m_Root.NCEventAdd(InstanceID, EventFct);
         }
         //
         // "Initialize" initializes the NOAH client API.
@@ -656,7 +673,16 @@ namespace Privevex.Noah.ClientCore
         //
         public void Initialize(NCEventDelegate EventFct, string ServerName, int? ServerTCPPort, NoahAppType ConnectType, Object CallbackFct, UInt32 WinSesID, String WinUserName, String FullAppPath, out int InstanceID)
         {
-            InstanceID = 0;
+            try
+            {
+                Initialize2(EventFct, ServerName, ServerTCPPort, ConnectType, CallbackFct, WinSesID, WinUserName, FullAppPath, out InstanceID);
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.WriteLine("NoahClient.Initialize " + FullAppPath + ": " + e.Message);
+                throw;
+            }
+            System.Diagnostics.Trace.WriteLine("NoahClient.Initialize: InstanceID " + InstanceID + " for " + ConnectType + " " + FullAppPath);
         }
 
         //
@@ -666,11 +692,17 @@ namespace Privevex.Noah.ClientCore
         //
         private void Uninitialize2(int InstanceID, out Thread EventThread)
         {
-            EventThread = null;
+            m_Root.RemoveConnection(InstanceID);
+            EventThread = m_Root.NCEventRemoveInstance(InstanceID);
         }
 
         public void Uninitialize(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            Thread EventThread;
+            Uninitialize2(InstanceID, out EventThread);
+            if (EventThread != null)
+                EventThread.Join(EventThreadJoinTimeout);
         }
 
         //
@@ -876,8 +908,11 @@ namespace Privevex.Noah.ClientCore
             return null;
         }
 
+        // Waits until the events fired so far to the instance have been delivered.
         public void CheckPendingNotifications(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            m_Root.WaitPendingEvents(InstanceID, EventThreadJoinTimeout);
         }
 
         public bool LockRquest(int InstanceID, int PatientID, int actionID)
@@ -1078,7 +1113,8 @@ namespace Privevex.Noah.ClientCore
         //
         public List<IConnection> GetConnections(int InstanceID)
         {
-            return null;
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            return m_Root.GetConnections().ConvertAll<IConnection>(c => c);
         }
 
         //
@@ -1112,6 +1148,8 @@ namespace Privevex.Noah.ClientCore
         //
         public void SetGlobalClientSettings(int InstanceID, String Key, Object o)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            m_Root.SetGlobalClientSetting(Key, o);
         }
 
         //
@@ -1122,7 +1160,8 @@ namespace Privevex.Noah.ClientCore
         //
         public Object GetGlobalClientSettings(int InstanceID, String Key)
         {
-            Object val = null;
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            Object val = m_Root.GetGlobalClientSetting(Key);
 
             return val;
         }
@@ -1135,6 +1174,8 @@ namespace Privevex.Noah.ClientCore
         //
         public void RemoveGlobalClientSettings(int InstanceID, String Key)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            m_Root.RemoveGlobalClientSetting(Key);
         }
 
         //
@@ -1211,6 +1252,10 @@ namespace Privevex.Noah.ClientCore
         //
         public void NoahConsoleActionRequest(int InstanceID, NoahConsoleAction Action, NoahConsoleActionIcon Icon, string Text, int Timeout)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            m_Root.AddConsoleRequest(new NoahConsoleReq(InstanceID, Action, Icon, Text, Timeout * 1000));
+            StartManager(InstanceID, NoahAppType.Console, null, null);
+            RequestApplicationToReadMsg(InstanceID, NoahAppType.Console, null);
         }
 
         //
@@ -1223,6 +1268,11 @@ namespace Privevex.Noah.ClientCore
         //
         public void NoahConsoleActionRequestIfRunning(int InstanceID, NoahConsoleAction Action, NoahConsoleActionIcon Icon, string Text)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            if (!m_Root.GetConnections().Exists(c => c.m_ConnectType == NoahAppType.Console))
+                return;
+            m_Root.AddConsoleRequest(new NoahConsoleReq(InstanceID, Action, Icon, Text, 0));
+            RequestApplicationToReadMsg(InstanceID, NoahAppType.Console, null);
         }
 
         //
@@ -1237,13 +1287,16 @@ namespace Privevex.Noah.ClientCore
         //
         public void NoahConsoleActionRetrieve(int InstanceID, out NoahConsoleAction Action, out NoahConsoleActionIcon Icon, out string Text, out int Timeout, out bool More)
         {
-            // The out values are fixed. More is false, so a caller looping while More is true
-            // stops after one call.
-            Action = NoahConsoleAction.NoahConsolActionUserMan;
-            Icon = NoahConsoleActionIcon.NoahConsolActionIconNone;
-            Text = null;
-            Timeout = 0;
-            More = false;
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            NoahConsoleReq Req = m_Root.NextConsoleRequest();
+            More = Req != null;
+            // With no request left the out values are these defaults.
+            if (!More)
+                Req = new NoahConsoleReq(InstanceID, NoahConsoleAction.NoahConsolActionUserMan, NoahConsoleActionIcon.NoahConsolActionIconNone, null, 0);
+            Action = Req.Action;
+            Icon = Req.Icon;
+            Text = Req.Text;
+            Timeout = Req.Timeout / 1000;
         }
 
         //
@@ -1254,16 +1307,16 @@ namespace Privevex.Noah.ClientCore
         //
         public void GetNoahClientDataNoConnectCall(out int CurrentUserID, out string CurentUserName, out int CurrentPatientID, out string CurrentPatientName, out string ServerName, bool SetTimeAllDisconnected, out bool ModulesCanSetPatient)
         {
-            // The out values come from this call alone and need no server call.
-            // SetTimeAllDisconnected has no effect on them.
-            CurrentUserID = 0;
-            CurentUserName= null;
-            CurrentPatientID = 0;
-            CurrentPatientName = null;
-            ServerName = null;
-            // ModulesCanSetPatient is reported as true no matter what an earlier
-            // ModulesCanSetPatient call set.
-            ModulesCanSetPatient = true;
+            // The current user and patient are the root's and the rest is in the settings, so no
+            // server call is needed. SetTimeAllDisconnected has no effect on them.
+            User u = m_Root.m_CurrentUser;
+            Patient p = m_Root.m_CurrentPatient;
+            CurrentUserID = u != null ? u.ID(m_Root.InstanceID) : 0;
+            CurentUserName= u != null ? u.UserName(m_Root.InstanceID) : null;
+            CurrentPatientID = p != null ? p.ID(m_Root.InstanceID) : 0;
+            CurrentPatientName = p != null ? (p.FirstName(m_Root.InstanceID) + " " + p.LastName(m_Root.InstanceID)).Trim() : null;
+            ServerName = RegistryBrowser.ServerName;
+            ModulesCanSetPatient = RegistryBrowser.ModulesCanSetPatient;
         }
 
         //
@@ -1321,12 +1374,16 @@ namespace Privevex.Noah.ClientCore
         //
         public void RequestNoahClientsToDisconnect(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            m_Root.NotifyAllClients(InstanceID, NCEventType.ncRequestDisconnect, true, null);
         }
         //
         // void NoahClient.MsgToAllNoahClients(Boolean ExcludeRequester, String Msg)
         //
         public void MsgToAllNoahClients(int InstanceID, bool ExcludeRequester, String Msg)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            m_Root.NotifyAllClients(InstanceID, NCEventType.ncMessage, ExcludeRequester, Msg);
         }
 
         // The folder of the Noah installation, where the network tool is installed.
@@ -1340,6 +1397,8 @@ namespace Privevex.Noah.ClientCore
         //
         public void NCEventAdd(int InstanceID, NCEventDelegate EventFct)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            m_Root.NCEventAdd(InstanceID, EventFct);
         }
 
         //
@@ -1347,7 +1406,8 @@ namespace Privevex.Noah.ClientCore
         //
         public void NCEventRemoveInstance(int InstanceID, out Thread EventThread)
         {
-            EventThread = null;
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            EventThread = m_Root.NCEventRemoveInstance(InstanceID);
         }
 
         //
@@ -1355,7 +1415,8 @@ namespace Privevex.Noah.ClientCore
         //
         public List<IConnectedClientInfo> GetConnectedClientInfo(int InstanceID)
         {
-            return null;
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            return m_Root.GetConnectedClients().Select(c => (IConnectedClientInfo)new ConnectedClientInfo(c.ComputerName, c.IPAddress, c.ProcessID, c.PatientID)).ToList();
         }
 
         //
@@ -1391,6 +1452,18 @@ namespace Privevex.Noah.ClientCore
         //
         public long TestFct(int InstanceID, TestType tt, int Aux)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            switch (tt)
+            {
+                case TestType.RunningModules:
+                    m_Root.RM.DumpTable();
+                    return m_Root.RM.NoOfRunningModules();
+                case TestType.Connections:
+                    m_Root.m_InstanceIDCheck.Dump("TestFct");
+                    return m_Root.GetConnections().Count;
+                case TestType.Instances:
+                    return m_Root.EventInstanceCount;
+            }
             return 0;
         }
 
@@ -1399,6 +1472,11 @@ namespace Privevex.Noah.ClientCore
         //
         public void EventTest(int InstanceID, Boolean EventToAll, NCEventType EventType, int UpdatedID, int ActionId, int SessionId, int ModuleId, int UserId, int RunningModuleHandle, String Description)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
+            if (EventToAll)
+                m_Root.FireEventToAll(0, EventType, UpdatedID, ActionId, SessionId, ModuleId, UserId, RunningModuleHandle, Description);
+            else
+                m_Root.FireEvent(InstanceID, EventType, UpdatedID, ActionId, SessionId, ModuleId, UserId, RunningModuleHandle, Description);
         }
     }
 }

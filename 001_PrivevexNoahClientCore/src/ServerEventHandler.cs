@@ -70,6 +70,7 @@ namespace Privevex.Noah.ClientCore
                     // even with an empty queue.
                     if (EventQue.Count != 0)
                     {
+                        Handing = true;
                         INotifyEventArgs Args = (INotifyEventArgs)EventQue.Dequeue();
                         // Backup failures become one message and do not reset the timeout counter.
                         if (Args is NoahBackupFaileurs)
@@ -89,10 +90,11 @@ namespace Privevex.Noah.ClientCore
                                 Trace.WriteLine("received unregister : deactivation finished");
                                 m_Root.OnClientDeactivated(MainLib.ToEventArgs(true));
                             }
-                            // Goes through the same duplicate filter as Notify.
-                            FireEvent(Args);
+                            // Handed on to the instances and the object chains.
+                            m_Root.HandleServerEvent(Args);
                             TimeoutCounter = 0;
                         }
+                        Handing = false;
                     }
                     Thread.Sleep(10);
                 }

@@ -83,14 +83,17 @@ namespace Privevex.Noah.ClientCore
 
     #endregion
 
+    /// <summary>
+    /// Offers the notification to the session's actions.
+    /// </summary>
     internal bool HandleRequest(Notification nt)
     {
-      return true;
+      return Actions != null && Actions.HandleRequest(nt);
     }
 
     bool IChainOfResponsibility.HandleRequest(Notification nt)
     {
-      return true;
+      return HandleRequest(nt);
     }
 
     #region ISession Members

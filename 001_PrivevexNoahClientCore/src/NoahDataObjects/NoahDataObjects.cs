@@ -290,6 +290,18 @@ namespace NoahDataObjects
     }
 
     /// <summary>
+    /// A client core connected to the server: where it runs and its current patient (0: none).
+    /// </summary>
+    [Serializable]
+    public class ConnectedClient
+    {
+        public string ComputerName;
+        public string IPAddress;
+        public int ProcessID;
+        public int PatientID;
+    }
+
+    /// <summary>
     /// The name of an action data type code.
     /// </summary>
     [Serializable]
