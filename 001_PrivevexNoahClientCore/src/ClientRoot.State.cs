@@ -16,12 +16,24 @@ namespace Privevex.Noah.ClientCore
         /// </summary>
         internal int CurrentPatientID
         {
-            get { throw new NotImplementedException("C4"); }
+            get
+            {
+                Patient p = m_CurrentPatient;
+                return p != null ? p.ID(InstanceID) : 0;
+            }
         }
 
+        /// <summary>
+        /// No patient is current any more: the root's lock of it goes and every instance is told.
+        /// </summary>
         internal void ClearPatient()
         {
-            throw new NotImplementedException("C4");
+            Patient p = m_CurrentPatient;
+            if (p == null)
+                return;
+            m_CurrentPatient = null;
+            UnlockPatient(InstanceID, p.ID(InstanceID));
+            FireEventToAll(0, NCEventType.ncPatientChanged, 0, 0, 0, 0, CurrentUserID, 0, null);
         }
 
         /// <summary>

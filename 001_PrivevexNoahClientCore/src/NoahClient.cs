@@ -150,7 +150,7 @@ namespace Privevex.Noah.ClientCore
         //
         public IPatient CurrentPatient(int InstanceID)
         {
-            return null;
+            return m_Root.m_CurrentPatient;
         }
 
         //
@@ -167,7 +167,33 @@ namespace Privevex.Noah.ClientCore
         public bool SetCurrentPatient(int InstanceID, int PatientID, out int LockedByUserID)
         {
             LockedByUserID = 0;
+            Connection caller = m_Root.GetConnection(InstanceID);
+            if (caller != null && caller.m_ConnectType == NoahAppType.Module && !RegistryBrowser.ModulesCanSetPatient)
+                return false;
 
+            // The root holds the lock of the current patient for as long as it is current.
+            Patient old = m_Root.m_CurrentPatient;
+            bool locked = old != null && old.ID(InstanceID) == PatientID;
+            if (!locked && !m_Root.LockPatient(m_Root.InstanceID, PatientID, false, out LockedByUserID))
+                return false;
+            NoahDataObjects.Patient p;
+            Global.g_NoahServer.GetPatient(InstanceID, PatientID, out p);
+            if (p == null)
+            {
+                if (!locked)
+                    m_Root.UnlockPatient(m_Root.InstanceID, PatientID);
+                return false;
+            }
+            Patient patient = new Patient(InstanceID, p);
+            m_Root.m_CurrentPatient = patient;
+            if (old != null && !locked)
+                m_Root.UnlockPatient(m_Root.InstanceID, old.ID(InstanceID));
+
+            m_Root.FireEventToAll(0, NCEventType.ncPatientChanged, PatientID, 0, 0, 0, m_Root.CurrentUserID, 0, null);
+            HIPAALogAddRec(InstanceID, HIPAAActivityType.PatientLoaded, HIPAAActivityInf.ActivityInfNotSpecified, 0, p.FirstName, p.LastName, PatientID, null, null);
+            // A patient manager that sets the patient has answered SetPatientIDByInfo.
+            if (caller != null && caller.m_ConnectType == NoahAppType.PatientManager && PatientManStopEvent != null)
+                PatientManStopEvent.Set();
             return true;
         }
 
@@ -179,7 +205,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool StartNoahGUI(int InstanceID)
         {
-            return true;
+            return ReqManagerToConnect(InstanceID, NoahAppType.NoahGUI);
         }
 
         //
@@ -190,6 +216,8 @@ namespace Privevex.Noah.ClientCore
         //
         public void ModulesCanSetPatient(int InstanceID, bool Enable)
         {
+            RegistryBrowser.ModulesCanSetPatient = Enable;
+            RegistryBrowser.ClientSettingsSave();
         }
 
         //
@@ -200,19 +228,42 @@ namespace Privevex.Noah.ClientCore
         //
         public bool SetPatientIDByInfo(int InstanceID, int[] PatientIDs, out int PatientID)
         {
-            // PatientIDs must hold at least one entry. A null array throws NullReferenceException
-            // and an empty one throws IndexOutOfRangeException. Only the first ID is chosen and
-            // the rest are ignored.
-            PatientID = PatientIDs[0];
-            return true;
+            PatientID = 0;
+            // One caller at a time has the patient manager choose.
+            if (PatientIDs == null || PatientIDs.Length == 0 || (bool)AccessingPatientManager)
+                return false;
+            AccessingPatientManager = true;
+            try
+            {
+                return SetPatientIDByInfo2(InstanceID, PatientIDs, out PatientID);
+            }
+            finally
+            {
+                AccessingPatientManager = false;
+            }
         }
 
+        // One ID is made current at once; of several, the patient manager makes the user's choice
+        // current.
         private bool SetPatientIDByInfo2(int InstanceID, int[] PatientIDs, out int PatientID)
         {
-            // The same precondition applies here. A null or empty PatientIDs throws before the out
-            // value is set.
-            PatientID = PatientIDs[0];
-            return true;
+            int LockedByUserID;
+            PatientID = 0;
+            if (PatientIDs.Length == 1)
+            {
+                if (!SetCurrentPatient(InstanceID, PatientIDs[0], out LockedByUserID))
+                    return false;
+            }
+            else
+            {
+                m_Root.m_PatientIDsToChoose = PatientIDs;
+                PatientManStopEvent = new AutoResetEvent(false);
+                RequestApplicationToReadMsg(InstanceID, NoahAppType.PatientManager, null);
+                if (!WaitResetEvent(ref PatientManStopEvent, NoahAppType.PatientManager))
+                    return false;
+            }
+            PatientID = m_Root.CurrentPatientID;
+            return PatientID != 0;
         }
 
         //
@@ -259,18 +310,28 @@ namespace Privevex.Noah.ClientCore
         // Description:
         // Returns the patient IDs of the patients, who satisfy the PatientInfo criteria.
         //
+        //
+        // PatientInfo is a NoahDataObjects.Patient with the fields to match set; it returns false when none
+        // matches.
+        //
         public bool GetPatientIDsByInfo(int InstanceID, Object PatientInfo, out int[] PatientIDs)
         {
-            // The out array always has exactly one element, 0, whatever PatientInfo holds.
-            PatientIDs = new int[] { 0 };
-            return true;
+            try
+            {
+                return GetPatientIDsByInfo2(InstanceID, PatientInfo, out PatientIDs);
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.WriteLine("NoahClient.GetPatientIDsByInfo: " + e.Message);
+                PatientIDs = new int[0];
+                return false;
+            }
         }
 
         private bool GetPatientIDsByInfo2(int InstanceID, Object PatientInfo, out int[] PatientIDs)
         {
-            // This has the same result as the public variant: a one-element array holding 0.
-            PatientIDs = new int[] { 0 };
-            return true;
+            PatientIDs = Global.g_NoahServer.QueryPatients(InstanceID, (NoahDataObjects.Patient)PatientInfo).Select(p => p.ID).ToArray();
+            return PatientIDs.Length > 0;
         }
 
 
@@ -287,8 +348,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool LockPatient(int InstanceID, int PatientID, out int LockedByUserID)
         {
-            LockedByUserID = 0;
-            return true;
+            return m_Root.LockPatient(InstanceID, PatientID, false, out LockedByUserID);
         }
 
 
@@ -300,8 +360,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool LockPatientForDelete(int InstanceID, int PatientID, out int LockedByUserID)
         {
-            LockedByUserID = 0;
-            return true;
+            return m_Root.LockPatient(InstanceID, PatientID, true, out LockedByUserID);
         }
 
 
@@ -313,7 +372,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool UnlockPatient(int InstanceID, int PatientID)
         {
-            return true;
+            return m_Root.UnlockPatient(InstanceID, PatientID);
         }
         //
         // void NoahClient.DumpPatientLocks()
@@ -322,6 +381,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void DumpPatientLocks(int InstanceID)
         {
+            System.Diagnostics.Trace.WriteLine("Patient locks:" + Environment.NewLine + Global.g_LockPatient.DumpPatientLocks());
         }
 
         //
@@ -378,7 +438,7 @@ namespace Privevex.Noah.ClientCore
         //
         public IUser CurrentUser(int InstanceID)
         {
-            return null;
+            return m_Root.m_CurrentUser;
         }
 
         //
@@ -389,7 +449,10 @@ namespace Privevex.Noah.ClientCore
         //
         public IUser GetSetCurrentUser(int InstanceID)
         {
-            return null;
+            // With no current user the user manager is asked for one.
+            if (m_Root.m_CurrentUser == null)
+                SetUser(InstanceID);
+            return m_Root.m_CurrentUser;
         }
 
 
@@ -401,6 +464,15 @@ namespace Privevex.Noah.ClientCore
         //
         public bool SetCurrentUser(int InstanceID, int userID)
         {
+            NoahDataObjects.User u = Global.g_NoahServer.GetUserByID(InstanceID, userID);
+            if (u == null)
+                return false;
+            m_Root.m_CurrentUser = new User(u);
+            m_Root.FireEventToAll(0, NCEventType.ncUserChanged, userID, 0, 0, 0, userID, 0, u.UserName);
+            // A user manager that sets the user has answered GetUserIDFromUserManager.
+            Connection caller = m_Root.GetConnection(InstanceID);
+            if (caller != null && caller.m_ConnectType == NoahAppType.UserManager && UserManStopEvent != null)
+                UserManStopEvent.Set();
             return true;
         }
 
@@ -412,6 +484,10 @@ namespace Privevex.Noah.ClientCore
         //
         public bool LogoffCurrentUser(int InstanceID)
         {
+            // The current patient was the user's: it goes first.
+            m_Root.ClearPatient();
+            m_Root.m_CurrentUser = null;
+            m_Root.FireEventToAll(0, NCEventType.ncUserChanged, 0, 0, 0, 0, 0, 0, null);
             return true;
         }
 
@@ -485,6 +561,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void PutPatientIdentification(int InstanceID, int PatientID, int manufactureID, String identification)
         {
+            Global.g_NoahServer.PutPatientIdentification(InstanceID, PatientID, manufactureID, identification);
         }
 
         //
@@ -499,19 +576,22 @@ namespace Privevex.Noah.ClientCore
         //
         public void GetPatientFromIdentification(int InstanceID, String identification, int manufactureID, out int[] PatientIDs)
         {
-            // The out array always has length 10 with every slot 0. Its length does not report how
-            // many patients match.
-            PatientIDs = new int[10];
+            PatientIDs = Global.g_NoahServer.GetPatientFromIdentification(InstanceID, identification, manufactureID);
         }
 
+        // The current patient's setups of every module of the module's manufacturer.
         public PatientSetup[] GetPatientSetupForCompanyModules(int InstanceID, int moduleId)
         {
-            return null;
+            int patientId = m_Root.CurrentPatientID;
+            if (patientId == 0)
+                return new PatientSetup[0];
+            return Global.g_NoahServer.GetPatientSetups(InstanceID, patientId, moduleId, true);
         }
 
+        // The setups of the patient (of every patient for 0) for the module.
         public PatientSetup[] GetPatientsSetup(int InstanceID, int patientId, int moduleId)
         {
-            return null;
+            return Global.g_NoahServer.GetPatientSetups(InstanceID, patientId, moduleId, false);
         }
 
         // NoahClient DeletePatientIdentification( Integer PatientID,  Integer manufactureID,  String identification)
@@ -526,6 +606,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void DeletePatientIdentification(int InstanceID, int PatientID, int manufactureID, String identification)
         {
+            Global.g_NoahServer.DeletePatientIdentification(InstanceID, PatientID, manufactureID, identification);
         }
 
         // NoahClient ServerLocation() Retrieves a string describing the server location
@@ -584,13 +665,27 @@ namespace Privevex.Noah.ClientCore
                 System.Diagnostics.Trace.WriteLine("SetPreference: preference " + preferenceID + " exists and allowUpdate is false; kept");
         }
 
+        // Waits until the application started for AppType has connected as AppType; false when it
+        // does not in time.
         private bool ReqManagerToConnect(int InstanceID, NoahAppType AppType)
         {
-            return true;
+            AutoResetEvent resetEvent = null;
+            return GetConnection(InstanceID, AppType, true, ref resetEvent) != null;
         }
         private PRIVEVEX.Noah.CommonUtil.CmdLineBusinessAPI.AppToConnectType ToAppToConnectType(int InstanceID, NoahAppType nat)
         {
-            return default(PRIVEVEX.Noah.CommonUtil.CmdLineBusinessAPI.AppToConnectType);
+            switch (nat)
+            {
+                case NoahAppType.NoahGUI:
+                    return CmdLineBusinessAPI.AppToConnectType.NoahGUI;
+                case NoahAppType.UserManager:
+                    return CmdLineBusinessAPI.AppToConnectType.UserManager;
+                case NoahAppType.PatientManager:
+                    return CmdLineBusinessAPI.AppToConnectType.PatientManager;
+                case NoahAppType.Console:
+                    return CmdLineBusinessAPI.AppToConnectType.Console;
+            }
+            return CmdLineBusinessAPI.AppToConnectType.None;
         }
 
 
@@ -598,7 +693,9 @@ namespace Privevex.Noah.ClientCore
 
         // void StartManager(Int32 AppType)
         //
-        // Start UserManager or PatientManager.
+        // Start UserManager or PatientManager: the program the settings name for AppType, unless one
+        // is connected already, with a command line telling it to connect as AppType. Returns when it
+        // has connected.
         //
         // Arguments:
         //     AppType (in) - UserManager or PatientManager
@@ -607,13 +704,42 @@ namespace Privevex.Noah.ClientCore
         //
         private bool StartManager(int InstanceID, NoahAppType AppType, int? ModuleID, bool? StartMinimized)
         {
-            return true;
+            AutoResetEvent resetEvent = null;
+            if (GetConnection(InstanceID, AppType, false, ref resetEvent) != null)
+                return true;
+            string path = RegistryBrowser.ManagerPath(AppType);
+            if (String.IsNullOrEmpty(path))
+            {
+                System.Diagnostics.Trace.WriteLine("NoahClient.StartManager: no program is configured for " + AppType);
+                return false;
+            }
+            string args = "/AppToConnect:" + ToAppToConnectType(InstanceID, AppType);
+            if (ModuleID.HasValue)
+                args += " /ModuleID:" + ModuleID.Value;
+            if (StartMinimized == true)
+                args += " /Minimized";
+            try
+            {
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path, args) { UseShellExecute = false });
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.WriteLine("NoahClient.StartManager: " + path + ": " + e.Message);
+                return false;
+            }
+            return ReqManagerToConnect(InstanceID, AppType);
         }
 
 
+        // Waits for the answer of the manager of AppType; false when none comes in time.
         private bool WaitResetEvent(ref AutoResetEvent resetEvent, NoahAppType AppType)
         {
-            return true;
+            if (resetEvent == null)
+                resetEvent = new AutoResetEvent(false);
+            if (resetEvent.WaitOne(ClientRoot.ManagerTimeout))
+                return true;
+            System.Diagnostics.Trace.WriteLine("NoahClient: no answer from the " + AppType);
+            return false;
         }
 
         //
@@ -625,11 +751,20 @@ namespace Privevex.Noah.ClientCore
         // Arguments:
         //
         // AppType (in) - Windows app, NOAH GUI, User Manager, Patient Manager or Module
+        // ExpectManagerToRun (in) - the application was started: wait until it connects
+        // resetEvent (ref) - the event the application's answer sets, made here when missing
         //
         private IConnection GetConnection(int InstanceID, NoahAppType AppType, bool ExpectManagerToRun, ref AutoResetEvent resetEvent)
         {
-            return null;
-
+            if (resetEvent == null)
+                resetEvent = new AutoResetEvent(false);
+            lock (GetConnectionLock)
+            {
+                Connection c = m_Root.GetConnection(AppType);
+                for (DateTime end = DateTime.Now.AddMilliseconds(ClientRoot.ManagerTimeout); c == null && ExpectManagerToRun && DateTime.Now < end; c = m_Root.GetConnection(AppType))
+                    Thread.Sleep(100);
+                return c;
+            }
         }
 
         // void RequestApplicationToReadMsg(Int16 AppType, Boolean? StartMinimized)
@@ -638,12 +773,35 @@ namespace Privevex.Noah.ClientCore
         // AppType (in) - NOAH GUI, User Manager or Patient Manager
         // StartMinimized - How should managers start
         //
+        // The application, started if it does not run, is called back through the NCEventDelegate it
+        // gave Initialize as CallbackFct: ncMessage from InstanceID, with the patient IDs to choose
+        // from (comma-separated) as the description for the patient manager.
+        //
         private void RequestApplicationToReadMsg(int InstanceID, NoahAppType AppType, bool? StartMinimized)
         {
+            AutoResetEvent resetEvent = null;
+            IConnection c = GetConnection(InstanceID, AppType, false, ref resetEvent);
+            if (c == null && StartManager(InstanceID, AppType, null, StartMinimized))
+                c = GetConnection(InstanceID, AppType, false, ref resetEvent);
+            NCEventDelegate callback = c != null ? c.ICallBackType(InstanceID) as NCEventDelegate : null;
+            if (callback == null)
+            {
+                System.Diagnostics.Trace.WriteLine("NoahClient.RequestApplicationToReadMsg: no " + AppType + " to call back");
+                return;
+            }
+            string msg = AppType == NoahAppType.PatientManager ? String.Join(",", m_Root.m_PatientIDsToChoose) : null;
+            callback(NCEventType.ncMessage, InstanceID, 0, 0, 0, m_Root.CurrentUserID, 0, msg);
         }
 
+        // The user manager sets the current user; one caller at a time asks it.
         private void SetUser(int InstanceID)
         {
+            int UserID;
+            lock (SetUserLock)
+            {
+                if (m_Root.m_CurrentUser == null)
+                    GetUserIDFromUserManager(InstanceID, out UserID);
+            }
         }
 
 
@@ -781,12 +939,23 @@ namespace Privevex.Noah.ClientCore
 
         public void PutPatient(int InstanceID, String PatientNo, String createdBy, String firstName, String lastName, String middleName, String address1, String address2, String city, String province, String postalCode, String homeTelephone, String workTelephone, String physician, String referral, String insurance1, String insurance2, short gender, DateTime birthDate)
         {
+            NoahDataObjects.Patient p = new NoahDataObjects.Patient
+            {
+                PatientNo = PatientNo, CreatedBy = createdBy, FirstName = firstName, LastName = lastName, MiddleName = middleName,
+                Address1 = address1, Address2 = address2, City = city, Province = province, PostalCode = postalCode,
+                HomeTelephone = homeTelephone, WorkTelephone = workTelephone, Physician = physician, Referral = referral,
+                Insurance1 = insurance1, Insurance2 = insurance2, Gender = gender, BirthDate = birthDate
+            };
+            int PatientID = Global.g_NoahServer.PutPatient(InstanceID, p);
+            HIPAALogAddRec(InstanceID, HIPAAActivityType.PatientCreated, HIPAAActivityInf.ActivityInfNotSpecified, 0, firstName, lastName, PatientID, null, null);
         }
 
 
+        // The patients with the given names and birth date; a null name or a MinValue date matches any.
         public List<IPatient> QueryPatient(int InstanceID, String firstName, String middleName, String lastName, DateTime birthDate)
         {
-            return null;
+            NoahDataObjects.Patient info = new NoahDataObjects.Patient { FirstName = firstName, MiddleName = middleName, LastName = lastName, BirthDate = birthDate };
+            return Global.g_NoahServer.QueryPatients(InstanceID, info).Select(p => (IPatient)new Patient(InstanceID, p)).ToList();
         }
 
         public NoahVersion GetServerVersion(int InstanceID)
@@ -822,13 +991,13 @@ namespace Privevex.Noah.ClientCore
 
         public void GetNoahUser(int InstanceID, int userID, out IUser userEx)
         {
-            userEx = null;
+            NoahDataObjects.User u = Global.g_NoahServer.GetUserByID(InstanceID, userID);
+            userEx = u != null ? new User(u) : null;
         }
 
         public void GetNoahUserIDList(int InstanceID, out int[] userIDList)
         {
-            // The list always has one element, 0, never an empty array.
-            userIDList = new int[] { 0 };
+            userIDList = Global.g_NoahServer.GetUserIDList(InstanceID);
         }
 
         public bool AddAction(int InstanceID, String description, Int16 deviceType, Int16 dataFmtStd, Int16 dataFmtExt, int moduleID, Int16 dataTypeCode, byte[] publicData, byte[] privateData, int[] refActionIDs, bool hidden, DateTime actionGroup, out int actionID, out int sessionID)
@@ -915,9 +1084,14 @@ namespace Privevex.Noah.ClientCore
             m_Root.WaitPendingEvents(InstanceID, EventThreadJoinTimeout);
         }
 
+        // Whether the instance may change the action of the patient: the patient is locked for the
+        // instance, as LockPatient does, unless another user holds it.
         public bool LockRquest(int InstanceID, int PatientID, int actionID)
         {
-            return true;
+            int LockedByUserID;
+            bool locked = m_Root.LockPatient(InstanceID, PatientID, false, out LockedByUserID);
+            System.Diagnostics.Trace.WriteLine("NoahClient.LockRquest: action " + actionID + " of patient " + PatientID + (locked ? " locked" : " locked by user " + LockedByUserID));
+            return locked;
         }
         public NCRCode IMCRequest(int InstanceID, int IMCServerID, int IMCPatientID, object IMCPatient)
         {
@@ -1237,8 +1411,14 @@ namespace Privevex.Noah.ClientCore
         //
         public bool GetUserIDFromUserManager(int InstanceID, out int UserID)
         {
+            // The user manager answers by setting the current user.
             UserID = 0;
-            return true;
+            UserManStopEvent = new AutoResetEvent(false);
+            RequestApplicationToReadMsg(InstanceID, NoahAppType.UserManager, null);
+            if (!WaitResetEvent(ref UserManStopEvent, NoahAppType.UserManager))
+                return false;
+            UserID = m_Root.CurrentUserID;
+            return UserID != 0;
         }
 
         //

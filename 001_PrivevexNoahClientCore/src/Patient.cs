@@ -131,7 +131,11 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 	/// Loads the patient's sessions from the server.
 	/// </summary>
 	private void Update() {
-		throw new NotImplementedException("C4");
+		NoahDataObjects.Session[] sessions = Global.g_NoahServer.GetSessions(Global.g_Root.InstanceID, m_ID);
+		Sessions.ObjectList.Clear();
+		foreach (NoahDataObjects.Session s in sessions) {
+			Sessions.Add(new Session(s));
+		}
 	}
 
 	#endregion IFactory implementation
@@ -290,6 +294,7 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 
 	// -----------------------------------------------------------------------------
 	private void SetPatientMembers(NoahDataObjects.Patient patient) {
+		this.m_ID					= patient.ID;
 		this.m_ActivePatient		= patient.ActivePatient;
 		this.m_Address1				= patient.Address1;
 		this.m_Address2				= patient.Address2;

@@ -252,6 +252,7 @@ public class User : BaseObject, IUser {
 	// -----------------------------------------------------------------------------
 	public User(NoahDataObjects.User user) {
 
+        this.m_ID               = user.ID ;
         this.m_UserInitials     = user.UserInitials ;
         this.m_UserName         = user.UserName ;
         this.m_CreateDate       = user.CreateDate;
@@ -341,6 +342,9 @@ public class User : BaseObject, IUser {
 
 	// -----------------------------------------------------------------------------
 	public void UserSetupDeleted(int InstanceID, int ModuleID) {
+        // A deleted setup is hashed as no setup, as a failed read is in UserSetupUpdated.
+        this.UpdateUserSetupSHA1List(ModuleID, null);
+        this.CheckUseretupChanged(true);
 	}
 
 	// -----------------------------------------------------------------------------

@@ -83,15 +83,20 @@ namespace Privevex.Noah.ClientCore
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool CompareSHA1(byte[] s1, byte[] s2)
 			{
-			// Always false, so no two hashes compare equal here.
-			return false;
+			// Two missing hashes are equal; a missing one differs from any other.
+			if (s1 == null || s2 == null)
+				return s1 == s2;
+			return System.Linq.Enumerable.SequenceEqual(s1, s2);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static byte[] CalculateSHA1(byte[] Input)
 			{
-			// Always returns null for any input.
-			return null;
+			// No data gives the empty hash, as the setup hash lists store it.
+			if (Input == null)
+				return new byte[0];
+			using (System.Security.Cryptography.SHA1 sha1 = new System.Security.Cryptography.SHA1CryptoServiceProvider())
+				return sha1.ComputeHash(Input);
 			}
 		#endregion
 
