@@ -9,6 +9,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Serialization.Formatters;
@@ -62,7 +63,15 @@ class NoahManager
         nc.Initialize(null, null, null, AppType, (NCEventDelegate)new NCEventSink(OnRequest).Fire, 0, Environment.UserName, "NoahManager.exe", out InstanceID);
         Console.WriteLine(AppType + " connected as instance " + InstanceID);
         Answered.WaitOne(60000);
-        nc.Uninitialize(InstanceID);
+        try
+        {
+            nc.Uninitialize(InstanceID);
+        }
+        catch (RemotingException e)
+        {
+            // The service went away first.
+            Console.WriteLine(AppType + ": " + e.Message);
+        }
         return 0;
     }
 }

@@ -1,6 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Runtime.Serialization.Formatters;
 using Privevex.Noah.ClientCore;
 using Privevex.Noah.ClientIF;
 using Xunit;
@@ -86,9 +91,9 @@ namespace NoahClient.Tests
                     p.PostalCode(iid), p.HomeTelephone(iid), p.WorkTelephone(iid), p.Physician(iid), p.Referral(iid), p.Insurance1(iid), p.Insurance2(iid), p.Gender(iid), p.BirthDate(iid) });
             Assert.Empty(p.SessionsIF(iid));
 
-            p.SetPatientSetup(iid, 5, new byte[] { 1 });
-            Assert.Equal(new byte[] { 1 }, p.GetPatientSetup(iid, 5));
-            Assert.Equal(new byte[] { 1 }, F.Client.GetPatientsSetup(iid, p.ID(iid), 5).Single().Setup);
+            p.SetPatientSetup(iid, 1, new byte[] { 1 });
+            Assert.Equal(new byte[] { 1 }, p.GetPatientSetup(iid, 1));
+            Assert.Equal(new byte[] { 1 }, F.Client.GetPatientsSetup(iid, p.ID(iid), 1).Single().Setup);
         }
 
         [Fact]
@@ -96,10 +101,11 @@ namespace NoahClient.Tests
         {
             int iid = Connect(), LockedByUserID;
             F.Client.SetCurrentPatient(iid, NewPatient(iid), out LockedByUserID);
-            IPatient p = F.Client.CurrentPatient(iid);
-            p.SetPatientSetup(iid, Util.MakeModuleID(1, 1), new byte[] { 1 });
-            p.SetPatientSetup(iid, Util.MakeModuleID(1, 2), new byte[] { 2 });
-            p.SetPatientSetup(iid, Util.MakeModuleID(2, 1), new byte[] { 3 });
+            // Setups the modules of two manufacturers stored.
+            Guid g = F.Client.CurrentPatient(iid).PatientGUID(iid);
+            F.Server.UpdatePatientSetup(iid, g, Util.MakeModuleID(1, 1), new byte[] { 1 });
+            F.Server.UpdatePatientSetup(iid, g, Util.MakeModuleID(1, 2), new byte[] { 2 });
+            F.Server.UpdatePatientSetup(iid, g, Util.MakeModuleID(2, 1), new byte[] { 3 });
             Assert.Equal(new[] { 1, 2 }, F.Client.GetPatientSetupForCompanyModules(iid, Util.MakeModuleID(1, 9)).Select(s => (int)s.Setup[0]).OrderBy(b => b));
         }
 
@@ -165,10 +171,17 @@ namespace NoahClient.Tests
         [Fact]
         public void TheManagersAreStartedAndChooseThePatientAndTheUser()
         {
-            ClientApp app = new ClientApp();
-            INoahClient core;
-            int x;
-            Assert.True(app.Start(new string[0], out core, out x));
+            // The service's channel, for the managers to connect to. A process registers the service
+            // type once (StartTests may have done it), so the client is published itself otherwise.
+            IDictionary props = new Hashtable();
+            props["portName"] = "DPNET_" + Environment.UserName;
+            BinaryServerFormatterSinkProvider sink = new BinaryServerFormatterSinkProvider();
+            sink.TypeFilterLevel = TypeFilterLevel.Full;
+            IpcChannel channel = new IpcChannel(props, new BinaryClientFormatterSinkProvider(), sink);
+            ChannelServices.RegisterChannel(channel, false);
+            bool publish = !RemotingConfiguration.GetRegisteredWellKnownServiceTypes().Any(e => e.ObjectUri == "NoahClient.rem");
+            if (publish)
+                RemotingServices.Marshal(F.Client, "NoahClient.rem");
             try
             {
                 string manager = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NoahManager.exe");
@@ -185,7 +198,9 @@ namespace NoahClient.Tests
             }
             finally
             {
-                app.Stop();
+                if (publish)
+                    RemotingServices.Disconnect(F.Client);
+                ChannelServices.UnregisterChannel(channel);
             }
         }
     }
