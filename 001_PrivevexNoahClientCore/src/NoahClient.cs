@@ -205,7 +205,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool StartNoahGUI(int InstanceID)
         {
-            return ReqManagerToConnect(InstanceID, NoahAppType.NoahGUI);
+            return StartManager(InstanceID, NoahAppType.NoahGUI, null, null);
         }
 
         //
@@ -309,10 +309,7 @@ namespace Privevex.Noah.ClientCore
         //
         // Description:
         // Returns the patient IDs of the patients, who satisfy the PatientInfo criteria.
-        //
-        //
-        // PatientInfo is a NoahDataObjects.Patient with the fields to match set; it returns false when none
-        // matches.
+        // PatientInfo is a NoahDataObjects.Patient with the fields to match set. False when none does.
         //
         public bool GetPatientIDsByInfo(int InstanceID, Object PatientInfo, out int[] PatientIDs)
         {
@@ -693,9 +690,9 @@ namespace Privevex.Noah.ClientCore
 
         // void StartManager(Int32 AppType)
         //
-        // Start UserManager or PatientManager: the program the settings name for AppType, unless one
-        // is connected already, with a command line telling it to connect as AppType. Returns when it
-        // has connected.
+        // Start UserManager or PatientManager.
+        // It is the program the settings name for AppType, started unless one is connected already,
+        // with a command line telling it to connect as AppType. Returns when it has connected.
         //
         // Arguments:
         //     AppType (in) - UserManager or PatientManager
