@@ -257,6 +257,29 @@ namespace NoahDataObjects
         public DateTime CreateDate;
     }
 
+    /// <summary>
+    /// One record of the HIPAA log; DateTime is in ticks.
+    /// </summary>
+    [Serializable]
+    public class HIPAALogRec
+    {
+        public long DateTime;
+        public string UserInitials;
+        public string ComputerName;
+        public string PatientFirstName;
+        public string PatientLastName;
+        public int PatientNo;
+        public HIPAAActivityType ActivityType;
+        public HIPAAActivityInf ActivityInf;
+        public short ActionDataTypeCode;
+        public int NoahVersionMajorPart;
+        public int NoahVersionMinorPart;
+        public int NoahVersionBuildPart;
+        public int NoahVersionPrivatePart;
+        public string Notes;
+        public object ProprietaryData;
+    }
+
     [Serializable]
     public class Manufacture
     {
