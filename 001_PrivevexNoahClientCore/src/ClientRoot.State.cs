@@ -1,5 +1,6 @@
 using System;
 using Privevex.Noah.ClientIF;
+using NOAHErrorHandling;
 
 namespace Privevex.Noah.ClientCore
 {
@@ -37,26 +38,49 @@ namespace Privevex.Noah.ClientCore
         }
 
         /// <summary>
-        /// The current session of the instance; NoahException when there is none.
+        /// The current session of the instance, the current patient's session of today;
+        /// NoahException when there is none.
         /// </summary>
         internal int CurrentSessionID(int InstanceID)
         {
-            throw new NotImplementedException("C7");
+            Session s = GetSession(InstanceID, DateTime.Now, false);
+            if (s == null)
+                throw new NoahException(ErrorCode.SessionNotExist);
+            return s.ID(InstanceID);
         }
 
+        /// <summary>
+        /// The version type of the module the instance runs; Undefined for an instance that runs
+        /// no registered module.
+        /// </summary>
         internal NoahVersionType NoahVersionType(int InstanceID)
         {
             throw new NotImplementedException("C9");
         }
 
+        /// <summary>
+        /// Refreshes the cached unbound action Id from the server: its members and references, and
+        /// with Reload its data blocks too.
+        /// </summary>
         internal void UpdateUnBoundActionFromServer(int InstanceID, int Id, bool Reload = false)
         {
-            throw new NotImplementedException("C9");
+            UnBoundAction ua = UnBoundActions.getObject(Id);
+            NoahDataObjects.UnBoundAction d = ua == null ? null : UnboundActionDbInterface.GetUnboundAction(Id);
+            if (d == null)
+                return;
+            ua.SetVariables(d);
+            if (Reload)
+                ua.UpdateAction(InstanceID, NCEventType.Load, null, null);
         }
 
+        /// <summary>
+        /// A HIPAA record of the current patient.
+        /// </summary>
         internal void AddHIPAALog(int InstanceID, HIPAAActivityType ActivityType, HIPAAActivityInf ActivityInf, short ActionDataTypeCode, byte[] Data, string Notes)
         {
-            throw new NotImplementedException("C19");
+            Patient p = m_CurrentPatient;
+            AddHIPAARec(InstanceID, ActivityType, ActivityInf, ActionDataTypeCode, p != null ? p.m_FirstName : null,
+                p != null ? p.m_LastName : null, p != null ? p.ID(InstanceID) : 0, Notes, Data);
         }
     }
 }

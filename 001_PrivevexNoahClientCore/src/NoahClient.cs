@@ -864,11 +864,11 @@ namespace Privevex.Noah.ClientCore
         // NoahClient.GetActionCollection(Int32 InstanceID, Int32 moduleID)
         //
         // Return value:
-        // - a list of actions
+        // - a list of the current patient's actions of the module
         //
         public List<IAction> GetActionCollection(int InstanceID, int moduleID)
         {
-            return null;
+            return m_Root.GetActions(InstanceID).FindAll(a => a.ModuleID(InstanceID) == moduleID).ConvertAll<IAction>(a => a);
         }
 
         //
@@ -923,15 +923,27 @@ namespace Privevex.Noah.ClientCore
         {
         }
 
+        // The current patient's session of today; null before the day's first action.
         public ISession GetCurrentSession(int InstanceID)
         {
-            return null;
+            return m_Root.GetSession(InstanceID, System.DateTime.Now, false);
         }
 
 
+        // The current patient's newest session; null when there is none.
         public ISession GetLatestSession(int InstanceID)
         {
-            return null;
+            Patient p = m_Root.m_CurrentPatient;
+            ISession latest = null;
+            if (p != null)
+            {
+                foreach (ISession s in p.SessionsIF(InstanceID))
+                {
+                    if (latest == null || s.CreateDate(InstanceID) > latest.CreateDate(InstanceID))
+                        latest = s;
+                }
+            }
+            return latest;
         }
 
         public void PutPatient(int InstanceID, String PatientNo, String createdBy, String firstName, String lastName, String middleName, String address1, String address2, String city, String province, String postalCode, String homeTelephone, String workTelephone, String physician, String referral, String insurance1, String insurance2, short gender, DateTime birthDate)
@@ -997,27 +1009,36 @@ namespace Privevex.Noah.ClientCore
             userIDList = Global.g_NoahServer.GetUserIDList(InstanceID);
         }
 
+        // Adds an action to the current patient's session of today, which the day's first action
+        // creates. False without a current patient and user.
         public bool AddAction(int InstanceID, String description, Int16 deviceType, Int16 dataFmtStd, Int16 dataFmtExt, int moduleID, Int16 dataTypeCode, byte[] publicData, byte[] privateData, int[] refActionIDs, bool hidden, DateTime actionGroup, out int actionID, out int sessionID)
         {
-            actionID = 0;
-            sessionID = 0;
-            return true;
+            int[] actionIDs;
+            bool added = m_Root.AddActions(InstanceID, null, new[] { description }, new[] { deviceType }, new[] { dataFmtStd }, new[] { dataFmtExt }, new[] { moduleID }, new[] { dataTypeCode }, new[] { publicData }, new[] { privateData }, new[] { refActionIDs }, new[] { hidden }, new[] { actionGroup }, out actionIDs, out sessionID);
+            actionID = added ? actionIDs[0] : 0;
+            return added;
         }
 
+        // As AddAction, one action per element of the arrays, which must be of one length.
         public bool AddActions(int InstanceID, String[] descriptions, Int16[] deviceTypes, Int16[] dataFmtStds, Int16[] dataFmtExts, int[] moduleIDs, Int16[] dataTypeCodes, byte[][] publicDatas, byte[][] privateDatas, int[][] refActionIDss, bool[] Hiddens, DateTime[] actionGroups, out int[] actionIDs, out int sessionID)
         {
-            // actionIDs always has one element, whatever the length of the input arrays. With two
-            // descriptions passed in, callers still get back one ID.
-            actionIDs = new int[] { 0 };
-            sessionID = 0;
-            return true;
+            int n = descriptions.Length;
+            if (new Array[] { deviceTypes, dataFmtStds, dataFmtExts, moduleIDs, dataTypeCodes, publicDatas, privateDatas, refActionIDss, Hiddens, actionGroups }.Any(a => a.Length != n))
+            {
+                actionIDs = new int[0];
+                sessionID = 0;
+                return false;
+            }
+            return m_Root.AddActions(InstanceID, null, descriptions, deviceTypes, dataFmtStds, dataFmtExts, moduleIDs, dataTypeCodes, publicDatas, privateDatas, refActionIDss, Hiddens, actionGroups, out actionIDs, out sessionID);
         }
 
+        // As AddAction, created at createDate in the session of that day.
         public bool AddNonCurrentAction(int InstanceID, DateTime createDate, String description, Int16 deviceType, Int16 dataFmtStd, Int16 dataFmtExt, int moduleID, Int16 dataTypeCode, byte[] publicData, byte[] privateData, int[] refActionIds, out int actionId, out int sessionId, bool hidden, DateTime actionGroup)
         {
-            actionId = 0;
-            sessionId = 0;
-            return true;
+            int[] actionIDs;
+            bool added = m_Root.AddActions(InstanceID, createDate, new[] { description }, new[] { deviceType }, new[] { dataFmtStd }, new[] { dataFmtExt }, new[] { moduleID }, new[] { dataTypeCode }, new[] { publicData }, new[] { privateData }, new[] { refActionIds }, new[] { hidden }, new[] { actionGroup }, out actionIDs, out sessionId);
+            actionId = added ? actionIDs[0] : 0;
+            return added;
         }
 
         //
@@ -1032,35 +1053,59 @@ namespace Privevex.Noah.ClientCore
         //
         public int GetArchivedActionsCount(int InstanceID, int actionId, bool selectUnBoundActionArchive)
         {
-            // The count is 0 for any actionId and either archive selection.
-            int cnt = 0;
+            int cnt = selectUnBoundActionArchive ? Global.g_NoahServer.GetArchivedUnBoundActions(actionId).Count : m_Root.DAL.GetArchivedActions(actionId).Count;
             return cnt;
         }
+
+        // The previous states of the action, oldest first, each with its data.
         public List<IAction> GetArchivedActions(int InstanceID, int actionId)
         {
-            return null;
-        }
-        public Dictionary<int, List<IAction>> GetArchivedActionsForPatient(int InstanceID)
-        {
-            return null;
-        }
-        public List<IUnBoundAction> GetArchivedUnBoundActions(int InstanceID, int actionId)
-        {
-            return null;
+            List<IAction> list = new List<IAction>();
+            foreach (NoahDataObjects.Action a in m_Root.DAL.GetArchivedActions(actionId))
+                list.Add(new Action(a) { m_PublicData = a.ActionData.ClientData, m_PrivateData = a.ActionData.IncData });
+            return list;
         }
 
+        // The archived states of the current patient's actions that have any, by action ID.
+        public Dictionary<int, List<IAction>> GetArchivedActionsForPatient(int InstanceID)
+        {
+            Dictionary<int, List<IAction>> archived = new Dictionary<int, List<IAction>>();
+            foreach (Action a in m_Root.GetActions(InstanceID))
+            {
+                List<IAction> list = GetArchivedActions(InstanceID, a.ID(InstanceID));
+                if (list.Count != 0)
+                    archived[a.ID(InstanceID)] = list;
+            }
+            return archived;
+        }
+
+        public List<IUnBoundAction> GetArchivedUnBoundActions(int InstanceID, int actionId)
+        {
+            List<IUnBoundAction> list = new List<IUnBoundAction>();
+            foreach (NoahDataObjects.UnBoundAction a in Global.g_NoahServer.GetArchivedUnBoundActions(actionId))
+                list.Add(new UnBoundAction(a) { m_PrivateData = a.PrivateData, m_PublicData = a.PublicData });
+            return list;
+        }
+
+        // Stores an unbound action as the current user's.
         public void AddUnBoundAction(int InstanceID, String description, Int16 deviceType, Int16 dataFmtStd, Int16 dataFmtExt, int moduleID, Int16 dataTypeCode, byte[] publicData, byte[] privateData, int[] refActionIDs, bool hidden, DateTime actionGroup, out int actionID)
         {
-            actionID = 0;
+            User user = m_Root.m_CurrentUser;
+            actionID = Global.g_NoahServer.AddUnBoundAction(new NoahDataObjects.UnBoundAction(0, System.DateTime.MinValue, System.DateTime.MinValue,
+                user != null ? user.ID(InstanceID) : 0, user != null ? user.m_UserInitials : null, moduleID, description, deviceType,
+                dataTypeCode, dataFmtStd, dataFmtExt, privateData, publicData, false, hidden, actionGroup) { ReferencedActionIDs = refActionIDs });
         }
 
         public IUnBoundAction GetUnBoundAction(int InstanceID, int actionID)
         {
-            return null;
+            return m_Root.GetUnBoundAction(InstanceID, actionID);
         }
 
+        // Deletes the unbound action when DataTypeCode is its data type code.
         public void PurgeUnBoundAction(int InstanceID, int actionID, Int16 DataTypeCode)
         {
+            if (Global.g_NoahServer.PurgeUnBoundAction(actionID, DataTypeCode))
+                m_Root.UnBoundActions.remove(actionID);
         }
 
         //
@@ -1071,7 +1116,7 @@ namespace Privevex.Noah.ClientCore
         //
         public List<IUnBoundAction> GetUnBoundActions(int InstanceID)
         {
-            return null;
+            return m_Root.GetUnBoundActions(InstanceID);
         }
 
         // Waits until the events fired so far to the instance have been delivered.
@@ -1357,17 +1402,26 @@ namespace Privevex.Noah.ClientCore
         //
         public void HIPAALogEnable(int InstanceID, bool Enable)
         {
+            Global.g_NoahServer.HIPAALogEnable(Enable);
         }
         public bool HIPAALogEnabled(int InstanceID)
         {
-            return true;
+            return Global.g_NoahServer.HIPAALogEnabled();
         }
+        // Stored only while the log is enabled.
         public void HIPAALogAddRec(int InstanceID, HIPAAActivityType ActivityType, HIPAAActivityInf ActivityInf, Int16 ActionDataTypeCode, String PatientFirstName, String PatientLastName, int PatientID, String Notes, Object ProprietaryData)
         {
+            m_Root.AddHIPAARec(InstanceID, ActivityType, ActivityInf, ActionDataTypeCode, PatientFirstName, PatientLastName, PatientID, Notes, ProprietaryData);
         }
+        // One page of the records between StartDT and StopDT; see HIPAALogRetrieveAsStrings for ObjNextRec.
         public List<IHIPAALogRec> HIPAALogRetrieveRecs(int InstanceID, ref object ObjNextRec, DateTime StartDT, DateTime StopDT)
         {
-            return null;
+            List<IHIPAALogRec> recs = new List<IHIPAALogRec>();
+            foreach (NoahDataObjects.HIPAALogRec r in Global.g_NoahServer.HIPAALogRetrieveRecs(ref ObjNextRec, StartDT, StopDT))
+                recs.Add(new HIPAALogRec(r.DateTime, r.UserInitials, r.ComputerName, r.PatientFirstName, r.PatientLastName, r.PatientNo,
+                    HIPAALogFmt.FromNDOActivityType(r.ActivityType), HIPAALogFmt.FromNDOActivityInf(r.ActivityInf), r.ActionDataTypeCode,
+                    r.NoahVersionMajorPart, r.NoahVersionMinorPart, r.NoahVersionBuildPart, r.NoahVersionPrivatePart, r.Notes, r.ProprietaryData));
+            return recs;
         }
         public void HIPAALogRetrieveAsStrings(
             int InstanceID,
@@ -1386,18 +1440,19 @@ namespace Privevex.Noah.ClientCore
             out Object[] ProprietaryData
             )
         {
-            // Each out array has exactly one element, so all ten parallel arrays stay the same
-            // length and can be indexed together. ObjNextRec is left as passed in.
-            DateTimeC = new DateTime[] { new DateTime() };
-            DateTime = new string[] { null };
-            NoahUser = new string[] { null };
-            ComputerName = new string[] { null };
-            Patient = new string[] { null };
-            ActivityType = new string[] { null };
-            ActivityInf = new string[] { null };
-            NoahVersion = new string[] { null };
-            Notes = new string[] { null };
-            ProprietaryData = new object[] { null };
+            // One element per record of the page, the arrays indexed together; ObjNextRec comes
+            // back null after the last page.
+            List<HIPAALogRec> recs = HIPAALogRetrieveRecs(InstanceID, ref ObjNextRec, StartDT, StopDT).ConvertAll(r => (HIPAALogRec)r);
+            DateTimeC = recs.Select(r => new System.DateTime(r.m_DateTime)).ToArray();
+            DateTime = recs.Select(r => HIPAALogFmt.FormatDate(r.m_DateTime)).ToArray();
+            NoahUser = recs.Select(r => r.m_UserInitials).ToArray();
+            ComputerName = recs.Select(r => r.m_ComputerName).ToArray();
+            Patient = recs.Select(r => HIPAALogFmt.FormatPatient(r.m_PatientFirstName, r.m_PatientLastName, r.m_PatientNo)).ToArray();
+            ActivityType = recs.Select(r => HIPAALogFmt.FormatActivityType(r.m_ActivityType)).ToArray();
+            ActivityInf = recs.Select(r => HIPAALogFmt.FormatActivityInf(r.m_ActivityInf, r.m_ActionDataTypeCode)).ToArray();
+            NoahVersion = recs.Select(r => HIPAALogFmt.FormatVersion(r.m_NoahVersionMajorPart, r.m_NoahVersionMinorPart, r.m_NoahVersionBuildPart, r.m_NoahVersionPrivatePart)).ToArray();
+            Notes = recs.Select(r => r.m_Notes).ToArray();
+            ProprietaryData = recs.Select(r => r.m_ProprietaryData).ToArray();
         }
 
         //

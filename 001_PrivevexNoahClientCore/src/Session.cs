@@ -43,6 +43,7 @@ namespace Privevex.Noah.ClientCore
                                 " mod:" + action.LastModifiedDate(Global.g_Root.InstanceID), "Session");
 #endif
             Actions.Add(action);
+            Global.g_Root.RegisterAction(action);
           }
         }
       }
@@ -174,6 +175,7 @@ namespace Privevex.Noah.ClientCore
     internal void AddAction(int InstanceID, Action a)
     {
       Actions.Add(a);
+      Global.g_Root.RegisterAction(a);
     }
 
     /// <summary>

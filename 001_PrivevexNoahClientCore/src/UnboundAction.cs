@@ -25,8 +25,8 @@ namespace Privevex.Noah.ClientCore
     private short m_DataTypeCode;
     private short m_DataFmtStd;
     private short m_DataFmtExt;
-    private byte[] m_PrivateData;
-    private byte[] m_PublicData;
+    internal byte[] m_PrivateData;
+    internal byte[] m_PublicData;
     private bool m_Removed;
     private bool m_Hidden;
     private DateTime m_ActionGroup;
@@ -50,7 +50,7 @@ namespace Privevex.Noah.ClientCore
     /// null until GetPrivateOrPublicdata loads them, because it treats a null or empty
     /// m_PrivateData as not yet loaded.
     /// </summary>
-    private void SetVariables(Data.UnBoundAction action)
+    internal void SetVariables(Data.UnBoundAction action)
     {
       m_action = action;
       m_CreateDate = m_action.CreateDate;
@@ -160,7 +160,7 @@ namespace Privevex.Noah.ClientCore
     /// Id, and then they are copied from m_action, not from the dictionary. m_action must be set at
     /// that point.
     /// </summary>
-    private void UpdateAction(int InstanceID, ClientIF.NCEventType EventType, byte[] _PublicData, byte[] _PrivateData)
+    internal void UpdateAction(int InstanceID, ClientIF.NCEventType EventType, byte[] _PublicData, byte[] _PrivateData)
     {
       int Id = 0;
       DateTime CreateDate;

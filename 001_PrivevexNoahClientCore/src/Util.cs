@@ -135,14 +135,39 @@ namespace Privevex.Noah.ClientCore
 			System.Diagnostics.Trace.WriteLine("\t" + text, category);
 			}
 
+		/// <summary>
+		/// Converts action data written by a module of another manufacturer into the format the
+		/// module ModuleID shows its data type in, through the registered action converters; data
+		/// of a type the module does not show stays in its format. Null when no converter can.
+		/// </summary>
 		public static byte[] ConvertSpectrum(ClientRoot root, int InstanceID, byte[] data, short DataTypeCode, short DataFmtStd, short DataFmtExt, int ManufacturerID, int ModuleID)
 			{
-			throw new NotImplementedException("C7");
+			short toFmt = DataFmtStd;
+			Module m = root.Modules.GetModule(InstanceID, ModuleID);
+			if (m != null)
+				{
+				IDataDescr d = m.ActionShow(InstanceID).Find(x => x.DataType(InstanceID) == DataTypeCode);
+				if (d != null)
+					toFmt = d.DataFmtStd(InstanceID);
+				}
+			return new ConvertNoahAction().Convert(InstanceID, RegistryBrowser.GetInstalledActionConverters(), DataTypeCode, DataFmtStd, toFmt, data);
 			}
 
+		/// <summary>
+		/// Converts data between two standard transfer formats through the registered action
+		/// converters; returns the ConvDataStatus.
+		/// </summary>
 		public static short ConvertXferStd(int InstanceID, short fromFmt, short toFmt, byte[] data, out byte[] converted)
 			{
-			throw new NotImplementedException("C9");
+			converted = null;
+			if (fromFmt == toFmt)
+				{
+				converted = data;
+				return (short)ConvDataStatus.cdFormatIdentical;
+				}
+			if (data != null)
+				converted = new ConvertNoahAction().Convert(InstanceID, RegistryBrowser.GetInstalledActionConverters(), 0, fromFmt, toFmt, data);
+			return (short)(converted != null ? ConvDataStatus.cdFormatConverted : ConvDataStatus.cdFormatNotConverted);
 			}
 
 		public static NCRCode NotifyModule(int InstanceID, Privevex.Noah.ClientIF.Client.NCEventType ev, Privevex.Noah.ClientIF.Client.ModuleIDEvent arg)

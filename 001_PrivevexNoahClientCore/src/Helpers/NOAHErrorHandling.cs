@@ -6,7 +6,8 @@ namespace NOAHErrorHandling
     {
         UnExpectedResponse,
         ActionHasBeenRemoved,
-        ActionNotExist
+        ActionNotExist,
+        SessionNotExist
     }
 
     /// <summary>
