@@ -86,8 +86,11 @@ namespace Privevex.Noah.ClientCore
                 a.m_SessionID = sessionID;
                 if (CreateDate != null)
                     a.m_CreateDate = CreateDate.Value;
-                DAL.AddNewAction(InstanceID, a);
-                s.AddAction(InstanceID, a);
+                lock (s.Actions.ObjectList)
+                {
+                    DAL.AddNewAction(InstanceID, a);
+                    s.AddAction(InstanceID, a);
+                }
                 actionIDs[i] = a.ID(InstanceID);
                 AddHIPAALog(InstanceID, HIPAAActivityType.AccessPHIOnRequest, HIPAAActivityInf.AddActionData__ActionDataProvided, dataTypeCodes[i], null, descriptions[i]);
             }

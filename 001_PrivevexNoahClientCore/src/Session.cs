@@ -85,11 +85,20 @@ namespace Privevex.Noah.ClientCore
     #endregion
 
     /// <summary>
-    /// Offers the notification to the session's actions.
+    /// Offers the notification to the session's actions. An action added through this core is
+    /// in the session already (ClientRoot.AddActions holds the lock until it is), so the server's
+    /// Add of it adds nothing.
     /// </summary>
     internal bool HandleRequest(Notification nt)
     {
-      return Actions != null && Actions.HandleRequest(nt);
+      if (Actions == null)
+        return false;
+      lock (Actions.ObjectList)
+      {
+        if (nt.EventType == ClientIF.NCEventType.Add && Actions.getObject(nt.ID) != null)
+          return true;
+      }
+      return Actions.HandleRequest(nt);
     }
 
     bool IChainOfResponsibility.HandleRequest(Notification nt)
