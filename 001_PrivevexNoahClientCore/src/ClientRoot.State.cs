@@ -55,7 +55,8 @@ namespace Privevex.Noah.ClientCore
         /// </summary>
         internal NoahVersionType NoahVersionType(int InstanceID)
         {
-            throw new NotImplementedException("C9");
+            Module m = Modules.GetModule(InstanceID, RM.GetModuleID(InstanceID));
+            return m != null ? m.ExeType(InstanceID) : Privevex.Noah.ClientIF.NoahVersionType.Undefined;
         }
 
         /// <summary>
