@@ -27,5 +27,10 @@ namespace Privevex.Noah.ClientCore
         {
             return Global.g_NoahServer == null ? new List<IDataType>() : GoList<DataType, IDataType>.createObjects(Global.g_NoahServer.GetDataTypes());
         }
+
+        internal List<IProtocol> GetProtocols(int InstanceID)
+        {
+            return Global.g_NoahServer == null ? new List<IProtocol>() : GoList<Protocol, IProtocol>.createObjects(Global.g_NoahServer.GetProtocols());
+        }
     }
 }

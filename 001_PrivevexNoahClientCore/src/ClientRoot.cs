@@ -80,6 +80,7 @@ namespace Privevex.Noah.ClientCore
                 Global.g_NoahServer = proxy.Server;
                 Global.g_LockPatient = proxy.LockPatient;
                 Trace.WriteLine("ClientRoot.Connect: connected to " + proxy.Url);
+                LoadModules(InstanceID);
                 return true;
             }
         }

@@ -94,52 +94,52 @@ namespace Privevex.Noah.ClientCore
             m_Root = m_Singleton.GetClientRoot(this);
         }
 
-        // The interface returned by Module.GetModules
+        // The modules registered in the settings file
         public List<IModule> GetModules(int InstanceID)
         {
-            return null;
+            return m_Root.Modules.GetModules().ConvertAll<IModule>(m => m);
         }
 
-        // The interface returned by Module.GetManufactures
+        // The manufacturers of the server's reference data
         public List<IManufacture> GetManufatures(int InstanceID)
         {
-            return null;
+            return m_Root.GetManufactures(InstanceID);
         }
 
-        // The interface returned by Module.GetActionCategories
+        // The action categories of the server's reference data
         public List<IActionCategory> GetActionCategories(int InstanceID)
         {
-            return null;
+            return m_Root.GetActionCategories(InstanceID);
         }
 
-        // The interface returned by Module.GetModuleCategories
+        // The module categories of the server's reference data
         public List<IModuleCategory> GetModuleCategories(int InstanceID)
         {
-            return null;
+            return m_Root.GetModuleCategories(InstanceID);
         }
 
-        // The interface returned by Module.GetActionConverters
+        // The action converters registered in the settings file
         public List<IActionConverter> GetActionConverters(int InstanceID)
         {
-            return null;
+            return RegistryBrowser.GetInstalledActionConverters();
         }
 
-        // The interface returned by Module.GetDataTypes
+        // The data types of the server's reference data
         public List<IDataType> GetDataTypes(int InstanceID)
         {
-            return null;
+            return m_Root.GetDataTypes(InstanceID);
         }
 
-        // The interface returned by Module.GetProtocols
+        // The protocols of the server's reference data
         public List<IProtocol> GetProtocols(int InstanceID)
         {
-            return null;
+            return m_Root.GetProtocols(InstanceID);
         }
 
-        // The interface returned by Module.GetModuleAliases
+        // The aliases of the registered modules
         public List<IModuleAlias> GetModuleAliases(int InstanceID)
         {
-            return null;
+            return m_Root.GetModuleAliases(InstanceID);
         }
 
         //
@@ -878,7 +878,7 @@ namespace Privevex.Noah.ClientCore
         //
         public String GetLanguageFilesDir(int InstanceID)
         {
-            return null;
+            return System.IO.Path.Combine(Constants.NoahPath, "Languages");
         }
 
         //
@@ -889,7 +889,7 @@ namespace Privevex.Noah.ClientCore
         //
         public int GetLanguageID(int InstanceID)
         {
-            return 0;
+            return RegistryBrowser.LanguageID;
         }
 
         //
@@ -900,6 +900,9 @@ namespace Privevex.Noah.ClientCore
         //
         public void ChangeLanguageID(int InstanceID, int languageID)
         {
+            RegistryBrowser.LanguageID = languageID;
+            RegistryBrowser.ClientSettingsSave();
+            m_Root.FireEventToAll(0, NCEventType.ncLanguageChanged, languageID, 0, 0, 0, 0, 0, "");
         }
 
         //
@@ -910,7 +913,7 @@ namespace Privevex.Noah.ClientCore
         //
         public int GetRegionID(int InstanceID)
         {
-            return 0;
+            return RegistryBrowser.RegionID;
         }
 
         //
@@ -921,6 +924,9 @@ namespace Privevex.Noah.ClientCore
         //
         public void ChangeRegionID(int InstanceID, int regionID)
         {
+            RegistryBrowser.RegionID = regionID;
+            RegistryBrowser.ClientSettingsSave();
+            m_Root.FireEventToAll(0, NCEventType.ncRegionChanged, regionID, 0, 0, 0, 0, 0, "");
         }
 
         // The current patient's session of today; null before the day's first action.
@@ -1137,36 +1143,82 @@ namespace Privevex.Noah.ClientCore
         }
         public NCRCode IMCRequest(int InstanceID, int IMCServerID, int IMCPatientID, object IMCPatient)
         {
-            // default(NCRCode) is the enum value 0. Callers comparing against a specific success
-            // code should check which member has that value.
-            return default(NCRCode);
+            // RunningModules looks the server up among the table handles too and throws when none
+            // matches; that is answered as an unknown module.
+            try
+            {
+                lock (m_Root.m_RunningModules)
+                    return m_Root.m_RunningModules.IMCRequest(InstanceID, IMCServerID, IMCPatientID, IMCPatient);
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.WriteLine("IMCRequest [InstanceID=" + InstanceID + "] " + IMCServerID + ": " + e.Message);
+                return NCRCode.ncModuleRefDoesNotExist;
+            }
         }
         public void RevokeIMCRequest(int InstanceID, int moduleID)
         {
+            lock (m_Root.m_RunningModules)
+                m_Root.m_RunningModules.RevokeIMCRequest(InstanceID, moduleID);
         }
+
+        // Marks ModuleID as connecting; ncModuleAlreadyRunning while another instance connects it.
         private NCRCode IsModuleIdConnecting(int InstanceID, int ModuleID)
         {
-            return default(NCRCode);
+            lock (ModuleConnecting)
+                return m_Root.m_ConnectingModules.Add(ModuleID) ? NCRCode.ncSuccess : NCRCode.ncModuleAlreadyRunning;
         }
 
         public NCRCode ConnectModule(int InstanceID, int ModuleID, bool PrintHandler, out Object IMCClient, out int TableHandle)
         {
             IMCClient = null;
-            TableHandle = 0;
-            return default(NCRCode);
+            TableHandle = -1;
+            NCRCode rc = IsModuleIdConnecting(InstanceID, ModuleID);
+            if (rc != NCRCode.ncSuccess)
+                return rc;
+            try
+            {
+                lock (m_Root.m_RunningModules)
+                    return m_Root.m_RunningModules.Connect(ModuleID, InstanceID, PrintHandler, out IMCClient, out TableHandle);
+            }
+            finally
+            {
+                lock (ModuleConnecting)
+                    m_Root.m_ConnectingModules.Remove(ModuleID);
+            }
         }
         public NCRCode DisconnectModule(int InstanceID, int TableHandle)
         {
-            return default(NCRCode);
+            int ModuleID;
+            try
+            {
+                lock (m_Root.m_RunningModules)
+                    m_Root.m_RunningModules.Disconnect(InstanceID, TableHandle, out ModuleID);
+            }
+            catch (Exception e)
+            {
+                // The handle is not in the table or belongs to another instance.
+                System.Diagnostics.Trace.WriteLine("DisconnectModule [InstanceID=" + InstanceID + "] " + TableHandle + ": " + e.Message);
+                return NCRCode.ncModuleRefDoesNotExist;
+            }
+            return NCRCode.ncSuccess;
         }
 
 
+        // Logs the registered modules.
         private void EQTECModulesLog(int InstanceID)
         {
+            foreach (Module m in m_Root.Modules.GetModules())
+                EQATECLog.Log.DoLog("Module " + m.m_ModuleID + " " + m.m_ModuleName + " " + m.m_Version + " category " + m.m_ModuleCategory + " (" + m.m_ExeType + ")");
         }
 
+        // Reads the modules again from the settings file, as a restart would, and tells every
+        // client application that the module was installed or uninstalled.
         private void GetModulesAndFireEvent(int InstanceID, bool Installed, int ModuleID)
         {
+            m_Root.LoadModules(InstanceID, true);
+            EQTECModulesLog(InstanceID);
+            m_Root.FireEventToAll(0, Installed ? NCEventType.ncModuleInstalled : NCEventType.ncModuleUninstalled, 0, 0, 0, ModuleID, 0, 0, "");
         }
 
         public bool RegisterModule2(int InstanceID, int ManufactureID, int ManufactorModuleID, string ModuleName, int ModuleCategory,
@@ -1174,6 +1226,10 @@ namespace Privevex.Noah.ClientCore
             List<IDataDescr> ActionShow, List<IProtocol> Protocols, List<IManufacModulIds> SubSelect, List<IManufacModulIds> ModuleAlias,
             string IMCServer, string UninstallCmd)
         {
+            if (!RegistryBrowser.RegisterModule2(InstanceID, ManufactureID, ManufactorModuleID, ModuleName, ModuleCategory, CLSID, ButtonDLLPath, HelpPath, PrintHandler, Show,
+                ActionMake, ActionShow, Protocols, SubSelect, ModuleAlias, IMCServer, UninstallCmd))
+                return false;
+            GetModulesAndFireEvent(InstanceID, true, Util.MakeModuleID(ManufactureID, ManufactorModuleID));
             return true;
         }
 
@@ -1183,6 +1239,10 @@ namespace Privevex.Noah.ClientCore
             List<IDataDescr> ActionShow, List<IProtocol> Protocols, List<IManufacModulIds> SubSelect, List<IManufacModulIds> ModuleAlias,
             string IMCServer, string UninstallCmd)
         {
+            if (!RegistryBrowser.RegisterModule3(InstanceID, ManufactureID, ManufactorModuleID, ModuleName, ModuleCategory, CLSID, ButtonDLLPath, HelpPath, PrintHandler, Show,
+                ActionMake, ActionShow, Protocols, SubSelect, ModuleAlias, IMCServer, UninstallCmd))
+                return false;
+            GetModulesAndFireEvent(InstanceID, true, Util.MakeModuleID(ManufactureID, ManufactorModuleID));
             return true;
         }
 
@@ -1192,63 +1252,90 @@ namespace Privevex.Noah.ClientCore
             List<IDataDescr> ActionShow, List<IProtocol> Protocols, List<IManufacModulIds> ModuleAlias,
             string IMCServer, string UninstallCmd)
         {
+            if (!RegistryBrowser.RegisterModule4(InstanceID, ManufactureID, ManufactorModuleID, ModuleName, Version, ModuleCategory, ExePath, ButtonDLLPath, HelpPath, PrintHandler, Show,
+                ActionMake, ActionShow, Protocols, ModuleAlias, IMCServer, UninstallCmd))
+                return false;
+            GetModulesAndFireEvent(InstanceID, true, Util.MakeModuleID(ManufactureID, ManufactorModuleID));
             return true;
         }
 
 
         public bool UnregisterModule(int InstanceID, int ManufactureID, int ManufactureModuleID)
         {
+            if (!RegistryBrowser.UnregisterModule(InstanceID, ManufactureID, ManufactureModuleID))
+                return false;
+            GetModulesAndFireEvent(InstanceID, false, Util.MakeModuleID(ManufactureID, ManufactureModuleID));
             return true;
         }
         public List<IRunningModuleDescr> GetRunningModules(int InstanceID)
         {
-            return null;
+            lock (m_Root.m_RunningModules)
+                return m_Root.m_RunningModules.GetRunningModules();
         }
         public bool RegisterActionConverter(int InstanceID, NoahVersionType VersionType, string CLSIDorPath, Int16 DataType, Int16 FromDataFmt, Int16 ToDataFmt, bool ValidateFlag)
         {
-            return true;
+            return RegistryBrowser.RegisterActionConverter(InstanceID, VersionType, CLSIDorPath, DataType, FromDataFmt, ToDataFmt, ValidateFlag);
         }
         public bool UnregisterActionConverter(int InstanceID, Int16 DataType, Int16 FromDataFmt, Int16 ToDataFmt, bool ValidateFlag)
         {
-            return true;
+            return RegistryBrowser.UnregisterActionConverter(DataType, FromDataFmt, ToDataFmt, ValidateFlag);
         }
 
         public bool RegisterNoahApp(int InstanceID, string CompanyName, string AppName, NoahAppType AppType, string ExePath, string ExeStartIn, string CmdLineArgs)
         {
+            if (CompanyName == null || AppName == null || ExePath == null || ExeStartIn == null
+                || !RegistryBrowser.RegisterNoahApp(CompanyName, AppName, AppType, ExePath, ExeStartIn, CmdLineArgs))
+            {
+                System.Diagnostics.Trace.WriteLine("RegisterNoahApp [InstanceID=" + InstanceID + "] " + CompanyName + "/" + AppName + " as " + Util.NoahAppTypeFormat(AppType) + " (" + ExePath + ") refused");
+                return false;
+            }
             return true;
         }
         public bool SetPreferredNoahApp(int InstanceID, string CompanyName, string AppName, NoahAppType PreferredAppType, string ExePath, bool OnlyIfNotSet)
         {
+            if (CompanyName == null || AppName == null || ExePath == null
+                || !RegistryBrowser.SetPreferredNoahApp(CompanyName, AppName, PreferredAppType, ExePath, OnlyIfNotSet))
+                return false;
+            RegistryBrowser.ClientSettingsSave();
             return true;
         }
         public bool UnregisterNoahApp(int InstanceID, string CompanyName, string AppName)
         {
-            return true;
+            return CompanyName != null && AppName != null && RegistryBrowser.UnregisterNoahApp(CompanyName, AppName);
         }
 
+        // Imports the Noah entries of the Windows registry into the settings file and reads the
+        // modules again from the result.
         public void ClientRegistryEntriesToRepository(int InstanceID, string SettingsPath, string ServerName, int[] ExcludeModulesIDs, out List<string> ModulesExported)
         {
-            ModulesExported = null;
+            RegistryBrowser.ClientRegistryEntriesToRepository(SettingsPath, ServerName, ExcludeModulesIDs, out ModulesExported);
+            m_Root.LoadModules(InstanceID, true);
         }
 
         //
         // string NoahClient.SCDump(SettingsCollection sc, boolean DumpToLogFile)
         //
+        // Every value of the collection as a line "key\name = value"; also logged when asked.
+        //
         public static string SCDump(int InstanceID, Utility.SettingsCollection sc, bool DumpToLogFile)
         {
-            return null;
+            string dump = String.Join(Environment.NewLine, sc.Dump());
+            if (DumpToLogFile)
+                System.Diagnostics.Trace.WriteLine("Settings dump [InstanceID=" + InstanceID + "]" + Environment.NewLine + dump);
+            return dump;
         }
 
 
         public string SettingsCollectingDump(int InstanceID, Utility.SettingsCollection sc, bool DumpToLogFile)
         {
-            string SCDumpS = null;
+            string SCDumpS = SCDump(InstanceID, sc, DumpToLogFile);
             return SCDumpS;
         }
 
+        // The settings file as text.
         public string NoahRepositoryDump(int InstanceID, bool DumpToLogFile)
         {
-            return null;
+            return SCDump(InstanceID, RegistryBrowser.ClientSettingsCollection(), DumpToLogFile);
         }
         //
         // void CloseModule(Int32 RunningModuleID, Int32 RunningModuleHandle)
@@ -1262,6 +1349,10 @@ namespace Privevex.Noah.ClientCore
         //
         public void CloseModule(int InstanceID, int RunningModuleID, int RunningModuleHandle)
         {
+            int target;
+            lock (m_Root.m_RunningModules)
+                target = m_Root.m_RunningModules.GetInstanceID(RunningModuleHandle);
+            m_Root.FireEvent(target, NCEventType.ncCloseModule, 0, 0, 0, RunningModuleID, 0, RunningModuleHandle, "");
         }
 
         // void CloseModuleRequest(Int32 ModuleID, Int32 RunningModuleHandle)
@@ -1273,6 +1364,15 @@ namespace Privevex.Noah.ClientCore
         public void
         CloseModuleRequest(int InstanceID, int ModuleID, int RunningModuleHandle)
         {
+            // The running module's application gets the request; its CloseModuleAccept answers
+            // this instance.
+            int target;
+            lock (m_Root.m_RunningModules)
+            {
+                target = m_Root.m_RunningModules.GetInstanceID(RunningModuleHandle);
+                m_Root.m_CloseRequests[RunningModuleHandle] = InstanceID;
+            }
+            m_Root.FireEvent(target, NCEventType.ncCloseModuleRequest, 0, 0, 0, ModuleID, 0, RunningModuleHandle, "");
         }
 
         //
@@ -1284,6 +1384,16 @@ namespace Privevex.Noah.ClientCore
         //
         public bool CloseModuleAccept(int InstanceID, bool Accept, int RunningModuleHandle)
         {
+            // False when no close request of the handle is pending.
+            int requester, ModuleID;
+            lock (m_Root.m_RunningModules)
+            {
+                if (!m_Root.m_CloseRequests.TryGetValue(RunningModuleHandle, out requester))
+                    return false;
+                m_Root.m_CloseRequests.Remove(RunningModuleHandle);
+                ModuleID = m_Root.m_RunningModules.GetModuleID(InstanceID);
+            }
+            m_Root.FireEvent(requester, Accept ? NCEventType.ncCloseModuleAccept : NCEventType.ncCloseModuleDeny, 0, 0, 0, ModuleID, 0, RunningModuleHandle, "");
             return true;
         }
 
@@ -1296,7 +1406,9 @@ namespace Privevex.Noah.ClientCore
         //
         public NCRCode LegalToStartModule(int InstanceID, int ModuleID)
         {
-            return default(NCRCode);
+            Module m;
+            lock (m_Root.m_RunningModules)
+                return m_Root.m_RunningModules.LegalToStartModule(InstanceID, ModuleID, false, out m);
         }
 
         //
@@ -1307,7 +1419,9 @@ namespace Privevex.Noah.ClientCore
         //
         public string GetManufactureName(int InstanceID, int ManufactureID)
         {
-            return null;
+            // null for a manufacturer the server does not know.
+            IManufacture m = GetManufatures(InstanceID).FirstOrDefault(x => x.Code(InstanceID) == ManufactureID);
+            return m == null ? null : m.Name(InstanceID);
         }
 
         //
@@ -1318,7 +1432,7 @@ namespace Privevex.Noah.ClientCore
         //
         public byte[] ConvertPublicData(int InstanceID, Int16 dataTypeCode, Int16 fromFormat, Int16 toFormat, byte[] publicData)
         {
-            return null;
+            return new ConvertNoahAction().Convert(InstanceID, RegistryBrowser.GetInstalledActionConverters(), dataTypeCode, fromFormat, toFormat, publicData);
         }
 
         //
@@ -1341,7 +1455,7 @@ namespace Privevex.Noah.ClientCore
         //
         public List<INoahApp> GetNoahApps(int InstanceID)
         {
-            return null;
+            return RegistryBrowser.GetNoahApps();
         }
 
         //
@@ -1665,7 +1779,7 @@ namespace Privevex.Noah.ClientCore
         //
         public IDataDescr IDataDescrCreate(int InstanceID, Int16 DataType, Int16 DataFmtStd)
         {
-            return null;
+            return new DataDescr(DataType, DataFmtStd);
         }
 
         //
@@ -1673,11 +1787,11 @@ namespace Privevex.Noah.ClientCore
         //
         public IManufacModulIds IManufacModulIdsCreate(int InstanceID, Int16 ManufactiorId, Int16 ModuleId)
         {
-            return null;
+            return new ManufacModulIds(ManufactiorId, ModuleId);
         }
         public IProtocol IProtocolCreate(int InstanceID, Int16 Code, List<IDataDescr> DataTypes)
         {
-            return null;
+            return new Protocol(Code, DataTypes);
         }
         //
         // NoahClient.TestFct(TestType tt, Int32 Aux)

@@ -57,6 +57,7 @@ namespace Privevex.Noah.ClientCore
 					{
 					m_Root = new ClientRoot(nc);
 					Global.g_Root = m_Root;
+					m_Root.LoadModules(0);
 					}
 				return m_Root;
 				}

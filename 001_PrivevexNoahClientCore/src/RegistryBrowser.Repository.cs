@@ -146,6 +146,21 @@ namespace Privevex.Noah.ClientCore
         }
 
         /// <summary>
+        /// The protocols SaveProtocol stored under a module's key, smod being that key's clone:
+        /// the subkeys holding a protocol code, and the key itself when it holds one.
+        /// </summary>
+        private static List<IProtocol> ReadProtocols(SettingsCollection smod)
+        {
+            List<IProtocol> Protocols = new List<IProtocol>();
+            foreach (string s in new[] { "" }.Concat(smod.GetAllSubKeyNames("")))
+            {
+                if (smod.HasKey(s + "\\" + ProtocolKey))
+                    Protocols.Add(new Protocol(smod.GetSetting<short>(s, ProtocolKey, 0), MakeDataDescrList(DecodeWordPairs(smod.GetSetting<byte[]>(s, DataTypeKey, new byte[0])))));
+            }
+            return Protocols;
+        }
+
+        /// <summary>
         /// The registered Noah apps; a key is "{Company}{App}".
         /// </summary>
         public static List<INoahApp> GetNoahApps()

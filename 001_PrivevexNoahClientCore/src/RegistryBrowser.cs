@@ -708,7 +708,7 @@ namespace Privevex.Noah.ClientCore
 
                     if (MakeModuleDescriptor(mmi, im, new ModuleCategory { m_Code = ModuleCategory }, InstanceID, mmi.m_ManufactureModuleID, Name, Version, PathOrCLSID, ExeType, ButtonDLLPath, HelpPath, MakeDataDescrList(ActionMake), MakeDataDescrList(ActionShow), PrintHandler, Show, SubSelect, ModuleAlias, Uninstall, IMCServer))
                     {
-                        mm[NoOfMods++] = new Module(mmi, Name, Version, ModuleCategory, PathOrCLSID, ExeType, ButtonDLLPath, HelpPath, MakeDataDescrList(ActionMake), MakeDataDescrList(ActionShow), PrintHandler, Show, SubSelect, ModuleAlias, Uninstall, IMCServer);
+                        mm[NoOfMods++] = new Module(mmi, Name, Version, ModuleCategory, PathOrCLSID, ExeType, ButtonDLLPath, HelpPath, MakeDataDescrList(ActionMake), MakeDataDescrList(ActionShow), PrintHandler, Show, SubSelect, ModuleAlias, Uninstall, IMCServer) { m_Protocols = ReadProtocols(smod) };
                     }
                     else if (RemoveBadKeys && Manufactures(InstanceID).Count > 0)
                     {
@@ -964,6 +964,7 @@ namespace Privevex.Noah.ClientCore
             SetSetting(sc, Key, InstalledDateKey, DateTime.Now.ToString("yyyyMMdd HH:mm:ss"));
 
             InstallProtocols(sc, Key, Protocols);
+            m.m_Protocols = ReadProtocols(sc.Clone(Key));
 
             ClientSettingsSave();
 
@@ -1416,8 +1417,8 @@ namespace Privevex.Noah.ClientCore
         }
 
         /// <summary>
-        /// Turns a ProgID value into a CLSID and renames the last key segment to that CLSID. Keys
-        /// that already contain a brace, and empty or "NOT USED" values, are left alone.
+        /// Replaces a ProgID value (Key is the value's path) by its CLSID. Keys that already contain
+        /// a brace, and empty or "NOT USED" values, are left alone.
         /// </summary>
         private static bool FromProgIDToGuid(SettingsCollection sc, string Key)
         {
@@ -1432,11 +1433,10 @@ namespace Privevex.Noah.ClientCore
             // A value that already starts with "{" is treated as a CLSID and used as is.
             string sNewValue = sOldValue.StartsWith("{") ? sOldValue : NativeUtility.LookupCLSIDFromProgID(sOldValue);
 
-            if (sNewValue != null && sNewValue.Length > 0)
+            if (sNewValue != null && sNewValue.Length > 0 && sNewValue != sOldValue)
             {
-                string sNewKey = Key.Substring(0, Key.LastIndexOf('\\') + 1) + sNewValue;
-                if (Rename(sc, Key, sNewKey))
-                    return true;
+                sc.SetSetting(Key.Substring(0, Key.LastIndexOf('\\')), GetLastKey(Key), sNewValue);
+                return true;
             }
 
             return false;

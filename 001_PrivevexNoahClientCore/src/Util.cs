@@ -72,10 +72,13 @@ namespace Privevex.Noah.ClientCore
 			return isCorrect;
 			}
 
+		/// <summary>
+		/// The app type's name for the log; a value outside the enum as its number.
+		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string NoahAppTypeFormat(NoahAppType at)
 			{
-			return null;
+			return Enum.IsDefined(typeof(NoahAppType), at) ? at.ToString() : "NoahAppType(" + (int)at + ")";
 			}
 
 		#region Hash functions
@@ -170,9 +173,15 @@ namespace Privevex.Noah.ClientCore
 			return (short)(converted != null ? ConvDataStatus.cdFormatConverted : ConvDataStatus.cdFormatNotConverted);
 			}
 
+		/// <summary>
+		/// Sends a module link event to the instance as the NCEventType member of the same name,
+		/// with the IMC server's ID as ModuleId and its client's ID as UpdatedID.
+		/// </summary>
 		public static NCRCode NotifyModule(int InstanceID, Privevex.Noah.ClientIF.Client.NCEventType ev, Privevex.Noah.ClientIF.Client.ModuleIDEvent arg)
 			{
-			throw new NotImplementedException("C12");
+			NCEventType et = (NCEventType)Enum.Parse(typeof(NCEventType), ev.ToString());
+			Global.g_Root.FireEvent(InstanceID, et, arg.IMCClientID, 0, 0, arg.IMCServerID, 0, 0, "");
+			return NCRCode.ncSuccess;
 			}
 		}
 	}

@@ -39,6 +39,7 @@ namespace NoahServerStandIn
             m_DataTypes = data.Element("DataTypes").Elements().Select(e => new NoahDataObjects.DataType {
                 DataTypeCode = (short)(int)e.Attribute("Code"),
                 DataFormatTypeStd = ((string)e.Attribute("Formats")).Split(',').Select(short.Parse).ToArray() }).ToArray();
+            m_Protocols = ReadProtocols(data);
         }
 
         public override object InitializeLifetimeService()

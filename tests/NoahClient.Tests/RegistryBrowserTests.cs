@@ -49,6 +49,7 @@ namespace NoahClient.Tests
             Assert.Equal("Conv.Plain, conv.dll", ac.m_CLSIDorPath);
             Assert.Equal(new short[] { 2, 5, 0x10 }, new[] { ac.m_DataType, ac.m_FromDataFormat, ac.m_ToDataFormat });
             Assert.Equal(NoahVersionType.Native, ac.m_VersionType);
+            RegistryBrowser.UnregisterActionConverter(2, 5, 0x10, true);
         }
     }
 }
