@@ -7,13 +7,8 @@ namespace Privevex.Noah.ClientCore
     public partial class ClientRoot
     {
         /// <summary>
-        /// The modules the client applications connected, shared by all; callers lock it.
-        /// </summary>
-        internal RunningModules m_RunningModules = new RunningModules();
-
-        /// <summary>
         /// The pending close requests: the running module's table handle and the instance that
-        /// asked it to close.
+        /// asked it to close. Used under the lock of RM, like RM itself.
         /// </summary>
         internal Dictionary<int, int> m_CloseRequests = new Dictionary<int, int>();
 

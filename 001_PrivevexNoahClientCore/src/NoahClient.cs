@@ -1147,8 +1147,8 @@ namespace Privevex.Noah.ClientCore
             // matches; that is answered as an unknown module.
             try
             {
-                lock (m_Root.m_RunningModules)
-                    return m_Root.m_RunningModules.IMCRequest(InstanceID, IMCServerID, IMCPatientID, IMCPatient);
+                lock (m_Root.RM)
+                    return m_Root.RM.IMCRequest(InstanceID, IMCServerID, IMCPatientID, IMCPatient);
             }
             catch (Exception e)
             {
@@ -1158,8 +1158,8 @@ namespace Privevex.Noah.ClientCore
         }
         public void RevokeIMCRequest(int InstanceID, int moduleID)
         {
-            lock (m_Root.m_RunningModules)
-                m_Root.m_RunningModules.RevokeIMCRequest(InstanceID, moduleID);
+            lock (m_Root.RM)
+                m_Root.RM.RevokeIMCRequest(InstanceID, moduleID);
         }
 
         // Marks ModuleID as connecting; ncModuleAlreadyRunning while another instance connects it.
@@ -1178,8 +1178,8 @@ namespace Privevex.Noah.ClientCore
                 return rc;
             try
             {
-                lock (m_Root.m_RunningModules)
-                    return m_Root.m_RunningModules.Connect(ModuleID, InstanceID, PrintHandler, out IMCClient, out TableHandle);
+                lock (m_Root.RM)
+                    return m_Root.RM.Connect(ModuleID, InstanceID, PrintHandler, out IMCClient, out TableHandle);
             }
             finally
             {
@@ -1192,8 +1192,8 @@ namespace Privevex.Noah.ClientCore
             int ModuleID;
             try
             {
-                lock (m_Root.m_RunningModules)
-                    m_Root.m_RunningModules.Disconnect(InstanceID, TableHandle, out ModuleID);
+                lock (m_Root.RM)
+                    m_Root.RM.Disconnect(InstanceID, TableHandle, out ModuleID);
             }
             catch (Exception e)
             {
@@ -1269,8 +1269,8 @@ namespace Privevex.Noah.ClientCore
         }
         public List<IRunningModuleDescr> GetRunningModules(int InstanceID)
         {
-            lock (m_Root.m_RunningModules)
-                return m_Root.m_RunningModules.GetRunningModules();
+            lock (m_Root.RM)
+                return m_Root.RM.GetRunningModules();
         }
         public bool RegisterActionConverter(int InstanceID, NoahVersionType VersionType, string CLSIDorPath, Int16 DataType, Int16 FromDataFmt, Int16 ToDataFmt, bool ValidateFlag)
         {
@@ -1350,8 +1350,8 @@ namespace Privevex.Noah.ClientCore
         public void CloseModule(int InstanceID, int RunningModuleID, int RunningModuleHandle)
         {
             int target;
-            lock (m_Root.m_RunningModules)
-                target = m_Root.m_RunningModules.GetInstanceID(RunningModuleHandle);
+            lock (m_Root.RM)
+                target = m_Root.RM.GetInstanceID(RunningModuleHandle);
             m_Root.FireEvent(target, NCEventType.ncCloseModule, 0, 0, 0, RunningModuleID, 0, RunningModuleHandle, "");
         }
 
@@ -1367,9 +1367,9 @@ namespace Privevex.Noah.ClientCore
             // The running module's application gets the request; its CloseModuleAccept answers
             // this instance.
             int target;
-            lock (m_Root.m_RunningModules)
+            lock (m_Root.RM)
             {
-                target = m_Root.m_RunningModules.GetInstanceID(RunningModuleHandle);
+                target = m_Root.RM.GetInstanceID(RunningModuleHandle);
                 m_Root.m_CloseRequests[RunningModuleHandle] = InstanceID;
             }
             m_Root.FireEvent(target, NCEventType.ncCloseModuleRequest, 0, 0, 0, ModuleID, 0, RunningModuleHandle, "");
@@ -1386,12 +1386,12 @@ namespace Privevex.Noah.ClientCore
         {
             // False when no close request of the handle is pending.
             int requester, ModuleID;
-            lock (m_Root.m_RunningModules)
+            lock (m_Root.RM)
             {
                 if (!m_Root.m_CloseRequests.TryGetValue(RunningModuleHandle, out requester))
                     return false;
                 m_Root.m_CloseRequests.Remove(RunningModuleHandle);
-                ModuleID = m_Root.m_RunningModules.GetModuleID(InstanceID);
+                ModuleID = m_Root.RM.GetModuleID(InstanceID);
             }
             m_Root.FireEvent(requester, Accept ? NCEventType.ncCloseModuleAccept : NCEventType.ncCloseModuleDeny, 0, 0, 0, ModuleID, 0, RunningModuleHandle, "");
             return true;
@@ -1407,8 +1407,8 @@ namespace Privevex.Noah.ClientCore
         public NCRCode LegalToStartModule(int InstanceID, int ModuleID)
         {
             Module m;
-            lock (m_Root.m_RunningModules)
-                return m_Root.m_RunningModules.LegalToStartModule(InstanceID, ModuleID, false, out m);
+            lock (m_Root.RM)
+                return m_Root.RM.LegalToStartModule(InstanceID, ModuleID, false, out m);
         }
 
         //
