@@ -97,48 +97,56 @@ namespace Privevex.Noah.ClientCore
         // The modules registered in the settings file
         public List<IModule> GetModules(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.Modules.GetModules().ConvertAll<IModule>(m => m);
         }
 
         // The manufacturers of the server's reference data
         public List<IManufacture> GetManufatures(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.GetManufactures(InstanceID);
         }
 
         // The action categories of the server's reference data
         public List<IActionCategory> GetActionCategories(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.GetActionCategories(InstanceID);
         }
 
         // The module categories of the server's reference data
         public List<IModuleCategory> GetModuleCategories(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.GetModuleCategories(InstanceID);
         }
 
         // The action converters registered in the settings file
         public List<IActionConverter> GetActionConverters(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return RegistryBrowser.GetInstalledActionConverters();
         }
 
         // The data types of the server's reference data
         public List<IDataType> GetDataTypes(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.GetDataTypes(InstanceID);
         }
 
         // The protocols of the server's reference data
         public List<IProtocol> GetProtocols(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.GetProtocols(InstanceID);
         }
 
         // The aliases of the registered modules
         public List<IModuleAlias> GetModuleAliases(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.GetModuleAliases(InstanceID);
         }
 
@@ -150,6 +158,7 @@ namespace Privevex.Noah.ClientCore
         //
         public IPatient CurrentPatient(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.m_CurrentPatient;
         }
 
@@ -166,6 +175,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool SetCurrentPatient(int InstanceID, int PatientID, out int LockedByUserID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             LockedByUserID = 0;
             Connection caller = m_Root.GetConnection(InstanceID);
             if (caller != null && caller.m_ConnectType == NoahAppType.Module && !RegistryBrowser.ModulesCanSetPatient)
@@ -205,6 +215,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool StartNoahGUI(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return StartManager(InstanceID, NoahAppType.NoahGUI, null, null);
         }
 
@@ -216,6 +227,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void ModulesCanSetPatient(int InstanceID, bool Enable)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             RegistryBrowser.ModulesCanSetPatient = Enable;
             RegistryBrowser.ClientSettingsSave();
         }
@@ -228,6 +240,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool SetPatientIDByInfo(int InstanceID, int[] PatientIDs, out int PatientID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             PatientID = 0;
             // One caller at a time has the patient manager choose.
             if (PatientIDs == null || PatientIDs.Length == 0 || (bool)AccessingPatientManager)
@@ -279,6 +292,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool ValidateXMLFormatAction(int InstanceID, byte[] data, Int16 dataType, Int16 dataFmt, ref String resultString)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return ActionXmlSchemas.Validate(data, dataType, dataFmt, out resultString);
         }
 
@@ -289,6 +303,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool ValidateXMLAudiogramFormat(int InstanceID, byte[] data, ref String resultString)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return ValidateXMLFormatAction(InstanceID, data, ActionXmlSchemas.AudiogramDataType, ActionXmlSchemas.AudiogramXmlFmt, ref resultString);
         }
 
@@ -313,6 +328,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool GetPatientIDsByInfo(int InstanceID, Object PatientInfo, out int[] PatientIDs)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             try
             {
                 return GetPatientIDsByInfo2(InstanceID, PatientInfo, out PatientIDs);
@@ -345,6 +361,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool LockPatient(int InstanceID, int PatientID, out int LockedByUserID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.LockPatient(InstanceID, PatientID, false, out LockedByUserID);
         }
 
@@ -357,6 +374,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool LockPatientForDelete(int InstanceID, int PatientID, out int LockedByUserID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.LockPatient(InstanceID, PatientID, true, out LockedByUserID);
         }
 
@@ -369,6 +387,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool UnlockPatient(int InstanceID, int PatientID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.UnlockPatient(InstanceID, PatientID);
         }
         //
@@ -378,6 +397,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void DumpPatientLocks(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             System.Diagnostics.Trace.WriteLine("Patient locks:" + Environment.NewLine + Global.g_LockPatient.DumpPatientLocks());
         }
 
@@ -395,6 +415,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void NetPerf(int InstanceID, int PacketSize, double Threshold, out long ElapsedTicks, out long FrequencyTicks)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             byte[] packet = new byte[PacketSize];
             System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
             Global.g_NoahServer.NetPerfEcho(packet);
@@ -413,6 +434,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void SetNetPerfThreshold(int InstanceID, int ThresholdMilliSecs)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             RegistryBrowser.NetPerfThreshold = ThresholdMilliSecs;
             RegistryBrowser.ClientSettingsSave();
         }
@@ -424,6 +446,7 @@ namespace Privevex.Noah.ClientCore
         //
         public int GetNetPerfThreshold(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return RegistryBrowser.NetPerfThreshold;
         }
 
@@ -435,6 +458,7 @@ namespace Privevex.Noah.ClientCore
         //
         public IUser CurrentUser(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.m_CurrentUser;
         }
 
@@ -446,6 +470,7 @@ namespace Privevex.Noah.ClientCore
         //
         public IUser GetSetCurrentUser(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             // With no current user the user manager is asked for one.
             if (m_Root.m_CurrentUser == null)
                 SetUser(InstanceID);
@@ -461,6 +486,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool SetCurrentUser(int InstanceID, int userID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             NoahDataObjects.User u = Global.g_NoahServer.GetUserByID(InstanceID, userID);
             if (u == null)
                 return false;
@@ -481,6 +507,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool LogoffCurrentUser(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             // The current patient was the user's: it goes first.
             m_Root.ClearPatient();
             m_Root.m_CurrentUser = null;
@@ -540,6 +567,7 @@ namespace Privevex.Noah.ClientCore
         #region GeneralManager
         public bool IsNoahAlive(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             NoahServerProxyManager proxy = Global.g_NoahServerProxy;
             return proxy != null && proxy.Ping();
         }
@@ -558,6 +586,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void PutPatientIdentification(int InstanceID, int PatientID, int manufactureID, String identification)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             Global.g_NoahServer.PutPatientIdentification(InstanceID, PatientID, manufactureID, identification);
         }
 
@@ -573,12 +602,14 @@ namespace Privevex.Noah.ClientCore
         //
         public void GetPatientFromIdentification(int InstanceID, String identification, int manufactureID, out int[] PatientIDs)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             PatientIDs = Global.g_NoahServer.GetPatientFromIdentification(InstanceID, identification, manufactureID);
         }
 
         // The current patient's setups of every module of the module's manufacturer.
         public PatientSetup[] GetPatientSetupForCompanyModules(int InstanceID, int moduleId)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             int patientId = m_Root.CurrentPatientID;
             if (patientId == 0)
                 return new PatientSetup[0];
@@ -588,6 +619,7 @@ namespace Privevex.Noah.ClientCore
         // The setups of the patient (of every patient for 0) for the module.
         public PatientSetup[] GetPatientsSetup(int InstanceID, int patientId, int moduleId)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return Global.g_NoahServer.GetPatientSetups(InstanceID, patientId, moduleId, false);
         }
 
@@ -603,12 +635,14 @@ namespace Privevex.Noah.ClientCore
         //
         public void DeletePatientIdentification(int InstanceID, int PatientID, int manufactureID, String identification)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             Global.g_NoahServer.DeletePatientIdentification(InstanceID, PatientID, manufactureID, identification);
         }
 
         // NoahClient ServerLocation() Retrieves a string describing the server location
         public string ServerLocation(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             NoahServerProxyManager proxy = Global.g_NoahServerProxy;
             return proxy == null ? null : proxy.ServerName + ":" + proxy.ServerTCPPort;
         }
@@ -618,6 +652,7 @@ namespace Privevex.Noah.ClientCore
         // Returns True if database server is running locally.
         public bool ConnectedToLocalHost(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             NoahServerProxyManager proxy = Global.g_NoahServerProxy;
             IPAddress addr = proxy == null ? null : IsValidIP(proxy.ServerName);
             return addr != null && (IPAddress.IsLoopback(addr) || Dns.GetHostAddresses(Dns.GetHostName()).Contains(addr));
@@ -625,6 +660,7 @@ namespace Privevex.Noah.ClientCore
 
         public NOAHConnectionState ConnectionState(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             NoahServerProxyManager proxy = Global.g_NoahServerProxy;
             return Global.g_NoahServer != null && proxy != null && proxy.Connected ? NOAHConnectionState.Connected : NOAHConnectionState.NotConnected;
         }
@@ -642,6 +678,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void GetPreference(int InstanceID, int preferenceID, out byte[] preference)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             // null when the preference was never set.
             preference = Global.g_NoahServer.GetPreference(preferenceID);
         }
@@ -658,6 +695,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void SetPreference(int InstanceID, int preferenceID, byte[] preference, bool allowUpdate)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             if (!Global.g_NoahServer.SetPreference(preferenceID, preference, allowUpdate))
                 System.Diagnostics.Trace.WriteLine("SetPreference: preference " + preferenceID + " exists and allowUpdate is false; kept");
         }
@@ -847,6 +885,11 @@ namespace Privevex.Noah.ClientCore
         //
         private void Uninitialize2(int InstanceID, out Thread EventThread)
         {
+            // The modules the instance still runs leave the running table with it.
+            int ModuleID, TableHandle;
+            lock (m_Root.RM)
+                while (m_Root.RM.GetModuleID(InstanceID) > 0)
+                    m_Root.RM.DisconnectForce(InstanceID, out ModuleID, out TableHandle);
             m_Root.RemoveConnection(InstanceID);
             EventThread = m_Root.NCEventRemoveInstance(InstanceID);
         }
@@ -868,6 +911,7 @@ namespace Privevex.Noah.ClientCore
         //
         public List<IAction> GetActionCollection(int InstanceID, int moduleID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.GetActions(InstanceID).FindAll(a => a.ModuleID(InstanceID) == moduleID).ConvertAll<IAction>(a => a);
         }
 
@@ -878,6 +922,7 @@ namespace Privevex.Noah.ClientCore
         //
         public String GetLanguageFilesDir(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return System.IO.Path.Combine(Constants.NoahPath, "Languages");
         }
 
@@ -889,6 +934,7 @@ namespace Privevex.Noah.ClientCore
         //
         public int GetLanguageID(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return RegistryBrowser.LanguageID;
         }
 
@@ -900,6 +946,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void ChangeLanguageID(int InstanceID, int languageID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             RegistryBrowser.LanguageID = languageID;
             RegistryBrowser.ClientSettingsSave();
             m_Root.FireEventToAll(0, NCEventType.ncLanguageChanged, languageID, 0, 0, 0, 0, 0, "");
@@ -913,6 +960,7 @@ namespace Privevex.Noah.ClientCore
         //
         public int GetRegionID(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return RegistryBrowser.RegionID;
         }
 
@@ -924,6 +972,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void ChangeRegionID(int InstanceID, int regionID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             RegistryBrowser.RegionID = regionID;
             RegistryBrowser.ClientSettingsSave();
             m_Root.FireEventToAll(0, NCEventType.ncRegionChanged, regionID, 0, 0, 0, 0, 0, "");
@@ -932,6 +981,7 @@ namespace Privevex.Noah.ClientCore
         // The current patient's session of today; null before the day's first action.
         public ISession GetCurrentSession(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.GetSession(InstanceID, System.DateTime.Now, false);
         }
 
@@ -939,6 +989,7 @@ namespace Privevex.Noah.ClientCore
         // The current patient's newest session; null when there is none.
         public ISession GetLatestSession(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             Patient p = m_Root.m_CurrentPatient;
             ISession latest = null;
             if (p != null)
@@ -954,6 +1005,7 @@ namespace Privevex.Noah.ClientCore
 
         public void PutPatient(int InstanceID, String PatientNo, String createdBy, String firstName, String lastName, String middleName, String address1, String address2, String city, String province, String postalCode, String homeTelephone, String workTelephone, String physician, String referral, String insurance1, String insurance2, short gender, DateTime birthDate)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             NoahDataObjects.Patient p = new NoahDataObjects.Patient
             {
                 PatientNo = PatientNo, CreatedBy = createdBy, FirstName = firstName, LastName = lastName, MiddleName = middleName,
@@ -969,17 +1021,20 @@ namespace Privevex.Noah.ClientCore
         // The patients with the given names and birth date; a null name or a MinValue date matches any.
         public List<IPatient> QueryPatient(int InstanceID, String firstName, String middleName, String lastName, DateTime birthDate)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             NoahDataObjects.Patient info = new NoahDataObjects.Patient { FirstName = firstName, MiddleName = middleName, LastName = lastName, BirthDate = birthDate };
             return Global.g_NoahServer.QueryPatients(InstanceID, info).Select(p => (IPatient)new Patient(InstanceID, p)).ToList();
         }
 
         public NoahVersion GetServerVersion(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return Global.g_NoahServer.GetServerVersion();
         }
 
         public DatabaseBlobs GetDatabaseBlobs(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return Global.g_NoahServer.GetDatabaseBlobs();
         }
 
@@ -990,28 +1045,33 @@ namespace Privevex.Noah.ClientCore
         //
         public string GetDbAssemblyName(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return Global.g_NoahServer.GetDbAssemblyName();
         }
 
         public void GetLicenseInfo(int InstanceID, out Object licenseInfo)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             // null when the server has no licence.
             licenseInfo = Global.g_NoahServer.GetLicenseInfo();
         }
 
         public void PutNewStorage(int InstanceID, String stgName)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             Global.g_NoahServer.PutNewStorage(stgName);
         }
 
         public void GetNoahUser(int InstanceID, int userID, out IUser userEx)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             NoahDataObjects.User u = Global.g_NoahServer.GetUserByID(InstanceID, userID);
             userEx = u != null ? new User(u) : null;
         }
 
         public void GetNoahUserIDList(int InstanceID, out int[] userIDList)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             userIDList = Global.g_NoahServer.GetUserIDList(InstanceID);
         }
 
@@ -1019,6 +1079,7 @@ namespace Privevex.Noah.ClientCore
         // creates. False without a current patient and user.
         public bool AddAction(int InstanceID, String description, Int16 deviceType, Int16 dataFmtStd, Int16 dataFmtExt, int moduleID, Int16 dataTypeCode, byte[] publicData, byte[] privateData, int[] refActionIDs, bool hidden, DateTime actionGroup, out int actionID, out int sessionID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             int[] actionIDs;
             bool added = m_Root.AddActions(InstanceID, null, new[] { description }, new[] { deviceType }, new[] { dataFmtStd }, new[] { dataFmtExt }, new[] { moduleID }, new[] { dataTypeCode }, new[] { publicData }, new[] { privateData }, new[] { refActionIDs }, new[] { hidden }, new[] { actionGroup }, out actionIDs, out sessionID);
             actionID = added ? actionIDs[0] : 0;
@@ -1028,6 +1089,7 @@ namespace Privevex.Noah.ClientCore
         // As AddAction, one action per element of the arrays, which must be of one length.
         public bool AddActions(int InstanceID, String[] descriptions, Int16[] deviceTypes, Int16[] dataFmtStds, Int16[] dataFmtExts, int[] moduleIDs, Int16[] dataTypeCodes, byte[][] publicDatas, byte[][] privateDatas, int[][] refActionIDss, bool[] Hiddens, DateTime[] actionGroups, out int[] actionIDs, out int sessionID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             int n = descriptions.Length;
             if (new Array[] { deviceTypes, dataFmtStds, dataFmtExts, moduleIDs, dataTypeCodes, publicDatas, privateDatas, refActionIDss, Hiddens, actionGroups }.Any(a => a.Length != n))
             {
@@ -1041,6 +1103,7 @@ namespace Privevex.Noah.ClientCore
         // As AddAction, created at createDate in the session of that day.
         public bool AddNonCurrentAction(int InstanceID, DateTime createDate, String description, Int16 deviceType, Int16 dataFmtStd, Int16 dataFmtExt, int moduleID, Int16 dataTypeCode, byte[] publicData, byte[] privateData, int[] refActionIds, out int actionId, out int sessionId, bool hidden, DateTime actionGroup)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             int[] actionIDs;
             bool added = m_Root.AddActions(InstanceID, createDate, new[] { description }, new[] { deviceType }, new[] { dataFmtStd }, new[] { dataFmtExt }, new[] { moduleID }, new[] { dataTypeCode }, new[] { publicData }, new[] { privateData }, new[] { refActionIds }, new[] { hidden }, new[] { actionGroup }, out actionIDs, out sessionId);
             actionId = added ? actionIDs[0] : 0;
@@ -1059,6 +1122,7 @@ namespace Privevex.Noah.ClientCore
         //
         public int GetArchivedActionsCount(int InstanceID, int actionId, bool selectUnBoundActionArchive)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             int cnt = selectUnBoundActionArchive ? Global.g_NoahServer.GetArchivedUnBoundActions(actionId).Count : m_Root.DAL.GetArchivedActions(actionId).Count;
             return cnt;
         }
@@ -1066,6 +1130,7 @@ namespace Privevex.Noah.ClientCore
         // The previous states of the action, oldest first, each with its data.
         public List<IAction> GetArchivedActions(int InstanceID, int actionId)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             List<IAction> list = new List<IAction>();
             foreach (NoahDataObjects.Action a in m_Root.DAL.GetArchivedActions(actionId))
                 list.Add(new Action(a) { m_PublicData = a.ActionData.ClientData, m_PrivateData = a.ActionData.IncData });
@@ -1075,6 +1140,7 @@ namespace Privevex.Noah.ClientCore
         // The archived states of the current patient's actions that have any, by action ID.
         public Dictionary<int, List<IAction>> GetArchivedActionsForPatient(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             Dictionary<int, List<IAction>> archived = new Dictionary<int, List<IAction>>();
             foreach (Action a in m_Root.GetActions(InstanceID))
             {
@@ -1087,6 +1153,7 @@ namespace Privevex.Noah.ClientCore
 
         public List<IUnBoundAction> GetArchivedUnBoundActions(int InstanceID, int actionId)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             List<IUnBoundAction> list = new List<IUnBoundAction>();
             foreach (NoahDataObjects.UnBoundAction a in Global.g_NoahServer.GetArchivedUnBoundActions(actionId))
                 list.Add(new UnBoundAction(a) { m_PrivateData = a.PrivateData, m_PublicData = a.PublicData });
@@ -1096,6 +1163,7 @@ namespace Privevex.Noah.ClientCore
         // Stores an unbound action as the current user's.
         public void AddUnBoundAction(int InstanceID, String description, Int16 deviceType, Int16 dataFmtStd, Int16 dataFmtExt, int moduleID, Int16 dataTypeCode, byte[] publicData, byte[] privateData, int[] refActionIDs, bool hidden, DateTime actionGroup, out int actionID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             User user = m_Root.m_CurrentUser;
             actionID = Global.g_NoahServer.AddUnBoundAction(new NoahDataObjects.UnBoundAction(0, System.DateTime.MinValue, System.DateTime.MinValue,
                 user != null ? user.ID(InstanceID) : 0, user != null ? user.m_UserInitials : null, moduleID, description, deviceType,
@@ -1104,12 +1172,14 @@ namespace Privevex.Noah.ClientCore
 
         public IUnBoundAction GetUnBoundAction(int InstanceID, int actionID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.GetUnBoundAction(InstanceID, actionID);
         }
 
         // Deletes the unbound action when DataTypeCode is its data type code.
         public void PurgeUnBoundAction(int InstanceID, int actionID, Int16 DataTypeCode)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             if (Global.g_NoahServer.PurgeUnBoundAction(actionID, DataTypeCode))
                 m_Root.UnBoundActions.remove(actionID);
         }
@@ -1122,6 +1192,7 @@ namespace Privevex.Noah.ClientCore
         //
         public List<IUnBoundAction> GetUnBoundActions(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return m_Root.GetUnBoundActions(InstanceID);
         }
 
@@ -1136,6 +1207,7 @@ namespace Privevex.Noah.ClientCore
         // instance, as LockPatient does, unless another user holds it.
         public bool LockRquest(int InstanceID, int PatientID, int actionID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             int LockedByUserID;
             bool locked = m_Root.LockPatient(InstanceID, PatientID, false, out LockedByUserID);
             System.Diagnostics.Trace.WriteLine("NoahClient.LockRquest: action " + actionID + " of patient " + PatientID + (locked ? " locked" : " locked by user " + LockedByUserID));
@@ -1143,6 +1215,7 @@ namespace Privevex.Noah.ClientCore
         }
         public NCRCode IMCRequest(int InstanceID, int IMCServerID, int IMCPatientID, object IMCPatient)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             // RunningModules looks the server up among the table handles too and throws when none
             // matches; that is answered as an unknown module.
             try
@@ -1158,6 +1231,7 @@ namespace Privevex.Noah.ClientCore
         }
         public void RevokeIMCRequest(int InstanceID, int moduleID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             lock (m_Root.RM)
                 m_Root.RM.RevokeIMCRequest(InstanceID, moduleID);
         }
@@ -1171,6 +1245,7 @@ namespace Privevex.Noah.ClientCore
 
         public NCRCode ConnectModule(int InstanceID, int ModuleID, bool PrintHandler, out Object IMCClient, out int TableHandle)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             IMCClient = null;
             TableHandle = -1;
             NCRCode rc = IsModuleIdConnecting(InstanceID, ModuleID);
@@ -1189,6 +1264,7 @@ namespace Privevex.Noah.ClientCore
         }
         public NCRCode DisconnectModule(int InstanceID, int TableHandle)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             int ModuleID;
             try
             {
@@ -1226,6 +1302,7 @@ namespace Privevex.Noah.ClientCore
             List<IDataDescr> ActionShow, List<IProtocol> Protocols, List<IManufacModulIds> SubSelect, List<IManufacModulIds> ModuleAlias,
             string IMCServer, string UninstallCmd)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             if (!RegistryBrowser.RegisterModule2(InstanceID, ManufactureID, ManufactorModuleID, ModuleName, ModuleCategory, CLSID, ButtonDLLPath, HelpPath, PrintHandler, Show,
                 ActionMake, ActionShow, Protocols, SubSelect, ModuleAlias, IMCServer, UninstallCmd))
                 return false;
@@ -1239,6 +1316,7 @@ namespace Privevex.Noah.ClientCore
             List<IDataDescr> ActionShow, List<IProtocol> Protocols, List<IManufacModulIds> SubSelect, List<IManufacModulIds> ModuleAlias,
             string IMCServer, string UninstallCmd)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             if (!RegistryBrowser.RegisterModule3(InstanceID, ManufactureID, ManufactorModuleID, ModuleName, ModuleCategory, CLSID, ButtonDLLPath, HelpPath, PrintHandler, Show,
                 ActionMake, ActionShow, Protocols, SubSelect, ModuleAlias, IMCServer, UninstallCmd))
                 return false;
@@ -1252,6 +1330,7 @@ namespace Privevex.Noah.ClientCore
             List<IDataDescr> ActionShow, List<IProtocol> Protocols, List<IManufacModulIds> ModuleAlias,
             string IMCServer, string UninstallCmd)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             if (!RegistryBrowser.RegisterModule4(InstanceID, ManufactureID, ManufactorModuleID, ModuleName, Version, ModuleCategory, ExePath, ButtonDLLPath, HelpPath, PrintHandler, Show,
                 ActionMake, ActionShow, Protocols, ModuleAlias, IMCServer, UninstallCmd))
                 return false;
@@ -1262,6 +1341,7 @@ namespace Privevex.Noah.ClientCore
 
         public bool UnregisterModule(int InstanceID, int ManufactureID, int ManufactureModuleID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             if (!RegistryBrowser.UnregisterModule(InstanceID, ManufactureID, ManufactureModuleID))
                 return false;
             GetModulesAndFireEvent(InstanceID, false, Util.MakeModuleID(ManufactureID, ManufactureModuleID));
@@ -1269,20 +1349,24 @@ namespace Privevex.Noah.ClientCore
         }
         public List<IRunningModuleDescr> GetRunningModules(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             lock (m_Root.RM)
                 return m_Root.RM.GetRunningModules();
         }
         public bool RegisterActionConverter(int InstanceID, NoahVersionType VersionType, string CLSIDorPath, Int16 DataType, Int16 FromDataFmt, Int16 ToDataFmt, bool ValidateFlag)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return RegistryBrowser.RegisterActionConverter(InstanceID, VersionType, CLSIDorPath, DataType, FromDataFmt, ToDataFmt, ValidateFlag);
         }
         public bool UnregisterActionConverter(int InstanceID, Int16 DataType, Int16 FromDataFmt, Int16 ToDataFmt, bool ValidateFlag)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return RegistryBrowser.UnregisterActionConverter(DataType, FromDataFmt, ToDataFmt, ValidateFlag);
         }
 
         public bool RegisterNoahApp(int InstanceID, string CompanyName, string AppName, NoahAppType AppType, string ExePath, string ExeStartIn, string CmdLineArgs)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             if (CompanyName == null || AppName == null || ExePath == null || ExeStartIn == null
                 || !RegistryBrowser.RegisterNoahApp(CompanyName, AppName, AppType, ExePath, ExeStartIn, CmdLineArgs))
             {
@@ -1293,6 +1377,7 @@ namespace Privevex.Noah.ClientCore
         }
         public bool SetPreferredNoahApp(int InstanceID, string CompanyName, string AppName, NoahAppType PreferredAppType, string ExePath, bool OnlyIfNotSet)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             if (CompanyName == null || AppName == null || ExePath == null
                 || !RegistryBrowser.SetPreferredNoahApp(CompanyName, AppName, PreferredAppType, ExePath, OnlyIfNotSet))
                 return false;
@@ -1301,6 +1386,7 @@ namespace Privevex.Noah.ClientCore
         }
         public bool UnregisterNoahApp(int InstanceID, string CompanyName, string AppName)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return CompanyName != null && AppName != null && RegistryBrowser.UnregisterNoahApp(CompanyName, AppName);
         }
 
@@ -1308,6 +1394,7 @@ namespace Privevex.Noah.ClientCore
         // modules again from the result.
         public void ClientRegistryEntriesToRepository(int InstanceID, string SettingsPath, string ServerName, int[] ExcludeModulesIDs, out List<string> ModulesExported)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             RegistryBrowser.ClientRegistryEntriesToRepository(SettingsPath, ServerName, ExcludeModulesIDs, out ModulesExported);
             m_Root.LoadModules(InstanceID, true);
         }
@@ -1328,6 +1415,7 @@ namespace Privevex.Noah.ClientCore
 
         public string SettingsCollectingDump(int InstanceID, Utility.SettingsCollection sc, bool DumpToLogFile)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             string SCDumpS = SCDump(InstanceID, sc, DumpToLogFile);
             return SCDumpS;
         }
@@ -1335,6 +1423,7 @@ namespace Privevex.Noah.ClientCore
         // The settings file as text.
         public string NoahRepositoryDump(int InstanceID, bool DumpToLogFile)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return SCDump(InstanceID, RegistryBrowser.ClientSettingsCollection(), DumpToLogFile);
         }
         //
@@ -1349,6 +1438,7 @@ namespace Privevex.Noah.ClientCore
         //
         public void CloseModule(int InstanceID, int RunningModuleID, int RunningModuleHandle)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             int target;
             lock (m_Root.RM)
                 target = m_Root.RM.GetInstanceID(RunningModuleHandle);
@@ -1364,6 +1454,7 @@ namespace Privevex.Noah.ClientCore
         public void
         CloseModuleRequest(int InstanceID, int ModuleID, int RunningModuleHandle)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             // The running module's application gets the request; its CloseModuleAccept answers
             // this instance.
             int target;
@@ -1384,6 +1475,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool CloseModuleAccept(int InstanceID, bool Accept, int RunningModuleHandle)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             // False when no close request of the handle is pending.
             int requester, ModuleID;
             lock (m_Root.RM)
@@ -1406,6 +1498,7 @@ namespace Privevex.Noah.ClientCore
         //
         public NCRCode LegalToStartModule(int InstanceID, int ModuleID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             Module m;
             lock (m_Root.RM)
                 return m_Root.RM.LegalToStartModule(InstanceID, ModuleID, false, out m);
@@ -1419,6 +1512,7 @@ namespace Privevex.Noah.ClientCore
         //
         public string GetManufactureName(int InstanceID, int ManufactureID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             // null for a manufacturer the server does not know.
             IManufacture m = GetManufatures(InstanceID).FirstOrDefault(x => x.Code(InstanceID) == ManufactureID);
             return m == null ? null : m.Name(InstanceID);
@@ -1432,6 +1526,7 @@ namespace Privevex.Noah.ClientCore
         //
         public byte[] ConvertPublicData(int InstanceID, Int16 dataTypeCode, Int16 fromFormat, Int16 toFormat, byte[] publicData)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return new ConvertNoahAction().Convert(InstanceID, RegistryBrowser.GetInstalledActionConverters(), dataTypeCode, fromFormat, toFormat, publicData);
         }
 
@@ -1455,6 +1550,7 @@ namespace Privevex.Noah.ClientCore
         //
         public List<INoahApp> GetNoahApps(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return RegistryBrowser.GetNoahApps();
         }
 
@@ -1465,6 +1561,7 @@ namespace Privevex.Noah.ClientCore
         //
         public DateTime NoahServerTime(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return Global.g_NoahServer.GetServerTime();
         }
 
@@ -1516,20 +1613,24 @@ namespace Privevex.Noah.ClientCore
         //
         public void HIPAALogEnable(int InstanceID, bool Enable)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             Global.g_NoahServer.HIPAALogEnable(Enable);
         }
         public bool HIPAALogEnabled(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return Global.g_NoahServer.HIPAALogEnabled();
         }
         // Stored only while the log is enabled.
         public void HIPAALogAddRec(int InstanceID, HIPAAActivityType ActivityType, HIPAAActivityInf ActivityInf, Int16 ActionDataTypeCode, String PatientFirstName, String PatientLastName, int PatientID, String Notes, Object ProprietaryData)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             m_Root.AddHIPAARec(InstanceID, ActivityType, ActivityInf, ActionDataTypeCode, PatientFirstName, PatientLastName, PatientID, Notes, ProprietaryData);
         }
         // One page of the records between StartDT and StopDT; see HIPAALogRetrieveAsStrings for ObjNextRec.
         public List<IHIPAALogRec> HIPAALogRetrieveRecs(int InstanceID, ref object ObjNextRec, DateTime StartDT, DateTime StopDT)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             List<IHIPAALogRec> recs = new List<IHIPAALogRec>();
             foreach (NoahDataObjects.HIPAALogRec r in Global.g_NoahServer.HIPAALogRetrieveRecs(ref ObjNextRec, StartDT, StopDT))
                 recs.Add(new HIPAALogRec(r.DateTime, r.UserInitials, r.ComputerName, r.PatientFirstName, r.PatientLastName, r.PatientNo,
@@ -1554,6 +1655,7 @@ namespace Privevex.Noah.ClientCore
             out Object[] ProprietaryData
             )
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             // One element per record of the page, the arrays indexed together; ObjNextRec comes
             // back null after the last page.
             List<HIPAALogRec> recs = HIPAALogRetrieveRecs(InstanceID, ref ObjNextRec, StartDT, StopDT).ConvertAll(r => (HIPAALogRec)r);
@@ -1577,6 +1679,7 @@ namespace Privevex.Noah.ClientCore
         //
         public bool GetUserIDFromUserManager(int InstanceID, out int UserID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             // The user manager answers by setting the current user.
             UserID = 0;
             UserManStopEvent = new AutoResetEvent(false);
@@ -1735,6 +1838,7 @@ namespace Privevex.Noah.ClientCore
         // The folder of the Noah installation, where the network tool is installed.
         public string GetPathToNetworkTool(int InstanceID)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return Constants.NoahPath;
         }
 
@@ -1771,6 +1875,7 @@ namespace Privevex.Noah.ClientCore
         // Makes the assembly in file the database server's interface to its database.
         public void RegisterDatabaseInterface(int InstanceID, string file)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             Global.g_NoahServer.RegisterDatabaseInterface(file);
         }
 
@@ -1779,6 +1884,7 @@ namespace Privevex.Noah.ClientCore
         //
         public IDataDescr IDataDescrCreate(int InstanceID, Int16 DataType, Int16 DataFmtStd)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return new DataDescr(DataType, DataFmtStd);
         }
 
@@ -1787,10 +1893,12 @@ namespace Privevex.Noah.ClientCore
         //
         public IManufacModulIds IManufacModulIdsCreate(int InstanceID, Int16 ManufactiorId, Int16 ModuleId)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return new ManufacModulIds(ManufactiorId, ModuleId);
         }
         public IProtocol IProtocolCreate(int InstanceID, Int16 Code, List<IDataDescr> DataTypes)
         {
+            m_Root.m_InstanceIDCheck.Check(InstanceID);
             return new Protocol(Code, DataTypes);
         }
         //

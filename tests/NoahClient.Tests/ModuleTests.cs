@@ -126,9 +126,13 @@ namespace NoahClient.Tests
             nc.CheckPendingNotifications(b.ID);
             Assert.Equal(new[] { "ncCloseModuleRequest 0 " + m1 + " " + h, "ncCloseModule 0 " + m1 + " " + h }, a.Events.Where(e => e.StartsWith("ncClose")));
             Assert.Equal(new[] { "ncCloseModuleDeny 0 " + m1 + " " + h }, b.Events.Where(e => e.StartsWith("ncClose")));
-            nc.UnregisterModule(a.ID, 3, 0x0301);
-            nc.UnregisterModule(a.ID, 3, 0x0302);
+
+            // An application that leaves takes its running module out of the table.
+            Assert.Equal(NCRCode.ncSuccess, nc.ConnectModule(a.ID, m1, false, out imc, out h));
             nc.Uninitialize(a.ID);
+            Assert.DoesNotContain(nc.GetRunningModules(b.ID), r => r.ModuleID(b.ID) == m1);
+            nc.UnregisterModule(b.ID, 3, 0x0301);
+            nc.UnregisterModule(b.ID, 3, 0x0302);
             nc.Uninitialize(b.ID);
         }
 
