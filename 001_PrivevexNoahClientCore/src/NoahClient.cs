@@ -1216,18 +1216,8 @@ namespace Privevex.Noah.ClientCore
         public NCRCode IMCRequest(int InstanceID, int IMCServerID, int IMCPatientID, object IMCPatient)
         {
             m_Root.m_InstanceIDCheck.Check(InstanceID);
-            // RunningModules looks the server up among the table handles too and throws when none
-            // matches; that is answered as an unknown module.
-            try
-            {
-                lock (m_Root.RM)
-                    return m_Root.RM.IMCRequest(InstanceID, IMCServerID, IMCPatientID, IMCPatient);
-            }
-            catch (Exception e)
-            {
-                System.Diagnostics.Trace.WriteLine("IMCRequest [InstanceID=" + InstanceID + "] " + IMCServerID + ": " + e.Message);
-                return NCRCode.ncModuleRefDoesNotExist;
-            }
+            lock (m_Root.RM)
+                return m_Root.RM.IMCRequest(InstanceID, IMCServerID, IMCPatientID, IMCPatient);
         }
         public void RevokeIMCRequest(int InstanceID, int moduleID)
         {

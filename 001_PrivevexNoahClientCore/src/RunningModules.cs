@@ -224,9 +224,10 @@ namespace Privevex.Noah.ClientCore
           var Category = m.ModuleCategory(InstanceID);
           m_IMCServerRequests.ForEach(delegate(IMCServerRequest req)
                                          {
-                                           var ModuleInList = GetModuleID(req.m_IMCServerID);
+                                           Module ModuleInList;
+                                           Global.g_Root.GetModule(InstanceID, req.m_IMCServerID, out ModuleInList);
 
-                                           if (GetModuleCategory(ModuleInList) == Category)
+                                           if (ModuleInList != null && ModuleInList.ModuleCategory(InstanceID) == Category)
                                            {
                                              //Disallow server registration if there is already an active one.
                                              ++Count;
@@ -252,18 +253,17 @@ namespace Privevex.Noah.ClientCore
             {
 							foreach(var rm in m_RunningModules)
               {
-                var ModCatIMCClient = GetModuleCategory(rm.m_ModuleId);
+                var ModCatIMCClient = rm.m_ModuleCategory;
 
                 if (Category == ModCatIMCClient)
                 {
                  m.activeClientID = IMCClientID; //IMC client id
                 }
 
-                if (GetInstanceID(IMCServerID) != rm.m_InstanceID)
+                if (InstanceID != rm.m_InstanceID)
                 {
                   // Ret is overwritten by each notification, so the caller receives the result of
-                  // the last one. IMCServerID is looked up here as a table handle, and
-                  // GetInstanceID throws if no row has it.
+                  // the last one.
                   Ret = Util.NotifyModule(rm.m_InstanceID,
                     ClientIF.Client.NCEventType.ncStartIMCServer,
                     new ClientIF.Client.ModuleIDEvent(IMCServerID, IMCClientID));

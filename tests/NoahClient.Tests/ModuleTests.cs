@@ -137,6 +137,29 @@ namespace NoahClient.Tests
         }
 
         [Fact]
+        public void IMCServerIsAnnouncedToTheRunningModulesOncePerCategoryAndRevoked()
+        {
+            App a = Connect(), b = Connect();
+            int running = Util.MakeModuleID(3, 0x0501), server = Util.MakeModuleID(3, 0x0502), other = Util.MakeModuleID(3, 0x0503), h;
+            object imc;
+            Register(0x0501, 2);
+            Assert.True(nc.RegisterModule4(0, 3, 0x0502, "S", "1", 3, Exe, "", "", "", true, null, null, null, null, "imc", ""));
+            Assert.True(nc.RegisterModule4(0, 3, 0x0503, "T", "1", 3, Exe, "", "", "", true, null, null, null, null, "imc", ""));
+            Assert.Equal(NCRCode.ncSuccess, nc.ConnectModule(a.ID, running, false, out imc, out h));
+
+            Assert.Equal(NCRCode.ncSuccess, nc.IMCRequest(b.ID, server, 7, null));
+            Assert.Equal(NCRCode.ncModuleExists, nc.IMCRequest(b.ID, other, 8, null));
+            nc.RevokeIMCRequest(b.ID, server);
+            nc.CheckPendingNotifications(a.ID);
+            Assert.Equal(new[] { "ncStartIMCServer 7 " + server + " 0", "ncClosingIMCServer 7 " + server + " 0" }, a.Events.Where(e => e.Contains("IMC")));
+
+            nc.Uninitialize(a.ID);
+            nc.Uninitialize(b.ID);
+            foreach (int m in new[] { 0x0501, 0x0502, 0x0503 })
+                nc.UnregisterModule(0, 3, m);
+        }
+
+        [Fact]
         public void RunningModulesKeepTheCategoryCardinality()
         {
             // Category 2 lets two modules run at once; the IMC reader (101125) may run twice.
