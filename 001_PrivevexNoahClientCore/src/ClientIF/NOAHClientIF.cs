@@ -310,6 +310,7 @@ namespace Privevex.Noah.ClientIF
     string UnregistrationCmd(Int32 InstanceID);
     string PrintHandler(Int32 InstanceID);
     List<IManufacModulIds> ModuleAlias(Int32 InstanceID);
+        Int32 Cardinality(Int32 InstanceID);
     }
 
     public interface IManufacture
