@@ -28,7 +28,6 @@ namespace Privevex.Noah.ClientCore
         /// </summary>
         internal int InstanceID = 0;
 
-        internal NoahClient m_NoahClient;
         internal ModuleList Modules = new ModuleList();
         internal DataAccess DAL = new DataAccess();
         internal NoahObjectCollection<Action> NoahActions = new NoahObjectCollection<Action>();
@@ -43,7 +42,6 @@ namespace Privevex.Noah.ClientCore
 
         public ClientRoot(NoahClient nc)
         {
-            m_NoahClient = nc;
             m_ServerEventHandler = new ServerEventHandler(this);
             Connect(null, null);
             PingTimerEnable(true);
