@@ -142,7 +142,8 @@ namespace Privevex.Noah.ClientCore
 
         /// <summary>
         /// Hands a server event, dequeued by ServerEventHandler, on: a changed action to the chain
-        /// of its session of the current patient and to every instance; a message or disconnect
+        /// of its session of the current patient (the Add of an action in a session of that patient
+        /// that another core created brings the session in) and to every instance; a message or disconnect
         /// request to every instance but the sender when it asked so.
         /// </summary>
         internal void HandleServerEvent(INotifyEventArgs Args)
@@ -155,6 +156,12 @@ namespace Privevex.Noah.ClientCore
                 Session s = p != null ? p.Sessions.getObject(ac.SessionID) : null;
                 try
                 {
+                    if (s == null && p != null && ac.EventType == NCEventType.Add)
+                        lock (p.Sessions.ObjectList)
+                            if ((s = p.Sessions.getObject(ac.SessionID)) == null)
+                                foreach (NoahDataObjects.Session d in Global.g_NoahServer.GetSessions(InstanceID, p.ID(InstanceID)))
+                                    if (d.ID == ac.SessionID)
+                                        p.AddSession(InstanceID, s = new Session(d));
                     if (s != null)
                         s.HandleRequest(new Notification(InstanceID, ac.EventType, ac.ID, ac.ModuleID));
                 }

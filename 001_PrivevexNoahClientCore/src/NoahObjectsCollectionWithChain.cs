@@ -45,7 +45,9 @@ namespace Privevex.Noah.ClientCore
                 case NCEventType.NoUpdate: //refresh data for bulk of ID's
                 case NCEventType.Remove: //route to application layer, else
                 case NCEventType.Update:
+                    break;
                 case NCEventType.PurgeFromDataServer:
+                    remove(nt.ID);
                     break;
             }
             List<T> cpy;

@@ -87,7 +87,7 @@ namespace Privevex.Noah.ClientCore
     /// <summary>
     /// Offers the notification to the session's actions. An action added through this core is
     /// in the session already (ClientRoot.AddActions holds the lock until it is), so the server's
-    /// Add of it adds nothing.
+    /// Add of it adds nothing; an action another core added is loaded from the server.
     /// </summary>
     internal bool HandleRequest(Notification nt)
     {
@@ -95,8 +95,12 @@ namespace Privevex.Noah.ClientCore
         return false;
       lock (Actions.ObjectList)
       {
-        if (nt.EventType == ClientIF.NCEventType.Add && Actions.getObject(nt.ID) != null)
+        if (nt.EventType == ClientIF.NCEventType.Add)
+        {
+          if (Actions.getObject(nt.ID) == null)
+            AddAction(nt.InstanceId, new Action(Global.g_NoahServer.GetAction(nt.ID)));
           return true;
+        }
       }
       return Actions.HandleRequest(nt);
     }
@@ -171,6 +175,7 @@ namespace Privevex.Noah.ClientCore
     {
       CalledFromPurge = true;
       Actions.ObjectList.Clear();
+      Global.g_Root.m_CurrentPatient?.RemoveSession(InstanceID, Id);
     }
 
     #endregion

@@ -398,7 +398,7 @@ namespace Privevex.Noah.ClientCore
       // The cache is replaced before the server call, so a failing write still leaves the new data
       // cached.
       m_PrivateData = Data;
-      // Both arrays are sent, because the server stores private and public data together.
+      // Both arrays are sent; the event type tells the server write which one changed.
       UnboundActionDbInterface.UpdateUnboundAction(InstanceID,
                               GetNoahVersionType(InstanceID), Id,
                               Description(InstanceID),
@@ -696,7 +696,7 @@ namespace Privevex.Noah.ClientCore
       // instance, and every other status returns null.
       var publicData = PublicData(InstanceID);
       byte[] convertedData;
-      switch (Util.ConvertXferStd(InstanceID, DataFmtStd(InstanceID), toFormat, publicData, out convertedData))
+      switch (Util.ConvertXferStd(InstanceID, DataTypeCode(InstanceID), DataFmtStd(InstanceID), toFormat, publicData, out convertedData))
       {
         case (short)ClientIF.ConvDataStatus.cdFormatConverted:
           return convertedData;

@@ -11,14 +11,19 @@ namespace Privevex.Noah.ClientCore
     /// </summary>
     internal static class UnboundActionDbInterface
     {
+        /// <summary>
+        /// A change of the public data keeps the stored private data, and the other way round.
+        /// </summary>
         internal static void UpdateUnboundAction(int InstanceID, ClientIF.NoahVersionType vt, int Id, string Description, short DeviceType, int ModuleID, byte[] PrivateData, byte[] PublicData, ClientIF.NCEventType EventType)
         {
             NoahDataObjects.UnBoundAction a = Stored(Id);
             a.Description = Description;
             a.DeviceType = DeviceType;
             a.ModuleID = ModuleID;
-            a.PrivateData = PrivateData;
-            a.PublicData = PublicData;
+            if (EventType != ClientIF.NCEventType.ncChangeActionPublicData)
+                a.PrivateData = PrivateData;
+            if (EventType != ClientIF.NCEventType.ncChangeActionPrivateData)
+                a.PublicData = PublicData;
             Global.g_NoahServer.SaveUnBoundAction(a, EventType);
         }
 

@@ -157,10 +157,10 @@ namespace Privevex.Noah.ClientCore
 			}
 
 		/// <summary>
-		/// Converts data between two standard transfer formats through the registered action
-		/// converters; returns the ConvDataStatus.
+		/// Converts data of a data type between two standard transfer formats through the
+		/// registered action converters; returns the ConvDataStatus.
 		/// </summary>
-		public static short ConvertXferStd(int InstanceID, short fromFmt, short toFmt, byte[] data, out byte[] converted)
+		public static short ConvertXferStd(int InstanceID, short DataTypeCode, short fromFmt, short toFmt, byte[] data, out byte[] converted)
 			{
 			converted = null;
 			if (fromFmt == toFmt)
@@ -169,7 +169,7 @@ namespace Privevex.Noah.ClientCore
 				return (short)ConvDataStatus.cdFormatIdentical;
 				}
 			if (data != null)
-				converted = new ConvertNoahAction().Convert(InstanceID, RegistryBrowser.GetInstalledActionConverters(), 0, fromFmt, toFmt, data);
+				converted = new ConvertNoahAction().Convert(InstanceID, RegistryBrowser.GetInstalledActionConverters(), DataTypeCode, fromFmt, toFmt, data);
 			return (short)(converted != null ? ConvDataStatus.cdFormatConverted : ConvDataStatus.cdFormatNotConverted);
 			}
 

@@ -15,11 +15,13 @@ namespace NoahClient.Tests
     public class ActionTests
     {
         private readonly Privevex.Noah.ClientCore.NoahClient nc;
+        private readonly CoreFixture F;
         private readonly int iid;
         private string Last;
 
         public ActionTests(CoreFixture f)
         {
+            F = f;
             nc = f.Client;
             nc.Initialize(null, null, null, NoahAppType.WindowsApp, null, 0, "test", "ActionTests", out iid);
         }
@@ -89,9 +91,9 @@ namespace NoahClient.Tests
             int id;
             nc.AddUnBoundAction(iid, "u", 1, 2, 0, 7, 4, new byte[] { 1 }, new byte[] { 2 }, null, false, DateTime.Today, out id);
             IUnBoundAction u = nc.GetUnBoundAction(iid, id);
-            Assert.Equal(new byte[] { 1 }, u.PublicData(iid));
 
             u.PutPublicData(iid, new byte[] { 3 });
+            Assert.Equal(new byte[] { 2 }, u.PrivateData(iid));
 
             Assert.Contains(id, nc.GetUnBoundActions(iid).Select(x => x.ID(iid)));
             Assert.Equal(new byte[] { 1 }, nc.GetArchivedUnBoundActions(iid, id).Single().PublicData(iid));
@@ -155,7 +157,7 @@ namespace NoahClient.Tests
         [Fact]
         public void PurgingDeletesTheActionWithItsArchiveAndAnUnboundActionOnlyOfItsDataType()
         {
-            int pid = NewCurrentPatient(), LockedByUserID;
+            NewCurrentPatient();
             int id = Add("p", new byte[] { 1 }, null);
             IAction a = nc.GetCurrentSession(iid).GetAction(iid, id);
             a.PutPublicData(iid, new byte[] { 2 });
@@ -166,9 +168,26 @@ namespace NoahClient.Tests
             nc.PurgeUnBoundAction(iid, uid, 5);
 
             Assert.Equal(0, nc.GetArchivedActionsCount(iid, id, false));
-            Assert.True(nc.SetCurrentPatient(iid, pid, out LockedByUserID));
+            Assert.True(Global.g_Root.WaitPendingEvents(iid, 5000));
             Assert.Null(nc.GetCurrentSession(iid).GetAction(iid, id));
             Assert.NotNull(nc.GetUnBoundAction(iid, uid));
+            nc.GetCurrentSession(iid).Purge(iid);
+            Assert.Empty(nc.CurrentPatient(iid).SessionsIF(iid));
+            Assert.Null(nc.GetCurrentSession(iid));
+        }
+
+        [Fact]
+        public void ActionsAndSessionsAnotherCoreAddsJoinTheCurrentPatient()
+        {
+            int pid = NewCurrentPatient();
+            int sid = F.Server.AddSession(pid, DateTime.Now).ID;
+            int first = F.Server.AddAction(new NoahDataObjects.Action { SessionID = sid, ModuleID = 65537, Description = "other" }).ID;
+            Assert.True(Global.g_Root.WaitPendingEvents(iid, 5000));
+            int second = F.Server.AddAction(new NoahDataObjects.Action { SessionID = sid, ModuleID = 65537, Description = "other" }).ID;
+            Assert.True(Global.g_Root.WaitPendingEvents(iid, 5000));
+
+            Assert.Equal(new[] { first, second, Add("own", null, null) }, nc.GetCurrentSession(iid).ActionsIF(iid).Select(a => a.ID(iid)));
+            Assert.Equal(new[] { "other", "other" }, nc.GetActionCollection(iid, 65537).Select(a => a.Description(iid)));
         }
 
         [Fact]

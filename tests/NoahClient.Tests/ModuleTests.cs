@@ -199,6 +199,9 @@ namespace NoahClient.Tests
             Assert.Equal(Encoding.Unicode.GetBytes("Hörtest"), nc.ConvertPublicData(0, 1, 1, 2, utf8));
             Assert.Null(nc.ConvertPublicData(0, 1, 2, 1, utf8));
             Assert.Equal(utf8, nc.ConvertPublicData(0, 1, 1, 1, utf8));
+            int uid;
+            nc.AddUnBoundAction(0, "u", 1, 1, 0, 7, 1, utf8, null, null, false, DateTime.Today, out uid);
+            Assert.Equal(Encoding.Unicode.GetBytes("Hörtest"), nc.GetUnBoundAction(0, uid).ConvertData(0, 2));
             Assert.True(nc.UnregisterActionConverter(0, 1, 1, 2, false));
             Assert.Null(nc.ConvertPublicData(0, 1, 1, 2, utf8));
         }
