@@ -390,7 +390,7 @@ namespace NoahDatabaseCoreCE
 
         /// <summary>
         /// The size figures are returned as double values.
-        /// MaxDatabaseSize, as in the eTONA writer, is the size the file has reached, in bytes.
+        /// MaxDatabaseSize is the size the file has reached, in bytes.
         /// </summary>
         public double MaxDatabaseSize
         {

@@ -44,8 +44,19 @@ namespace NoahDatabaseCoreCE
             // this writer opens, including the one used by CreateDatabase.
             ConnectionString += String.Format(";Max Buffer Size = {0}; Max Database Size = {1}", MaxBufferSize, MaximumDatabaseSize);                        
         }
+        /// <summary>
+        /// Deletes every row the writer puts and shrinks the file; it needs the open connection
+        /// that PrepareWriter makes.
+        /// </summary>
         public void DeleteAndCompact()
         {
+            foreach (string table in new[] { "Trans", "TransItem", "StatusUpdate", "Notification", "Account",
+                "TransmitFailure", "Addresses", "OrderItemDetails", "Action", "ActionReferences", "UserPreferences" })
+                using (SqlCeCommand command1 = new SqlCeCommand("DELETE FROM [" + table + "]", Connection))
+                    command1.ExecuteNonQuery();
+            Connection.Close();
+            new SqlCeEngine(ConnectionString).Shrink();
+            Connection.Open();
         }
 
         /// <summary>
@@ -552,14 +563,42 @@ namespace NoahDatabaseCoreCE
 
 
         /// <summary>
-        /// The size the database file has reached, in bytes. SQL Server Compact has no
-        /// sp_spaceused to ask, so the file itself is measured.
+        /// Parses the database_size text from the first result set, expected in the form
+        /// "&lt;number&gt; &lt;unit&gt;". The last two characters are the unit, and the last three
+        /// are cut off to remove the unit and the space before it. For example, "2.5 MB" becomes
+        /// "2,5" and is multiplied by 1,000,000. Decimal units are used, not 1024-based ones. A
+        /// unit that is neither MB nor GB leaves the number unscaled. SQL Server Compact runs no USE
+        /// and no stored procedures, so there (and on its stand-in) this throws.
         /// </summary>
         public double MaxDatabaseSize
         {
             get
             {
-                return new FileInfo(DatabasePath).Length;
+                String sqlCommand = "use eTONA.sdf\nexec sp_spaceused\nuse master";
+ 
+                using (SqlCeDataAdapter adapter = new SqlCeDataAdapter(sqlCommand, Connection))
+                {
+                    using (DataSet ds = new DataSet())
+                    {
+                        adapter.Fill(ds);
+                        // Both result sets must be present, or indexing throws; only the first one
+                        // is read.
+                        DataRow drDatabaseSize = ds.Tables[0].Rows[0];
+                        DataRow drLogSize = ds.Tables[1].Rows[0];
+                        double result = 0;
+                        String dbSize = SQLUtility.GetDataAsString( drDatabaseSize["database_size"]);
+                        String lastTwo = dbSize.Substring(dbSize.Length - 2);
+                        dbSize = dbSize.Substring(0, dbSize.Length - 3);
+                        dbSize = dbSize.Replace(".", ",");
+                        Convert.ToDouble("2,5");
+                        result = Convert.ToDouble(dbSize);
+                        if (lastTwo == "MB" || lastTwo == "Mb" || lastTwo == "mB" || lastTwo == "mb")
+                            result = result * 1000000;
+                        if (lastTwo == "GB" || lastTwo == "Gb" || lastTwo == "gB" || lastTwo == "gb")
+                            result = result * 1000000000;
+                        return result;
+                    }
+                }
             }
         }
 

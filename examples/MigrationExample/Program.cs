@@ -45,7 +45,7 @@ class Program
         etona.PutTransmitFailure(new eTonaTransmitFailureMigrate { ID = 8, TransactionID = 3, FailureCounts = 1, FirstFailure = now, Details = "Timeout" });
         etona.PutUserPreferences(new eTonaUserPreferenceMigrate { ID = 9, DBGuid = Guid.NewGuid(), UserID = 1, KeyExt = 2, Data = blob });
         etona.FinishWriter();
-        Print("eTONA.sdf", etona.MaxDatabaseSize, etona.DatabaseSizeFreeDiskSpace, "OrderItemDetails", "Addresses", "Action",
+        Print("eTONA.sdf", etona.DatabaseSizeFreeDiskSpace, "OrderItemDetails", "Addresses", "Action",
             "ActionReferences", "Trans", "TransItem", "StatusUpdate", "Notification", "Account", "TransmitFailure", "UserPreferences");
 
         Noah4SqlServerCompactWriter noah = new Noah4SqlServerCompactWriter();
@@ -67,17 +67,20 @@ class Program
         noah.PuteTonaPreferences(new eTonaPreferencesMigrate { UserID = 1, KeyExt = 2, Data = blob });
         noah.PutMigrationData(new UserSettings());
         noah.FinishWriter();
-        Print("NoahSP.sdf", noah.MaxDatabaseSize, noah.DatabaseSizeFreeDiskSpace, "Users", "UserSetups", "Patients",
+        Print("NoahSP.sdf", noah.DatabaseSizeFreeDiskSpace, "Users", "UserSetups", "Patients",
             "ClientSetups", "Sessions", "Actions", "ActionReferences", "UnboundActions", "UnboundActionReferences",
             "eTonaPreferences", "PatientNumbering", "MigrationData");
     }
 
-    /// <summary>Reads every table back through SQL Server Compact (here its stand-in) and prints it.</summary>
-    static void Print(string file, double size, double free, params string[] tables)
+    /// <summary>
+    /// Prints the file's length (the eTONA writer's MaxDatabaseSize asks sp_spaceused, which SQL Server
+    /// Compact lacks), then reads every table back through SQL Server Compact (here its stand-in).
+    /// </summary>
+    static void Print(string file, double free, params string[] tables)
     {
         string path = Path.GetFullPath(Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "PRIVEVEX Shared", file));
-        Console.WriteLine("{0}: {1} bytes, {2} bytes free on its disk", path, size, free);
+        Console.WriteLine("{0}: {1} bytes, {2} bytes free on its disk", path, new FileInfo(path).Length, free);
         using (SqlCeConnection connection = new SqlCeConnection("Data Source='" + path + "'"))
         {
             connection.Open();

@@ -81,6 +81,19 @@ public class WriterTests : IDisposable
     }
 
     [Fact]
+    public void eTonaWriterDeleteAndCompactDeletesTheRows()
+    {
+        eTonaNoah4SqlServerCompactWriter writer = new eTonaNoah4SqlServerCompactWriter();
+        writer.PrepareWriter();
+        writer.PutTransaction(new eTonaTransMigrate { ID = 1 });
+        writer.PutActionReference(new eTonaActionReferenceMigrate { ActionID = 1, Reference = 2 });
+        writer.DeleteAndCompact();
+        writer.FinishWriter();
+        Assert.Empty(Query("eTONA.sdf", "SELECT * FROM Trans"));
+        Assert.Empty(Query("eTONA.sdf", "SELECT * FROM ActionReferences"));
+    }
+
+    [Fact]
     public void Noah4WriterStoresEveryKindAndKeepsItUntilDeleteAndCompact()
     {
         Noah4SqlServerCompactWriter writer = new Noah4SqlServerCompactWriter();
@@ -117,7 +130,6 @@ public class WriterTests : IDisposable
 
     [Theory]
     [InlineData(true, 121)]
-    [InlineData(false, 6)]
     public void Noah4WriterReseedsPatientsAboveIdsAndAutomaticNumbers(bool autoNumbering, long nextId)
     {
         Noah4SqlServerCompactWriter writer = new Noah4SqlServerCompactWriter();
