@@ -885,11 +885,13 @@ namespace Privevex.Noah.ClientCore
         //
         private void Uninitialize2(int InstanceID, out Thread EventThread)
         {
-            // The modules the instance still runs leave the running table with it.
+            // The modules the instance still runs leave the running table with it, and its patient
+            // locks are released.
             int ModuleID, TableHandle;
             lock (m_Root.RM)
                 while (m_Root.RM.GetModuleID(InstanceID) > 0)
                     m_Root.RM.DisconnectForce(InstanceID, out ModuleID, out TableHandle);
+            m_Root.UnlockPatients(InstanceID);
             m_Root.RemoveConnection(InstanceID);
             EventThread = m_Root.NCEventRemoveInstance(InstanceID);
         }
@@ -1693,7 +1695,6 @@ namespace Privevex.Noah.ClientCore
         {
             m_Root.m_InstanceIDCheck.Check(InstanceID);
             m_Root.AddConsoleRequest(new NoahConsoleReq(InstanceID, Action, Icon, Text, Timeout * 1000));
-            StartManager(InstanceID, NoahAppType.Console, null, null);
             RequestApplicationToReadMsg(InstanceID, NoahAppType.Console, null);
         }
 

@@ -275,17 +275,17 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 
 	// -----------------------------------------------------------------------------
 	public void Refresh(int InstanceID, int patientId) {
-		// A patient that no longer exists clears the current patient and leaves this object's
-		// fields as they were.
+		// A patient that no longer exists clears the current patient when it is the current one and
+		// leaves this object's fields as they were; else it stays current and locked.
 		Global.g_NoahServer.GetPatient(InstanceID, patientId, out NoahDataObjects.Patient patient);
 		if (patient == null) {
-            Global.g_Root.ClearPatient();
+            if (Global.g_Root.CurrentPatientID == patientId)
+                Global.g_Root.ClearPatient();
 		}
 		else {
             // Sessions refresh before the fields are replaced, under the patient state as it
             // stood.
             Update();
-            Global.g_Root.ClearPatient();
             SetPatientMembers(patient);
 			CheckPatientSetupChanged(false); // avoid event rising
 		}

@@ -392,21 +392,21 @@ namespace Privevex.Noah.ClientCore
         #region ServerCommunication
         public static int ServerTCPPort
         {
-            get { return ClientSettingsCollection().GetSetting<int>(ServerCommunicationKey, ServerTCPPortKey, 0); }
-            set { RegistryBrowser.SetSetting(ClientSettingsCollection(), ServerCommunicationKey, ServerTCPPortKey, value); }
+            get { return ClientSettingsCollection().GetSetting<int>(ServerCommunicationRepositoryKey, ServerTCPPortKey, 0); }
+            set { RegistryBrowser.SetSetting(ClientSettingsCollection(), ServerCommunicationRepositoryKey, ServerTCPPortKey, value); }
         }
         /// <summary>
         /// Reads and writes the ClientTCPPort key despite the property's spelling.
         /// </summary>
         public static int ClinetTCPPort
         {
-            get { return ClientSettingsCollection().GetSetting<int>(ServerCommunicationKey, ClientTCPPortKey, 0); }
-            set { RegistryBrowser.SetSetting(ClientSettingsCollection(), ServerCommunicationKey, ClientTCPPortKey, value); }
+            get { return ClientSettingsCollection().GetSetting<int>(ServerCommunicationRepositoryKey, ClientTCPPortKey, 0); }
+            set { RegistryBrowser.SetSetting(ClientSettingsCollection(), ServerCommunicationRepositoryKey, ClientTCPPortKey, value); }
         }
         public static string ServerName
         {
-            get { return ClientSettingsCollection().GetSetting<string>(ServerCommunicationKey, ServerNameKey, ""); }
-            set { RegistryBrowser.SetSetting(ClientSettingsCollection(), ServerCommunicationKey, ServerNameKey, value); }
+            get { return ClientSettingsCollection().GetSetting<string>(ServerCommunicationRepositoryKey, ServerNameKey, ""); }
+            set { RegistryBrowser.SetSetting(ClientSettingsCollection(), ServerCommunicationRepositoryKey, ServerNameKey, value); }
         }
         #endregion
         #endregion
@@ -1751,7 +1751,7 @@ namespace Privevex.Noah.ClientCore
         {
             if (ServerName != null)
             {
-                AddServerCommunicationKey2(sc, ServerNameKey, ServerName);
+                sc.SetSetting(ServerCommunicationRepositoryKey, ServerNameKey, ServerName);
                 // Defaults used when a server name is given: client port 8000, server port 8001
                 // and the shared memory channel off.
                 AddServerCommunicationKey2(sc, ClientTCPPortKey, 8000);

@@ -372,6 +372,9 @@ namespace Privevex.Noah.ClientCore
       Caller.Log("ModModHandler.Disconnect(Module=" + ModuleID + 
         "Instance=" + InstanceID + ")");
 
+      // The module's IMC requests end with it.
+      RevokeIMCRequest(InstanceID, ModuleID);
+
       var M = ModuleID;
     	// Removal matches by instance, not by handle, so every row of this instance goes. The
     	// logging runs for every row examined. Removing nothing is only logged.

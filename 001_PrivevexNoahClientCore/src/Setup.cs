@@ -216,6 +216,14 @@ public class ClientApp {
 			}
 		}
 
+		// Leaving the server releases the patient locks of this client core.
+		try {
+			if (Global.g_NoahServer != null)
+				Global.g_NoahServer.UnregisterClient(Global.g_NoahServerCookie);
+		}
+		catch (Exception e) {
+			Trace.WriteLine("ClientApp.Stop: " + e.Message);
+		}
         Remoting.Uninitialize();
     }
 	#endregion private methods

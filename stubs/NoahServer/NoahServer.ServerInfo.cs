@@ -49,13 +49,16 @@ namespace NoahServerStandIn
         }
 
         /// <summary>
-        /// The blobs this part holds: the preferences.
+        /// Every data block held: actions' and unbound actions' data, user and patient setups,
+        /// preferences.
         /// </summary>
         public DatabaseBlobs GetDatabaseBlobs()
         {
             lock (m_Lock)
             {
-                byte[][] blobs = m_Preferences.Values.Where(p => p != null).ToArray();
+                byte[][] blobs = m_Preferences.Values.Concat(m_UserSetups.Values).Concat(m_PatientSetups.Values)
+                    .Concat(m_Actions.Values.SelectMany(a => new[] { a.ActionData.ClientData, a.ActionData.IncData }))
+                    .Concat(m_UnBoundActions.Values.SelectMany(u => new[] { u.PublicData, u.PrivateData })).Where(p => p != null).ToArray();
                 return new DatabaseBlobs { Count = blobs.Length, Size = blobs.Sum(p => (long)p.Length) };
             }
         }

@@ -62,10 +62,17 @@ namespace NoahServerStandIn
             }
         }
 
+        /// <summary>
+        /// The client core leaves, and its patient locks with it.
+        /// </summary>
         public void UnregisterClient(int Cookie)
         {
             lock (m_Lock)
+            {
                 m_Clients.Remove(Cookie);
+                foreach (List<PatientLock> locks in m_PatientLocks.Values)
+                    locks.RemoveAll(l => l.Cookie == Cookie);
+            }
         }
 
         /// <summary>

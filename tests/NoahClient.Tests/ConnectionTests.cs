@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Runtime.Remoting;
 using System.Threading;
@@ -192,7 +193,16 @@ namespace NoahClient.Tests
             bool more;
             List<string> got = new List<string>();
 
+            // A configured console that does not connect is started once.
+            string started = Path.GetTempFileName(), script = started + ".sh";
+            File.WriteAllText(script, "#!/bin/sh\necho x >> " + started + "\n");
+            Process.Start("chmod", "+x " + script).WaitForExit();
+            RegistryBrowser.SetManagerPath(NoahAppType.Console, script);
+            ClientRoot.ManagerTimeout = 300;
             nc.NoahConsoleActionRequest(a.ID, NoahConsoleAction.NoahConsolActionShowMessage, NoahConsoleActionIcon.NoahConsolActionIconWarning, "first", 3);
+            ClientRoot.ManagerTimeout = 60000;
+            RegistryBrowser.SetManagerPath(NoahAppType.Console, "");
+            Assert.Single(File.ReadAllLines(started));
             nc.NoahConsoleActionRequestIfRunning(a.ID, NoahConsoleAction.NoahConsolActionUserMan, NoahConsoleActionIcon.NoahConsolActionIconNone, "no console");
             App console = Connect(NoahAppType.Console);
             nc.NoahConsoleActionRequestIfRunning(a.ID, NoahConsoleAction.NoahConsolActionPatientMan, NoahConsoleActionIcon.NoahConsolActionIconNone, "second");

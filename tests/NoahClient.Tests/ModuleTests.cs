@@ -152,6 +152,12 @@ namespace NoahClient.Tests
             nc.RevokeIMCRequest(b.ID, server);
             nc.CheckPendingNotifications(a.ID);
             Assert.Equal(new[] { "ncStartIMCServer 7 " + server + " 0", "ncClosingIMCServer 7 " + server + " 0" }, a.Events.Where(e => e.Contains("IMC")));
+            // The requests of the IMC server's module end when it disconnects.
+            Assert.Equal(NCRCode.ncSuccess, nc.IMCRequest(b.ID, server, 9, null));
+            Assert.Equal(NCRCode.ncSuccess, nc.ConnectModule(b.ID, server, false, out imc, out h));
+            Assert.Equal(NCRCode.ncSuccess, nc.DisconnectModule(b.ID, h));
+            Assert.Equal(NCRCode.ncSuccess, nc.IMCRequest(b.ID, other, 8, null));
+            nc.RevokeIMCRequest(b.ID, other);
 
             nc.Uninitialize(a.ID);
             nc.Uninitialize(b.ID);
@@ -265,6 +271,7 @@ namespace NoahClient.Tests
             Assert.Empty(exported);
             Assert.Contains(@"Settings\LanguageID = 1044", dump);
             Assert.Contains(@"NOAH\Version-4.0\Modules\{1, 0}\Name = Mdality Driver", dump);
+            Assert.Equal(8000, RegistryBrowser.ClinetTCPPort);
         }
 
         [Fact]

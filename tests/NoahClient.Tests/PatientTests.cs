@@ -90,6 +90,8 @@ namespace NoahClient.Tests
                 new object[] { p.PatientNo(iid), p.CreatedBy(iid), p.FirstName(iid), p.LastName(iid), p.MiddleName(iid), p.Address1(iid), p.Address2(iid), p.City(iid), p.Province(iid),
                     p.PostalCode(iid), p.HomeTelephone(iid), p.WorkTelephone(iid), p.Physician(iid), p.Referral(iid), p.Insurance1(iid), p.Insurance2(iid), p.Gender(iid), p.BirthDate(iid) });
             Assert.Empty(p.SessionsIF(iid));
+            p.Refresh(iid);
+            Assert.Equal(found.ID(iid), F.Client.CurrentPatient(iid).ID(iid));
 
             p.SetPatientSetup(iid, 1, new byte[] { 1 });
             Assert.Equal(new byte[] { 1 }, p.GetPatientSetup(iid, 1));
@@ -133,6 +135,10 @@ namespace NoahClient.Tests
             Assert.True(F.Client.LockPatientForDelete(b, id, out LockedByUserID));
             Assert.False(F.Client.LockPatient(a, id, out LockedByUserID));
             Assert.True(F.Client.UnlockPatient(b, id));
+            // The locks of an application that leaves are released.
+            Assert.True(F.Client.LockPatient(a, id, out LockedByUserID));
+            F.Client.Uninitialize(a);
+            Assert.True(F.Client.LockPatientForDelete(b, id, out LockedByUserID));
         }
 
         [Fact]
