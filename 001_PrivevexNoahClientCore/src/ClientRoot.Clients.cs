@@ -143,8 +143,8 @@ namespace Privevex.Noah.ClientCore
         /// <summary>
         /// Hands a server event, dequeued by ServerEventHandler, on: a changed action to the chain
         /// of its session of the current patient (the Add of an action in a session of that patient
-        /// that another core created brings the session in) and to every instance; a message or disconnect
-        /// request to every instance but the sender when it asked so.
+        /// that another core created brings the session in) and to every instance; a message or
+        /// disconnect request to every instance but the sender when it asked so.
         /// </summary>
         internal void HandleServerEvent(INotifyEventArgs Args)
         {
