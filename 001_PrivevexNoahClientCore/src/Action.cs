@@ -132,13 +132,14 @@ namespace Privevex.Noah.ClientCore
         }
 
         /// <summary>
-        /// Shares the same m_NDOAction object but copies both data arrays; referenced IDs are not
-        /// copied.
+        /// Shares the same m_NDOAction object, when loaded, but copies both data arrays;
+        /// referenced IDs are not copied.
         /// </summary>
         public Action(Action action)
         {
             SetID(InstanceID: 0, ID: action.ID(InstanceID:0));
-            SetVars(action.m_NDOAction);
+            if (action.m_NDOAction != null)
+                SetVars(action.m_NDOAction);
             if (action.m_PrivateData != null)
             {
                 m_PrivateData = new byte[action.m_PrivateData.Length];
@@ -164,8 +165,9 @@ namespace Privevex.Noah.ClientCore
         }
 
         /// <summary>
-        /// Refreshes this action from the server after a notification and applies the event.
-        /// Callers pass no data, so both caches are cleared and reloaded later on demand.
+        /// Refreshes this action from the server after a notification and applies the event; an
+        /// Update of locally modified data saves it instead. Callers pass no data, so on a refresh
+        /// both caches are cleared and reloaded later on demand.
         /// </summary>
         private void UpdateAction(int InstanceID,NCEventType EventType, byte[] _PublicData=null,byte[] _PrivateData=null)
         {
@@ -173,12 +175,11 @@ namespace Privevex.Noah.ClientCore
             {
             lock (this)
             {
-                // Loaded first so the flag below has an object to set.
+                // Loaded first so the checks below have an object.
                 if (m_NDOAction == null)
                 {
                     SetVars(ClientRoot.DAL.GetAction(InstanceID, ID(InstanceID)));
                 } 
-                    m_NDOAction.ActionData.UpdateMetaInfoOnly = _PublicData == null;
                     // NoUpdate resolves to Update when the local data is modified, else to Load.
                     if (EventType == NCEventType.NoUpdate)
                     {
@@ -188,11 +189,16 @@ namespace Privevex.Noah.ClientCore
                             EventType = NCEventType.Load;
                     }
 
-                        // Fetched again so the state below is the latest server state.
+                        // Fetched again so the state below is the latest server state, unless an
+                        // Update is to save the local modifications.
+                        if (EventType != NCEventType.Update || m_NDOAction.ActionData.ModelState != DataObjectModelState.Modified)
+                        {
                         var action = ClientRoot.DAL.GetAction(InstanceID,ID(InstanceID));
                         SetVars(action);
                         m_PublicData = _PublicData;
                         m_PrivateData = _PrivateData;
+                        }
+                    m_NDOAction.ActionData.UpdateMetaInfoOnly = _PublicData == null;
                     if (m_NDOAction != null)
                     {
                       if (EventType == NCEventType.Remove)
@@ -215,7 +221,7 @@ namespace Privevex.Noah.ClientCore
                                     {
                                         break;
                                     }
-                                    ClientRoot.DAL.SaveAction(InstanceID, action);
+                                    ClientRoot.DAL.SaveAction(InstanceID, this);
                                 }
                                 break;
                             case NCEventType.NoUpdate:
@@ -590,14 +596,14 @@ namespace Privevex.Noah.ClientCore
         }//void Retrieve
 
         /// <summary>
-        /// Dummy modules return null. Returns the public data, converted when needed; private data
-        /// is only loaded into the data object, never returned.
+        /// Dummy modules, and actions with nothing loaded, return null. Returns the public data,
+        /// converted when needed; private data is only loaded into the data object, never returned.
         /// </summary>
         public Byte[] ConvertData(Int32 InstanceID, Int16 toFormat)
         {
             lock (this)
             {
-                if (GetNoahVersionType(InstanceID) == NoahVersionType.Dummy)
+                if (GetNoahVersionType(InstanceID) == NoahVersionType.Dummy || m_NDOAction == null)
                     return null;
                 else
                 {

@@ -368,9 +368,8 @@ public static class HIPAALogFmt {
 	// -----------------------------------------------------------------------------
 	internal static string FormatDate(long ldt)  {
 		System.DateTime dt = new System.DateTime(ldt);
-		// "hh" is a 12-hour clock with no AM/PM marker, so 01:00 and 13:00 print the same; the
-		// quoted M is literal text.
-		return(dt.ToString("M/d/yyyy hh:mm:ss.fff \"M\""));
+		// A 12-hour clock: "t" is the first letter of the AM/PM marker, the quoted M literal text.
+		return(dt.ToString("M/d/yyyy hh:mm:ss.fff t\"M\"", System.Globalization.CultureInfo.InvariantCulture));
 	}
 
 	// -----------------------------------------------------------------------------
@@ -406,8 +405,7 @@ public static class HIPAALogFmt {
 		case HIPAAActivityType.AccessPHIOnRequest : return("AT_UserRequestAccess");
 		case HIPAAActivityType.AccessPHIOnStart : return("AT_StartupAccess");
 		case HIPAAActivityType.CloseApplication : return("AT_Closing");
-		// AccessTerminalIdle has no case here and prints through this default with its numeric
-		// value.
+		case HIPAAActivityType.AccessTerminalIdle : return("AT_TerminalIdle");
 		default : return(string.Format("AT_Unknown({0})", (int)at) ) ;
 		}
 	}

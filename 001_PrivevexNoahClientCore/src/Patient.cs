@@ -97,6 +97,10 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
                 break;
             }
         }
+        // A module not in the list yet gets its own entry.
+        if (i == PatientSetupSHA1.Count) {
+            PatientSetupSHA1.Add(new PatientSetupSHA1Inf(ModuleID, null));
+        }
         return i;
     }
 
@@ -116,6 +120,7 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
         else {
             thisSHA1 = sha1.ComputeHash(PatientSetup);
         }
+        sha1.Dispose();
 
         // Hash is updated before the server write, so it changes even if that write fails.
         PatientSetupSHA1[GetIndexUserSetupSHA1List(ModuleID)].SHA1 = thisSHA1;

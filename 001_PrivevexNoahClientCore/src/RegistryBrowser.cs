@@ -583,7 +583,7 @@ namespace Privevex.Noah.ClientCore
         }
 
         /// <summary>
-        /// A path whose first segment is ".." is resolved by overwriting, inside the current
+        /// A path whose first segment is ".." is resolved by replacing, inside the current
         /// directory string, the characters that follow its last backslash with the whole relative
         /// path. Any other path goes straight to File.Exists.
         /// </summary>
@@ -610,8 +610,8 @@ namespace Privevex.Noah.ClientCore
         /// <summary>
         /// Removes from the settings each module whose path is not an existing file; a CLSID or
         /// ProgID (no folder separator) and the empty slots of FixSubSelect are not checked. If a
-        /// ".dll" with the same base name exists, the module is kept under a rebuilt entry with the
-        /// DLL as its button DLL path.
+        /// ".dll" with the same base name exists, the module keeps its entry and is returned
+        /// rebuilt with the DLL as its button DLL path.
         /// </summary>
         private static Module[] FixMissingModules(Module[] OldM)
         {
@@ -625,7 +625,6 @@ namespace Privevex.Noah.ClientCore
                     if (m.m_ClassPath != null && m.m_ClassPath.IndexOfAny(new char[] { '\\', '/' }) >= 0 && !FileExists(m.m_ClassPath))
                     {
                         // checks if there exists associated dll
-                        ModsToDel.Add(m);
                         // Only the lowercase ".exe" is replaced, so a path ending in ".EXE"
                         // produces the same name and the DLL check repeats the failed test.
                         string DLLname = m.m_ClassPath.Replace(".exe", ".dll");
@@ -633,6 +632,8 @@ namespace Privevex.Noah.ClientCore
                         {
                             NewMods.Add(new Module(new ManufacModulIds(m.m_ManufacturerID, m.m_ManufactureModuleID), m.m_ModuleName, m.m_Version, m.m_ModuleCategory, m.m_ClassPath, m.m_ExeType, DLLname, m.m_HelpPath, m.m_ActionMake, m.m_ActionShow, m.m_PrintHandler, m.m_Show, m.m_SubSelect, m.m_ModuleAlias, m.m_UnregistrationCmd, m.m_IMCServer));
                         }
+                        else
+                            ModsToDel.Add(m);
                     }
                 }
             }
@@ -724,8 +725,8 @@ namespace Privevex.Noah.ClientCore
                 }
 
                 // When some entries were rejected, FixSubSelect compacts the accepted ones and
-                // drops null slots before files are checked. Otherwise the full array is checked
-                // directly.
+                // drops null slots before files are checked. Otherwise the full array is filtered
+                // by SubSelect the same way.
                 if (NoOfMods < mm.Length)
                 {
                     Module[] mmTmp = FixSubSelect(mm, NoOfMods);
@@ -734,7 +735,7 @@ namespace Privevex.Noah.ClientCore
 
                 else
                 {
-                    return FixMissingModules(mm);
+                    return FixMissingModules(FixSubSelect(mm, NoOfMods));
                 }
             }
 
@@ -1448,12 +1449,11 @@ namespace Privevex.Noah.ClientCore
         }
 
         /// <summary>
-        /// Overwrites Replacement.Length characters of Source starting at Position. Source must
-        /// have that many characters from Position onward, or Remove throws.
+        /// Replaces the characters of Source from Position onward with Replacement.
         /// </summary>
         private static string ReplaceAt(string Source, string Replacement, int Position)
         {
-            return Source.Remove(Position, Replacement.Length).Insert(Position, Replacement);
+            return Source.Remove(Position).Insert(Position, Replacement);
         }
 
         private static void RenameToManufactureID(SettingsCollection sc, string ModuleKey)

@@ -262,11 +262,11 @@ namespace Privevex.Noah.ClientCore
 
                 if (InstanceID != rm.m_InstanceID)
                 {
-                  // Ret is overwritten by each notification, so the caller receives the result of
-                  // the last one.
-                  Ret = Util.NotifyModule(rm.m_InstanceID,
+                  // The caller receives the result of the first notification that failed.
+                  var NotifyRet = Util.NotifyModule(rm.m_InstanceID,
                     ClientIF.Client.NCEventType.ncStartIMCServer,
                     new ClientIF.Client.ModuleIDEvent(IMCServerID, IMCClientID));
+                  if (ClientIF.NCRCode.ncSuccess == Ret) Ret = NotifyRet;
                 }
               }
             }
@@ -542,12 +542,11 @@ namespace Privevex.Noah.ClientCore
       {
         var NoOfRunning = NoOfRunningModules();
 
-        // The comparison is strict, so with a maximum of 10 and 10 running the start is still
-        // allowed and the table reaches 11.
-        if (NoOfRunning > Info.MaximumNoOfModules)
+        // With a maximum of 10 and 10 running the start is denied.
+        if (NoOfRunning >= Info.MaximumNoOfModules)
         {
           Caller.Log("LegalToStartModule-too many running modules: (" +
-            NoOfRunning.ToString() + " > " + Info.MaximumNoOfModules.ToString() +")");
+            NoOfRunning.ToString() + " >= " + Info.MaximumNoOfModules.ToString() +")");
 
           return ClientIF.NCRCode.ncTooManyRunningModules;
         }
@@ -560,6 +559,8 @@ namespace Privevex.Noah.ClientCore
 
         m_RunningModules.ForEach(delegate(RunningModule r)
         {
+          // A module registering as IMC server is running already; its own row is not counted.
+          if (IsIMCServer && r.m_InstanceID == InstanceID && r.m_ModuleId == ModuleID) return;
           // Set by module ID, not category. A second instance of the same module is refused unless
           // it is the module excepted below.
           if (r.m_ModuleId == ModuleID) ModuleAlreadyRunningThisCategory = true;

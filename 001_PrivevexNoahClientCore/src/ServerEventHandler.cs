@@ -72,27 +72,35 @@ namespace Privevex.Noah.ClientCore
                     {
                         Handing = true;
                         INotifyEventArgs Args = (INotifyEventArgs)EventQue.Dequeue();
-                        // Backup failures become one message and do not reset the timeout counter.
-                        if (Args is NoahBackupFaileurs)
+                        try
                         {
-                            HandleBackupFailures(Args as NoahBackupFaileurs);
-                        }
-                        else
-                        {
-                            // Matched by type name, not by type.
-                            if (Args.GetType().Name == "NotifyUnregister")
+                            // Backup failures become one message and do not reset the timeout counter.
+                            if (Args is NoahBackupFaileurs)
                             {
-                                //deactivate the client
-                                Trace.WriteLine("received unregister : deactivation started");
-                                // The client is deactivated before the unregister event itself is
-                                // passed on.
-                                m_Root.EndHandleConnectionForSilentUpdate(true);
-                                Trace.WriteLine("received unregister : deactivation finished");
-                                m_Root.OnClientDeactivated(MainLib.ToEventArgs(true));
+                                HandleBackupFailures(Args as NoahBackupFaileurs);
                             }
-                            // Handed on to the instances and the object chains.
-                            m_Root.HandleServerEvent(Args);
-                            TimeoutCounter = 0;
+                            else
+                            {
+                                // Matched by type name, not by type.
+                                if (Args.GetType().Name == "NotifyUnregister")
+                                {
+                                    //deactivate the client
+                                    Trace.WriteLine("received unregister : deactivation started");
+                                    // The client is deactivated before the unregister event itself is
+                                    // passed on.
+                                    m_Root.EndHandleConnectionForSilentUpdate(true);
+                                    Trace.WriteLine("received unregister : deactivation finished");
+                                    m_Root.OnClientDeactivated(MainLib.ToEventArgs(true));
+                                }
+                                // Handed on to the instances and the object chains.
+                                m_Root.HandleServerEvent(Args);
+                                TimeoutCounter = 0;
+                            }
+                        }
+                        catch (Exception Error)
+                        {
+                            // An event that fails is logged and dropped; the next ones are still handed on.
+                            Trace.WriteLine(Error.Message);
                         }
                         Handing = false;
                     }
@@ -107,7 +115,7 @@ namespace Privevex.Noah.ClientCore
             }
             catch (Exception Error)
             {
-                // Any exception ends the thread; later events are not distributed.
+                // An exception outside the handling of an event ends the thread.
                 Trace.WriteLine(Error.Message);
             } 
         }
@@ -212,7 +220,8 @@ namespace Privevex.Noah.ClientCore
             {
                 NotifyActionChanged ParamActionChanged = (NotifyActionChanged)Args;
                 //search for preceeding pending equal actions
-                foreach (var QueueEvent in EventQue)
+                // A copy, since the distribution thread dequeues meanwhile.
+                foreach (var QueueEvent in EventQue.ToArray())
                 {
                     Type QueueEventType = QueueEvent.GetType();
                     if (QueueEventType == typeof(NotifyActionChanged))

@@ -47,8 +47,11 @@ namespace Privevex.Noah.ClientCore
           }
         }
       }
-      catch
+      catch (Exception e)
       {
+        // A session whose actions cannot be loaded is not handed out with a partial list.
+        System.Diagnostics.Trace.WriteLine("Session.GetActions: " + e.Message);
+        throw;
       }
     }
 

@@ -64,8 +64,8 @@ public class ClientApp {
 			MemoryMappedFile.Instance.Unlock() ;
 		}
 
-		// Held for the whole loop; Stop takes the same lock only to set the flag, so it waits here
-		// while a backup runs.
+		// Held for the whole loop; Stop takes the same lock after setting the flag, so it waits
+		// here until the loop ends.
 		lock (SettingsFileBackupLock) {
 			while (!SettingsThreadMustStop) {
 				
@@ -90,7 +90,13 @@ public class ClientApp {
                             string DestinationFileName = GlobalSetting.Default.BackupPath + @"settings.config" ;
 
 							if (File.Exists(FileName)) {
-								File.Copy(FileName , DestinationFileName, true );
+								// A copy that fails (folder missing, file in use) waits for the next period.
+								try {
+									File.Copy(FileName , DestinationFileName, true );
+								}
+								catch (Exception e) {
+									Trace.WriteLine("ClientApp.SettingsBackupThread: " + e.Message);
+								}
 							}
 							// 10080 min * 600000000 ticks per minute = 6048000000000 ticks ahead,
 							// in file-time units.
@@ -209,10 +215,11 @@ public class ClientApp {
 
 
 		if (GlobalSetting.Default.BackupIsScheduled) {
-			// Taking the backup lock waits out a backup in progress before the stop flag is set.
+			// The flag and the event end the thread's wait; taking the backup lock then waits out
+			// a backup in progress.
+			SettingsThreadMustStop = true ;
+			ThreadStopEvent.Set() ;
 			lock (SettingsFileBackupLock) {
-				SettingsThreadMustStop = true ;
-				ThreadStopEvent.Set() ;
 			}
 		}
 
@@ -293,6 +300,10 @@ public class User : BaseObject, IUser {
 				break ;
 			}
 		}
+		// A module not in the list yet gets its own entry.
+		if (i == UserSetupSHA1.Count) {
+			UserSetupSHA1.Add(new UserSetupSHA1Inf(ModuleID, null));
+		}
 		return i ;
 	}
 
@@ -309,6 +320,7 @@ public class User : BaseObject, IUser {
 		else {
             thisSHA1 = sha1.ComputeHash(UserSetup);
 		}
+		sha1.Dispose();
 
 		UserSetupSHA1[GetIndexUserSetupSHA1List(ModuleID)].SHA1 = thisSHA1 ;
 	}

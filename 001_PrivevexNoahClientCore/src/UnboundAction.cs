@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using ClientIF = Privevex.Noah.ClientIF;
 using Data = NoahDataObjects;
 
@@ -586,9 +587,9 @@ namespace Privevex.Noah.ClientCore
       UpdateReferencedIDsFromServer(InstanceID, ClientIF.NCEventType.ncChangeActionRef);
       // The same reference, including both null, causes no write.
       if (m_ReferencedActionIDs == ReferencedActionIDs) return;
-      // When both lists are non-null and differ in length, the method returns without writing.
-      // Only equal-length lists, or a change to or from null, reach the server.
-      if ((null != m_ReferencedActionIDs) && (null != ReferencedActionIDs) && (m_ReferencedActionIDs.Length != ReferencedActionIDs.Length)) return;
+      // Equal lists cause no write either; a changed list, or a change to or from null, reaches
+      // the server.
+      if ((null != m_ReferencedActionIDs) && (null != ReferencedActionIDs) && m_ReferencedActionIDs.SequenceEqual(ReferencedActionIDs)) return;
       // Old and new lists are both sent. The cache is assigned only after the write returns.
       UnboundActionDbInterface.UpdateUnboundAction(InstanceID, GetNoahVersionType(InstanceID), Id, m_ReferencedActionIDs, ReferencedActionIDs, ClientIF.NCEventType.ncChangeActionRef);
       m_ReferencedActionIDs = ReferencedActionIDs;
@@ -607,7 +608,7 @@ namespace Privevex.Noah.ClientCore
       }
       if (m_ReferencedActionIDs == RefIDs)
         return;
-      if ((null != m_ReferencedActionIDs) && (null != RefIDs) && (m_ReferencedActionIDs.Length != RefIDs.Length))
+      if ((null != m_ReferencedActionIDs) && (null != RefIDs) && m_ReferencedActionIDs.SequenceEqual(RefIDs))
         return;
       UnboundActionDbInterface.UpdateUnboundAction(InstanceID, GetNoahVersionType(InstanceID), Id, m_ReferencedActionIDs, RefIDs, ClientIF.NCEventType.ncChangeActionRef);
       m_ReferencedActionIDs = RefIDs;

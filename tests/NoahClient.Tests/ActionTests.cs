@@ -85,6 +85,24 @@ namespace NoahClient.Tests
         }
 
         [Fact]
+        public void ALocalChangeIsSavedWhenTheServerAnnouncesAnUpdate()
+        {
+            NewCurrentPatient();
+            int id = Add("x", new byte[] { 1 }, null);
+            IAction a = nc.GetCurrentSession(iid).GetAction(iid, id);
+            a.Update(iid, "mine", null, null, new byte[] { 2 }, null, null, null, null, null, null, null);
+
+            NoahDataObjects.Action other = F.Server.GetAction(id);
+            other.Hidden = true;
+            F.Server.SaveAction(other);
+            Assert.True(Global.g_Root.WaitPendingEvents(iid, 5000));
+            Assert.Equal("mine", F.Server.GetAction(id).Description);
+            Assert.Equal(new byte[] { 2 }, F.Server.GetActionData(id, NoahDataObjects.DataFormat.Client));
+            // An action with nothing loaded, and its copy, have no data to convert.
+            Assert.Null(new Privevex.Noah.ClientCore.Action(new Privevex.Noah.ClientCore.Action()).ConvertData(iid, 2));
+        }
+
+        [Fact]
         public void UnboundActionsAreAddedChangedAndPurged()
         {
             NewCurrentPatient();
@@ -98,6 +116,11 @@ namespace NoahClient.Tests
             Assert.Contains(id, nc.GetUnBoundActions(iid).Select(x => x.ID(iid)));
             Assert.Equal(new byte[] { 1 }, nc.GetArchivedUnBoundActions(iid, id).Single().PublicData(iid));
             Assert.Equal(1, nc.GetArchivedActionsCount(iid, id, true));
+            u.SetReferencedActionIDsNoEvent(iid, new[] { 5 }, true);
+            u.ReferencedActionIDs(iid, new[] { 5, 6 });
+            Assert.Equal(new[] { 5, 6 }, F.Server.GetUnBoundActions().Single(x => x.Id == id).ReferencedActionIDs);
+            u.SetReferencedActionIDsNoEvent(iid, new[] { 7 }, true);
+            Assert.Equal(new[] { 7 }, F.Server.GetUnBoundActions().Single(x => x.Id == id).ReferencedActionIDs);
             nc.PurgeUnBoundAction(iid, id, 4);
             Assert.Null(nc.GetUnBoundAction(iid, id));
         }
@@ -123,6 +146,7 @@ namespace NoahClient.Tests
             Assert.Equal(new[] { "Name=Ann/Lee[5]", "Name=Ann/" + Last + "[" + pid + "]" }, patient);
             Assert.Equal(new[] { "AT_PatientLoaded", "AT_UserRequestAccess" }, type);
             Assert.Equal(new[] { "ADM", "ADM" }, user);
+            Assert.Equal("1/2/2026 01:00:00.000 PM", HIPAALogFmt.FormatDate(new DateTime(2026, 1, 2, 13, 0, 0).Ticks));
         }
 
         [Fact]

@@ -110,6 +110,8 @@ namespace NoahClient.Tests
         {
             App a = Connect(), b = Connect();
 
+            // An event that fails to be handed on (no module 1) leaves the next ones to be delivered.
+            Global.g_Root.m_ServerEventHandler.Notify(new NoahBackupFaileurs { ModuleID = 1 });
             nc.SendNotification(a.ID, new NotifyActionChanged { EventType = NCEventType.Update, ID = 77, SessionID = 5, ModuleID = 3 });
             nc.CheckPendingNotifications(b.ID);
 

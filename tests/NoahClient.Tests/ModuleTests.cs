@@ -102,6 +102,22 @@ namespace NoahClient.Tests
         }
 
         [Fact]
+        public void AModuleWhoseExeIsMissingIsKeptWhileItsDllExistsAndAMissingRelativePathIsDropped()
+        {
+            string dir = Path.Combine(CoreFixture.SettingsDir, "dllmodule");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "m.dll"), "");
+            Assert.True(nc.RegisterModule4(0, 3, 0x0601, "D", "1", 3, Path.Combine(dir, "m.exe"), "", "", "", true, null, null, null, null, "", ""));
+            Assert.True(nc.RegisterModule4(0, 3, 0x0602, "R", "1", 3, @"..\" + new string('r', 300) + ".exe", "", "", "", true, null, null, null, null, "", ""));
+
+            Global.g_Root.LoadModules(0, true);
+            Global.g_Root.LoadModules(0, true);
+            Assert.Equal(Path.Combine(dir, "m.dll"), nc.GetModules(0).Single(m => m.ModuleID(0) == Util.MakeModuleID(3, 0x0601)).ButtonDLLPath(0));
+            Assert.DoesNotContain(nc.GetModules(0), m => m.ModuleID(0) == Util.MakeModuleID(3, 0x0602));
+            nc.UnregisterModule(0, 3, 0x0601);
+        }
+
+        [Fact]
         public void SecondModuleOfASingleInstanceCategoryIsRefusedAndTheCloseHandshakeReachesBothSides()
         {
             App a = Connect(), b = Connect();
@@ -156,6 +172,8 @@ namespace NoahClient.Tests
             Assert.Equal(NCRCode.ncSuccess, nc.IMCRequest(b.ID, server, 9, null));
             Assert.Equal(NCRCode.ncSuccess, nc.ConnectModule(b.ID, server, false, out imc, out h));
             Assert.Equal(NCRCode.ncSuccess, nc.DisconnectModule(b.ID, h));
+            // A running module registers itself as IMC server.
+            Assert.Equal(NCRCode.ncSuccess, nc.ConnectModule(b.ID, other, false, out imc, out h));
             Assert.Equal(NCRCode.ncSuccess, nc.IMCRequest(b.ID, other, 8, null));
             nc.RevokeIMCRequest(b.ID, other);
 

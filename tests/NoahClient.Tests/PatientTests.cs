@@ -56,6 +56,8 @@ namespace NoahClient.Tests
             Assert.Equal(new byte[] { 7 }, F.Client.CurrentUser(iid).GetUserSetup(iid, 1));
             u.DeleteUserSetup(iid, 1);
             Assert.Null(u.GetUserSetup(iid, 1));
+            u.PutUserSetup(iid, 65537, new byte[] { 8 });
+            Assert.Equal(new byte[] { 8 }, u.GetUserSetup(iid, 65537));
 
             Assert.True(F.Client.LogoffCurrentUser(iid));
             Assert.Null(F.Client.CurrentUser(iid));
@@ -96,6 +98,8 @@ namespace NoahClient.Tests
             p.SetPatientSetup(iid, 1, new byte[] { 1 });
             Assert.Equal(new byte[] { 1 }, p.GetPatientSetup(iid, 1));
             Assert.Equal(new byte[] { 1 }, F.Client.GetPatientsSetup(iid, p.ID(iid), 1).Single().Setup);
+            p.SetPatientSetup(iid, 65537, new byte[] { 4 });
+            Assert.Equal(new byte[] { 4 }, p.GetPatientSetup(iid, 65537));
         }
 
         [Fact]
