@@ -101,8 +101,8 @@ namespace Privevex.Noah.ClientService
                 for (int i = 0; i < infos.Length; i++)
                 {
                     // The test is on the array length, not on each constructor. When it is three,
-                    // each constructor is tried with three arguments. The first throw leaves the
-                    // loop through the catch.
+                    // each constructor is tried with three arguments; one that rejects them is
+                    // logged and the next is tried.
                     if (infos.Length == 3)
                     {
                         // The type is looked up by its strong name. If it resolves, an
@@ -119,7 +119,14 @@ namespace Privevex.Noah.ClientService
                         myobjs[0] = null;
                         myobjs[1] = MutexName;
                         myobjs[2] = null;
-                        mutexNoah = infos[i].Invoke(myobjs) as Mutex;
+                        try
+                        {
+                            mutexNoah = infos[i].Invoke(myobjs) as Mutex;
+                        }
+                        catch (Exception ex)
+                        {
+                            LogError(string.Format("MutexSessionIndepend({0})", MutexName), ex);
+                        }
                         if (mutexNoah != null)
                             break;
                     }
