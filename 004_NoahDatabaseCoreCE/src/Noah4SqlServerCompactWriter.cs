@@ -65,7 +65,8 @@ namespace NoahDatabaseCoreCE
         public void CreateDatabase()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(DatabasePath)));
-            new SqlCeEngine(ConnectionString).CreateDatabase();
+            using (SqlCeEngine engine = new SqlCeEngine(ConnectionString))
+                engine.CreateDatabase();
             using (SqlCeConnection connection = new SqlCeConnection(ConnectionString))
             {
                 connection.Open();

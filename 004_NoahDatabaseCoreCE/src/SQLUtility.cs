@@ -47,9 +47,10 @@ namespace NoahDatabaseCoreCE {
                 }
                 else if (o.GetType() == typeof(decimal))
                 {
-                    // Parsing the decimal's text throws FormatException for fractional values such
-                    // as 2.5 and OverflowException beyond the int range.
-                    return int.Parse(o.ToString());
+                    // "G29" drops the trailing zeros of the scale, so 5.00 reads as 5; parsing
+                    // throws FormatException for fractional values such as 2.5 and
+                    // OverflowException beyond the int range.
+                    return int.Parse(((decimal)o).ToString("G29"));
                 }
                 else
                 {

@@ -61,16 +61,14 @@ namespace NoahDatabaseCoreCE
 
         /// <summary>
         /// Replaces any existing database file with a new empty one and builds the schema from the
-        /// embedded script. Errors are logged, not thrown, so callers cannot tell whether creation
-        /// succeeded.
+        /// embedded script. Errors are logged and thrown on, so a caller sees when creation fails.
         /// </summary>
         public void CreateDatabase()
         {
             try
             {
                 log.Info("Create eTONA Database");
-                // A failed delete is only logged; the existence check below then skips creation,
-                // and the old file is left in place and reused.
+                // A failed delete is logged and thrown on, so an old file is never reused.
                 try
                 {
                     if (File.Exists(DatabasePath))
@@ -79,6 +77,7 @@ namespace NoahDatabaseCoreCE
                 catch (Exception e)
                 {
                     if (log.IsErrorEnabled) log.Error(e);
+                    throw;
                 }
 
                 // Creation happens only when no file is at the path, so SqlCeEngine.CreateDatabase
@@ -86,8 +85,8 @@ namespace NoahDatabaseCoreCE
                 if (!File.Exists(DatabasePath))
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(DatabasePath)));
-                    SqlCeEngine en = new SqlCeEngine(ConnectionString);
-                    en.CreateDatabase();
+                    using (SqlCeEngine en = new SqlCeEngine(ConnectionString))
+                        en.CreateDatabase();
 
                     SqlCeConnection conn = new SqlCeConnection(ConnectionString);
                     conn.Open();
@@ -129,6 +128,7 @@ namespace NoahDatabaseCoreCE
                                             catch (Exception e)
                                             {
                                                 log.Error(e.Message);
+                                                throw;
                                             }
 
                                     }
@@ -151,6 +151,7 @@ namespace NoahDatabaseCoreCE
                                     catch (Exception e)
                                     {
                                         log.Error(e.Message);
+                                        throw;
                                     }
                                 }
                             }
@@ -165,6 +166,7 @@ namespace NoahDatabaseCoreCE
             catch (Exception e)
             {
                 if (log.IsErrorEnabled) log.Error(e);
+                throw;
             }
         }
 
@@ -565,10 +567,11 @@ namespace NoahDatabaseCoreCE
         /// <summary>
         /// Parses the database_size text from the first result set, expected in the form
         /// "&lt;number&gt; &lt;unit&gt;". The last two characters are the unit, and the last three
-        /// are cut off to remove the unit and the space before it. For example, "2.5 MB" becomes
-        /// "2,5" and is multiplied by 1,000,000. Decimal units are used, not 1024-based ones. A
-        /// unit that is neither MB nor GB leaves the number unscaled. SQL Server Compact runs no USE
-        /// and no stored procedures, so there (and on its stand-in) this throws.
+        /// are cut off to remove the unit and the space before it. For example, "2.5 MB" (or "2,5 MB")
+        /// is read as 2.5 whatever the machine's culture and multiplied by 1,000,000. Decimal units
+        /// are used, not 1024-based ones. A unit that is neither MB nor GB leaves the number unscaled.
+        /// SQL Server Compact runs no USE and no stored procedures, so there (and on its stand-in)
+        /// this throws.
         /// </summary>
         public double MaxDatabaseSize
         {
@@ -589,9 +592,9 @@ namespace NoahDatabaseCoreCE
                         String dbSize = SQLUtility.GetDataAsString( drDatabaseSize["database_size"]);
                         String lastTwo = dbSize.Substring(dbSize.Length - 2);
                         dbSize = dbSize.Substring(0, dbSize.Length - 3);
-                        dbSize = dbSize.Replace(".", ",");
+                        dbSize = dbSize.Replace(",", ".");
                         Convert.ToDouble("2,5");
-                        result = Convert.ToDouble(dbSize);
+                        result = Convert.ToDouble(dbSize, System.Globalization.CultureInfo.InvariantCulture);
                         if (lastTwo == "MB" || lastTwo == "Mb" || lastTwo == "mB" || lastTwo == "mb")
                             result = result * 1000000;
                         if (lastTwo == "GB" || lastTwo == "Gb" || lastTwo == "gB" || lastTwo == "gb")

@@ -5,7 +5,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
-    public class SqlCeEngine
+    public class SqlCeEngine : IDisposable
     {
         readonly string path;
 
@@ -31,6 +31,11 @@ namespace System.Data.SqlServerCe
                 connection.Open();
                 command.ExecuteNonQuery();
             }
+        }
+
+        /// <summary>Nothing to free: each call above opens and closes what it uses.</summary>
+        public void Dispose()
+        {
         }
     }
 }

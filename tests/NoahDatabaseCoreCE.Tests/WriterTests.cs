@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using CommonUtil.SharedCode.Structures;
@@ -78,6 +79,35 @@ public class WriterTests : IDisposable
         writer.PutAccount(new eTonaAccountMigrate { ID = 2 });
         writer.FinishWriter();
         Assert.Single(Query("eTONA.sdf", "SELECT * FROM Account"));
+    }
+
+    /// <summary>Runs a program and waits for it; what it writes to stderr is dropped.</summary>
+    static void Run(string program, string arguments)
+    {
+        using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardError = true }))
+            process.WaitForExit();
+    }
+
+    [Fact]
+    public void eTonaWriterThrowsWhenTheOldDatabaseCannotBeDeleted()
+    {
+        eTonaNoah4SqlServerCompactWriter writer = new eTonaNoah4SqlServerCompactWriter();
+        writer.PrepareWriter();
+        writer.PutTransaction(new eTonaTransMigrate { ID = 1 });
+        writer.FinishWriter();
+        // A read-only folder keeps a user from deleting the file, an immutable file (chattr needs
+        // root) keeps root from it.
+        Run("chmod", "555 \"PRIVEVEX Shared\"");
+        Run("chattr", "+i \"PRIVEVEX Shared/eTONA.sdf\"");
+        try
+        {
+            Assert.Throws<UnauthorizedAccessException>(() => new eTonaNoah4SqlServerCompactWriter().PrepareWriter());
+        }
+        finally
+        {
+            Run("chattr", "-i \"PRIVEVEX Shared/eTONA.sdf\"");
+            Run("chmod", "755 \"PRIVEVEX Shared\"");
+        }
     }
 
     [Fact]
