@@ -1,5 +1,5 @@
-// Stand-in for SQL Server Compact, written for this project: the engine calls 004 makes, done on a
-// SQLite file (Mono.Data.Sqlite) at the path the connection string names.
+// Stand-in for SQL Server Compact, written for this project: the engine calls NoahDatabaseCoreCE
+// makes, done on a SQLite file (Mono.Data.Sqlite) at the path the connection string names.
 using System.IO;
 using Mono.Data.Sqlite;
 
