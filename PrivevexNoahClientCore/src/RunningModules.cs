@@ -11,7 +11,7 @@ namespace Privevex.Noah.ClientCore
   /// </summary>
   internal class RunningModules
   {
-    #region Private Final. Final Final.
+    #region Private Classes
 
     private class RunningModule
     {
@@ -84,7 +84,7 @@ namespace Privevex.Noah.ClientCore
 
     #endregion
 
-    #region Private Partial Final Methods
+    #region Category Count
 
     private int NoOfModuleCategory(int Category)
     {
@@ -101,7 +101,7 @@ namespace Privevex.Noah.ClientCore
 
     #endregion
 
-    #region Private Final Methods
+    #region Private Methods
 
     private void LogRunningModule(string Txt, RunningModule rm)
     {
@@ -208,7 +208,7 @@ namespace Privevex.Noah.ClientCore
     /// exits NOAH cleanly, with the disconnect method. All modules that are
     /// currently IMC connected to moduleID the will be notified.
     /// </remarks>
-    public Privevex.Noah.ClientIF.NCRCode IMCRequest(int InstanceID, int IMCServerID, int IMCClientID, Object IMCClient)
+    public ClientIF.NCRCode IMCRequest(int InstanceID, int IMCServerID, int IMCClientID, Object IMCClient)
     {
       // Registers an IMC server. The request is checked like a module start with the IMC flag set.
       Module m;
@@ -241,9 +241,7 @@ namespace Privevex.Noah.ClientCore
             Ret = ClientIF.NCRCode.ncModuleExists;
           else
           {
-            var IMCServerRequestNew = new IMCServerRequest(IMCServerID, IMCClientID, IMCClient);
-
-            m_IMCServerRequests.Add(IMCServerRequestNew);
+            m_IMCServerRequests.Add(new IMCServerRequest(IMCServerID, IMCClientID, IMCClient));
           }
 
           {
@@ -253,9 +251,7 @@ namespace Privevex.Noah.ClientCore
             {
 							foreach(var rm in m_RunningModules)
               {
-                var ModCatIMCClient = rm.m_ModuleCategory;
-
-                if (Category == ModCatIMCClient)
+                if (Category == rm.m_ModuleCategory)
                 {
                  m.activeClientID = IMCClientID; //IMC client id
                 }
@@ -292,7 +288,7 @@ namespace Privevex.Noah.ClientCore
     {
       // Matches are collected before removal so their client IDs are still available for the
       // notifications.
-      var ClientIDRemove = m_IMCServerRequests.FindAll(delegate(IMCServerRequest r) { return r.m_IMCServerID == ModuleID; });
+      var RemovedRequests = m_IMCServerRequests.FindAll(delegate(IMCServerRequest r) { return r.m_IMCServerID == ModuleID; });
 
       m_IMCServerRequests.RemoveAll(delegate(IMCServerRequest r) { return r.m_IMCServerID == ModuleID; });
 
@@ -300,7 +296,7 @@ namespace Privevex.Noah.ClientCore
 			// per removed request. Nothing is sent when no request matched.
 			foreach (var rm in m_RunningModules)
       {
-				foreach (var r in ClientIDRemove)
+				foreach (var r in RemovedRequests)
         {
           Util.NotifyModule(rm.m_InstanceID,
             ClientIF.Client.NCEventType.ncClosingIMCServer,
@@ -438,9 +434,7 @@ namespace Privevex.Noah.ClientCore
 
 			foreach (var rm in m_RunningModules)
       {
-        var md = new RunningModuleDescr(rm.m_ModuleId, rm.m_TableHandle);
-
-        Running.Add(md);
+        Running.Add(new RunningModuleDescr(rm.m_ModuleId, rm.m_TableHandle));
       }
 
       return Running;
@@ -532,8 +526,6 @@ namespace Privevex.Noah.ClientCore
     private ClientIF.NCRCode LegalToStartModule(int InstanceID, int ModuleID, bool IsPrintHandler, 
       bool IsIMCServer, out Module m)
     {
-      m = null;
-
       var Ret = Global.g_Root.GetModule(InstanceID, ModuleID, out m);
 
       if (ClientIF.NCRCode.ncSuccess != Ret) return Ret;
@@ -555,20 +547,19 @@ namespace Privevex.Noah.ClientCore
         // category running, the count is 3 > 2 and the start is denied.
         var NoOfInstances = 1;
         var Category = m.ModuleCategory(InstanceID);
-        var ModuleAlreadyRunningThisCategory = false;
+        var ModuleAlreadyRunning = false;
 
         m_RunningModules.ForEach(delegate(RunningModule r)
         {
           // A module registering as IMC server is running already; its own row is not counted.
           if (IsIMCServer && r.m_InstanceID == InstanceID && r.m_ModuleId == ModuleID) return;
-          // Set by module ID, not category. A second instance of the same module is refused unless
-          // it is the module excepted below.
-          if (r.m_ModuleId == ModuleID) ModuleAlreadyRunningThisCategory = true;
+          // A second instance of the same module is refused unless it is the module excepted below.
+          if (r.m_ModuleId == ModuleID) ModuleAlreadyRunning = true;
           if (r.m_ModuleCategory == Category) ++NoOfInstances;
         });
 
 				//IMC Reader may be instantiated multiple times
-				if (ModuleAlreadyRunningThisCategory && ModuleID != 101125 /*IMC Reader*/)
+				if (ModuleAlreadyRunning && ModuleID != 101125 /*IMC Reader*/)
 				{
 					Caller.Log("LegalToStartModule-module running already: (" + ModuleID.ToString()  +" category=" 
 					           + Category + ")");
@@ -626,10 +617,10 @@ namespace Privevex.Noah.ClientCore
     /// It's ok to start a module if it's in the list of available modules and
     /// the start-up criteria for the module has been meet
     /// </summary>
-    public ClientIF.NCRCode LegalToStartModule(int InstanceID, int ModuleID, bool IsPrinthandler, out Module m)
+    public ClientIF.NCRCode LegalToStartModule(int InstanceID, int ModuleID, bool IsPrintHandler, out Module m)
     {
       // This overload never asks for the IMC server checks.
-      return LegalToStartModule(InstanceID, ModuleID, IsPrinthandler, false, out m);
+      return LegalToStartModule(InstanceID, ModuleID, IsPrintHandler, false, out m);
     }
 
     /// <summary>

@@ -106,7 +106,7 @@ namespace Privevex.Noah.ClientCore
                     }
                     Thread.Sleep(10);
                 }
-                //on exit: Dispose called: m_Disposed == true and EventQue is empty or after ten seconds.
+                //on exit: Dispose called: Disposed == true and EventQue is empty or after ten seconds.
                 while (!Disposed || EventQue.Count != 0 && TimeoutCounter++ < 10 * 100);
                 Trace.WriteLine("FireServerEventThread terminates");
                 if (EventQue.Count != 0) Trace.WriteLine("not all events have fired");
@@ -137,12 +137,11 @@ namespace Privevex.Noah.ClientCore
         private void HandleBackupFailures(NoahBackupFaileurs Fail)
         {
             StringBuilder sb = new StringBuilder();
-            Module instance = m_Root.Modules.GetModule(0, Fail.ModuleID);
+            Module module = m_Root.Modules.GetModule(0, Fail.ModuleID);
 
-            string ModuleName = instance.ModuleName(InstanceID:0);
             // Short module text: "CCGXContainer" and "INXContainer" both become "X". A prefix is
             // stripped only when the name ends in "Container"; other names stay as they are.
-            string ModuleText = ModuleName;
+            string ModuleText = module.ModuleName(InstanceID:0);
             if (ModuleText.EndsWith("Container"))
             {
                 ModuleText = ModuleText.Remove(ModuleText.Length - "Container".Length);
@@ -204,7 +203,7 @@ namespace Privevex.Noah.ClientCore
             }//switch
 
             OnShowBackupError(sb.ToString());
-        }//BackupError
+        }//HandleBackupFailures
 
         /// <summary>
         /// Enqueue serverEvent for synchronous firing in FireServerEventThread.

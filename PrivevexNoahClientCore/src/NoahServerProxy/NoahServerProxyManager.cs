@@ -76,9 +76,9 @@ namespace NoahServerProxy
                 IDictionary props = new Hashtable();
                 props["port"] = 0;
                 props["name"] = "NoahServerCallback";
-                BinaryServerFormatterSinkProvider server = new BinaryServerFormatterSinkProvider();
-                server.TypeFilterLevel = TypeFilterLevel.Full;
-                CallbackChannel = new TcpChannel(props, new BinaryClientFormatterSinkProvider(), server);
+                BinaryServerFormatterSinkProvider serverSinks = new BinaryServerFormatterSinkProvider();
+                serverSinks.TypeFilterLevel = TypeFilterLevel.Full;
+                CallbackChannel = new TcpChannel(props, new BinaryClientFormatterSinkProvider(), serverSinks);
                 ChannelServices.RegisterChannel(CallbackChannel, false);
             }
         }
