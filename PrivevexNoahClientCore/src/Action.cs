@@ -193,8 +193,7 @@ namespace Privevex.Noah.ClientCore
                         // Update is to save the local modifications.
                         if (EventType != NCEventType.Update || m_NDOAction.ActionData.ModelState != DataObjectModelState.Modified)
                         {
-                        var action = ClientRoot.DAL.GetAction(InstanceID,ID(InstanceID));
-                        SetVars(action);
+                        SetVars(ClientRoot.DAL.GetAction(InstanceID,ID(InstanceID)));
                         m_PublicData = _PublicData;
                         m_PrivateData = _PrivateData;
                         }
@@ -235,7 +234,7 @@ namespace Privevex.Noah.ClientCore
                             case NCEventType.PurgeFromDataServer:
                                 break;
                             default:
-                                // Add and any other type land here; the callers shown pass only
+                                // Add and any other type land here; the callers pass only
                                 // the listed types.
                                 Trace.Assert(false);
                                 break;
@@ -609,7 +608,7 @@ namespace Privevex.Noah.ClientCore
                 {
                     Byte[] matrixPublicData = null;
                     Byte[] matrixPrivateData = null;
-                    if (m_PublicData == null && !m_Removed & m_NDOAction!=null && m_NDOAction.ActionData.ClientAskForPublicData == false)
+                    if (m_PublicData == null && !m_Removed && m_NDOAction!=null && !m_NDOAction.ActionData.ClientAskForPublicData)
                     {
                         // Null or a first byte of 0 counts as no data.
                         matrixPublicData = ClientRoot.DAL.GetActionData(InstanceID,ID(InstanceID), DataFormat.Client);

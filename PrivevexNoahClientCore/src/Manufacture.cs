@@ -494,7 +494,7 @@ public static class HIPAALogFmt {
 	internal static string FormatVersion(int Major, int Minor, int Build, int Private) {
 		return "V" + Major + "." + Minor + "." + Build + "." + Private ;
 	}
-};
+}
 
 // ===============================================================================
 public class ConvertNoahAction : MarshalByRefObject {

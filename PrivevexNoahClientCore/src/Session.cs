@@ -10,7 +10,6 @@ namespace Privevex.Noah.ClientCore
     #region Private Members
 
     internal NoahObjectsCollectionWithChain<Action, Session> Actions;
-    private List<ClientIF.IAction> IActions;
     private DateTime m_CreateDate;
     private bool CalledFromPurge;
     #endregion
@@ -62,8 +61,7 @@ namespace Privevex.Noah.ClientCore
     /// <remarks></remarks>
     public Session(Session OldSession)
     {
-      var session = this;
-      session.SetMembers(ref OldSession, false);
+      SetMembers(ref OldSession, false);
       GetActions();
     }
 
@@ -148,9 +146,7 @@ namespace Privevex.Noah.ClientCore
     /// </remarks>
     public List<ClientIF.IAction> ActionsIF(int InstanceID)
     {
-      IActions = Actions.ObjectList.ConvertAll<ClientIF.IAction>(ConvertToI);
-
-      return IActions;
+      return Actions.ObjectList.ConvertAll<ClientIF.IAction>(ConvertToI);
     }
 
     /// <summary>
@@ -207,8 +203,7 @@ namespace Privevex.Noah.ClientCore
     /// </remarks>
     public bool RemoveAction(int InstanceID, int ActionID)
     {
-      var actionID = ActionID;
-      var action = Actions.ObjectList.Find(delegate(Action a) { return a.Id == actionID; });
+      var action = Actions.ObjectList.Find(delegate(Action a) { return a.Id == ActionID; });
       if (action != null)
       {
         Actions.remove(action);

@@ -406,7 +406,7 @@ namespace Privevex.Noah.ClientCore
                               DeviceType(InstanceID),
                               ModuleID(InstanceID),
                               m_PrivateData, m_PublicData,
-                              Privevex.Noah.ClientIF.NCEventType.ncChangeActionPrivateData);
+                              ClientIF.NCEventType.ncChangeActionPrivateData);
     }
 
     /// <summary>
@@ -460,7 +460,7 @@ namespace Privevex.Noah.ClientCore
                               DeviceType(InstanceID),
                               ModuleID(InstanceID),
                               m_PrivateData, m_PublicData,
-                              Privevex.Noah.ClientIF.NCEventType.ncChangeActionPublicData);
+                              ClientIF.NCEventType.ncChangeActionPublicData);
     }
 
     #endregion
@@ -674,11 +674,9 @@ namespace Privevex.Noah.ClientCore
     /// </remarks>
     public ReadOnlyCollection<Data.UnBoundAction> GetArchivedUnBoundActions(int InstanceID)
     {
-      ReadOnlyCollection<Data.UnBoundAction> unboundactions;
       var NoahServer = Global.g_NoahServer;
       // Returns null instead of throwing when no server has been set.
-      unboundactions = NoahServer != null ? NoahServer.GetArchivedUnBoundActions(Id) : null;
-      return unboundactions;
+      return NoahServer != null ? NoahServer.GetArchivedUnBoundActions(Id) : null;
     }
 
     /// <summary>
