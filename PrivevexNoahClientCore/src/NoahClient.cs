@@ -654,7 +654,7 @@ namespace Privevex.Noah.ClientCore
         {
             m_Root.m_InstanceIDCheck.Check(InstanceID);
             NoahServerProxyManager proxy = Global.g_NoahServerProxy;
-            IPAddress addr = proxy == null ? null : IsValidIP(proxy.ServerName);
+            IPAddress addr = proxy == null ? null : ResolveIP(proxy.ServerName);
             return addr != null && (IPAddress.IsLoopback(addr) || Dns.GetHostAddresses(Dns.GetHostName()).Contains(addr));
         }
 
@@ -707,9 +707,9 @@ namespace Privevex.Noah.ClientCore
             AutoResetEvent resetEvent = null;
             return GetConnection(InstanceID, AppType, true, ref resetEvent) != null;
         }
-        private PRIVEVEX.Noah.CommonUtil.CmdLineBusinessAPI.AppToConnectType ToAppToConnectType(int InstanceID, NoahAppType nat)
+        private CmdLineBusinessAPI.AppToConnectType ToAppToConnectType(int InstanceID, NoahAppType AppType)
         {
-            switch (nat)
+            switch (AppType)
             {
                 case NoahAppType.NoahGUI:
                     return CmdLineBusinessAPI.AppToConnectType.NoahGUI;
@@ -984,7 +984,7 @@ namespace Privevex.Noah.ClientCore
         public ISession GetCurrentSession(int InstanceID)
         {
             m_Root.m_InstanceIDCheck.Check(InstanceID);
-            return m_Root.GetSession(InstanceID, System.DateTime.Now, false);
+            return m_Root.GetSession(InstanceID, DateTime.Now, false);
         }
 
 
@@ -1125,8 +1125,7 @@ namespace Privevex.Noah.ClientCore
         public int GetArchivedActionsCount(int InstanceID, int actionId, bool selectUnBoundActionArchive)
         {
             m_Root.m_InstanceIDCheck.Check(InstanceID);
-            int cnt = selectUnBoundActionArchive ? Global.g_NoahServer.GetArchivedUnBoundActions(actionId).Count : m_Root.DAL.GetArchivedActions(actionId).Count;
-            return cnt;
+            return selectUnBoundActionArchive ? Global.g_NoahServer.GetArchivedUnBoundActions(actionId).Count : m_Root.DAL.GetArchivedActions(actionId).Count;
         }
 
         // The previous states of the action, oldest first, each with its data.
@@ -1167,7 +1166,7 @@ namespace Privevex.Noah.ClientCore
         {
             m_Root.m_InstanceIDCheck.Check(InstanceID);
             User user = m_Root.m_CurrentUser;
-            actionID = Global.g_NoahServer.AddUnBoundAction(new NoahDataObjects.UnBoundAction(0, System.DateTime.MinValue, System.DateTime.MinValue,
+            actionID = Global.g_NoahServer.AddUnBoundAction(new NoahDataObjects.UnBoundAction(0, DateTime.MinValue, DateTime.MinValue,
                 user != null ? user.ID(InstanceID) : 0, user != null ? user.m_UserInitials : null, moduleID, description, deviceType,
                 dataTypeCode, dataFmtStd, dataFmtExt, privateData, publicData, false, hidden, actionGroup) { ReferencedActionIDs = refActionIDs });
         }
@@ -1229,7 +1228,7 @@ namespace Privevex.Noah.ClientCore
         }
 
         // Marks ModuleID as connecting; ncModuleAlreadyRunning while another instance connects it.
-        private NCRCode IsModuleIdConnecting(int InstanceID, int ModuleID)
+        private NCRCode MarkModuleIdConnecting(int InstanceID, int ModuleID)
         {
             lock (ModuleConnecting)
                 return m_Root.m_ConnectingModules.Add(ModuleID) ? NCRCode.ncSuccess : NCRCode.ncModuleAlreadyRunning;
@@ -1240,7 +1239,7 @@ namespace Privevex.Noah.ClientCore
             m_Root.m_InstanceIDCheck.Check(InstanceID);
             IMCClient = null;
             TableHandle = -1;
-            NCRCode rc = IsModuleIdConnecting(InstanceID, ModuleID);
+            NCRCode rc = MarkModuleIdConnecting(InstanceID, ModuleID);
             if (rc != NCRCode.ncSuccess)
                 return rc;
             try
@@ -1274,7 +1273,7 @@ namespace Privevex.Noah.ClientCore
 
 
         // Logs the registered modules.
-        private void EQTECModulesLog(int InstanceID)
+        private void EQATECModulesLog(int InstanceID)
         {
             foreach (Module m in m_Root.Modules.GetModules())
                 EQATECLog.Log.DoLog("Module " + m.m_ModuleID + " " + m.m_ModuleName + " " + m.m_Version + " category " + m.m_ModuleCategory + " (" + m.m_ExeType + ")");
@@ -1285,7 +1284,7 @@ namespace Privevex.Noah.ClientCore
         private void GetModulesAndFireEvent(int InstanceID, bool Installed, int ModuleID)
         {
             m_Root.LoadModules(InstanceID, true);
-            EQTECModulesLog(InstanceID);
+            EQATECModulesLog(InstanceID);
             m_Root.FireEventToAll(0, Installed ? NCEventType.ncModuleInstalled : NCEventType.ncModuleUninstalled, 0, 0, 0, ModuleID, 0, 0, "");
         }
 
@@ -1408,8 +1407,7 @@ namespace Privevex.Noah.ClientCore
         public string SettingsCollectingDump(int InstanceID, Utility.SettingsCollection sc, bool DumpToLogFile)
         {
             m_Root.m_InstanceIDCheck.Check(InstanceID);
-            string SCDumpS = SCDump(InstanceID, sc, DumpToLogFile);
-            return SCDumpS;
+            return SCDump(InstanceID, sc, DumpToLogFile);
         }
 
         // The settings file as text.
@@ -1580,9 +1578,7 @@ namespace Privevex.Noah.ClientCore
         public Object GetGlobalClientSettings(int InstanceID, String Key)
         {
             m_Root.m_InstanceIDCheck.Check(InstanceID);
-            Object val = m_Root.GetGlobalClientSetting(Key);
-
-            return val;
+            return m_Root.GetGlobalClientSetting(Key);
         }
 
         //
@@ -1752,7 +1748,7 @@ namespace Privevex.Noah.ClientCore
             User u = m_Root.m_CurrentUser;
             Patient p = m_Root.m_CurrentPatient;
             CurrentUserID = u != null ? u.ID(m_Root.InstanceID) : 0;
-            CurentUserName= u != null ? u.UserName(m_Root.InstanceID) : null;
+            CurentUserName = u != null ? u.UserName(m_Root.InstanceID) : null;
             CurrentPatientID = p != null ? p.ID(m_Root.InstanceID) : 0;
             CurrentPatientName = p != null ? (p.FirstName(m_Root.InstanceID) + " " + p.LastName(m_Root.InstanceID)).Trim() : null;
             ServerName = RegistryBrowser.ServerName;
@@ -1768,7 +1764,7 @@ namespace Privevex.Noah.ClientCore
             int timeout = 2500)
         {
             // The timeout (ms) defaults to 2500 when the caller omits it.
-            IPAddress addr = IsValidIP(server);
+            IPAddress addr = ResolveIP(server);
             if (addr == null)
                 return false;
             using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient(addr.AddressFamily))
@@ -1789,12 +1785,12 @@ namespace Privevex.Noah.ClientCore
         }
 
         //
-        // IPAddress NoahClient.IsValidIP (String addr)
+        // IPAddress NoahClient.ResolveIP (String addr)
         //
         // The address addr names, an IPv4 one first when a name resolves to several; null when it
         // names none.
         //
-        private IPAddress IsValidIP(string addr)
+        private IPAddress ResolveIP(string addr)
         {
             IPAddress ip;
             if (IPAddress.TryParse(addr, out ip))
