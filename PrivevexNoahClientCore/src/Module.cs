@@ -123,7 +123,7 @@ namespace Privevex.Noah.ClientCore
             }
             catch (Exception e)
             {
-                Trace.WriteLine("Exception message: " + e.Message + System.Environment.NewLine + "Exception stack trace:" + e.StackTrace);
+                Trace.WriteLine("Exception message: " + e.Message + Environment.NewLine + "Exception stack trace:" + e.StackTrace);
                 throw new NoahException(ErrorCode.UnExpectedResponse, e);
             }           
         }

@@ -27,10 +27,10 @@ namespace Privevex.Noah.ClientCore
 
         /// <summary>
         /// The protocols InstallProtocols writes for a module registered without any; NMakeProt
-        /// through monNomakeProt index the range.
+        /// through NNoMakeProt index the range.
         /// </summary>
         private const int NMakeProt = 0;
-        private const int monNomakeProt = 1;
+        private const int NNoMakeProt = 1;
         private static readonly (short Code, string Name)[] ProtocolTable = { (1, "NoahMake"), (2, "NoahNoMake") };
 
         private enum MethEnum { RegisterModule, UnregisterModule, RegisterActionConverter }
@@ -221,7 +221,7 @@ namespace Privevex.Noah.ClientCore
         {
             FixModuleEntries(scTmp, ExcludeModulesIDs, out ModulesExported);
             FixActionConverterEntries(scTmp);
-            FixServerComunicationEntries(scTmp, ServerName);
+            FixServerCommunicationEntries(scTmp, ServerName);
 
             foreach (string s in scTmp.GetAllSubKeyNames(ModulesRepositoryKey4))
             {
@@ -233,7 +233,7 @@ namespace Privevex.Noah.ClientCore
 
             if (File.Exists(ClientSettingsFilePath))
             {
-                MergeWithExixtingSettings(scTmp, SettingsPath);
+                MergeWithExistingSettings(scTmp, SettingsPath);
             }
             else
             {
@@ -307,8 +307,8 @@ namespace Privevex.Noah.ClientCore
             public NoahDataInterfaces.IConvert NextConverterInChain(NoahDataInterfaces.IConvert Next)
             {
                 int i = m_CLSIDorPath.IndexOf(',');
-                string File = i < 0 ? null : m_CLSIDorPath.Substring(i + 1).Trim();
-                Type t = File != null && System.IO.File.Exists(File) ? Assembly.LoadFrom(File).GetType(m_CLSIDorPath.Substring(0, i).Trim(), true) : Type.GetType(m_CLSIDorPath, true);
+                string AssemblyFile = i < 0 ? null : m_CLSIDorPath.Substring(i + 1).Trim();
+                Type t = AssemblyFile != null && File.Exists(AssemblyFile) ? Assembly.LoadFrom(AssemblyFile).GetType(m_CLSIDorPath.Substring(0, i).Trim(), true) : Type.GetType(m_CLSIDorPath, true);
                 return new ChainLink(this, (NoahDataInterfaces.IConvert)Activator.CreateInstance(t), Next);
             }
 

@@ -161,13 +161,13 @@ namespace Privevex.Noah.ClientCore
 
             if (ZipBackup)
             {
-                string x = Path.Combine(RelativeBackupPath, "Noahsettings.zip");
-                FileZip.CompressFile(ClientSettingsFilePath, x, "NoahSettings.xml", "Noah Client Settings File");
+                string BackupFile = Path.Combine(RelativeBackupPath, "Noahsettings.zip");
+                FileZip.CompressFile(ClientSettingsFilePath, BackupFile, "NoahSettings.xml", "Noah Client Settings File");
             }
             else
             {
-                string x = Path.Combine(RelativeBackupPath, "Noahsettings.xml");
-                File.Copy(ClientSettingsFilePath, x, true);
+                string BackupFile = Path.Combine(RelativeBackupPath, "Noahsettings.xml");
+                File.Copy(ClientSettingsFilePath, BackupFile, true);
             }
 
         }
@@ -225,7 +225,7 @@ namespace Privevex.Noah.ClientCore
 
         /// <summary>
         /// Runs the migration steps on the shared collection, then saves once. Passing null for the
-        /// server name makes FixServerComunicationEntries add no server defaults.
+        /// server name makes FixServerCommunicationEntries add no server defaults.
         /// </summary>
         private static void UpgradeRepository()
         {
@@ -234,7 +234,7 @@ namespace Privevex.Noah.ClientCore
 
             FixModuleEntries(sc, null, out ExportedModules);
             FixActionConverterEntries(sc);
-            FixServerComunicationEntries(sc, null);
+            FixServerCommunicationEntries(sc, null);
             sc.SetSetting(SettingsKey, RepositoryVersionKey, RepositoryVersion);
             ClientSettingsSave();
         }
@@ -396,9 +396,9 @@ namespace Privevex.Noah.ClientCore
             set { RegistryBrowser.SetSetting(ClientSettingsCollection(), ServerCommunicationRepositoryKey, ServerTCPPortKey, value); }
         }
         /// <summary>
-        /// Reads and writes the ClientTCPPort key despite the property's spelling.
+        /// Reads and writes the ClientTCPPort key.
         /// </summary>
-        public static int ClinetTCPPort
+        public static int ClientTCPPort
         {
             get { return ClientSettingsCollection().GetSetting<int>(ServerCommunicationRepositoryKey, ClientTCPPortKey, 0); }
             set { RegistryBrowser.SetSetting(ClientSettingsCollection(), ServerCommunicationRepositoryKey, ClientTCPPortKey, value); }
@@ -425,16 +425,12 @@ namespace Privevex.Noah.ClientCore
             if (string.IsNullOrEmpty(ClientSettingsFilePath))
                 return null;
 
-            // Path.Combine with a single argument returns the path unchanged.
-            string filePath = Path.Combine(ClientSettingsFilePath);
-
             if (!Directory.Exists(SettingsPath))
                 Directory.CreateDirectory(SettingsPath);
 
-            _SettingsCollection = new SettingsCollection(filePath);
+            _SettingsCollection = new SettingsCollection(ClientSettingsFilePath);
 
-            if (_SettingsCollection != null)
-                _SettingsCollection.Initialize();
+            _SettingsCollection.Initialize();
 
             return _SettingsCollection;
         }
@@ -521,7 +517,7 @@ namespace Privevex.Noah.ClientCore
         /// <returns></returns>
         private static bool IsSubselectModule(Module m, Module[] OldM, int Count) 
         {
-            return ExistSubslectInInstalled(m, OldM, Count);
+            return ExistSubselectInInstalled(m, OldM, Count);
         }
 
         /// <summary>
@@ -549,7 +545,7 @@ namespace Privevex.Noah.ClientCore
         /// A module with no SubSelect entries always passes. Matching uses the module id only, not
         /// the manufacturer id.
         /// </summary>
-        private static bool ExistSubslectInInstalled(Module Mod, Module[] OldM, int Count)
+        private static bool ExistSubselectInInstalled(Module Mod, Module[] OldM, int Count)
         {
             if (Mod.m_SubSelect != null && Mod.m_SubSelect.Count > 0)
             {
@@ -589,10 +585,10 @@ namespace Privevex.Noah.ClientCore
         /// </summary>
         private static bool FileExists(string p)
         {
-            string[] Rights = p.Split('\\');
-            if (Rights.Length > 0)
+            string[] Segments = p.Split('\\');
+            if (Segments.Length > 0)
             {
-                if (Rights[0] == "..")
+                if (Segments[0] == "..")
                 {
                     return File.Exists(ReplaceAt(Directory.GetCurrentDirectory(), p, Directory.GetCurrentDirectory().LastIndexOf("\\") + 1));
                 }
@@ -693,7 +689,7 @@ namespace Privevex.Noah.ClientCore
                     List<WordPair> ActionShow = DecodeWordPairs(smod.GetSetting<byte[]>(ActionShowKey, new byte[0]));
                     string PrintHandler = smod.GetSetting<string>(PrintHandlerKey, "");
                     // Show is stored as an int, where 1 means shown.
-                    bool Show = smod.GetSetting<int>(ShowKey, 0) == 1 ? true : false;
+                    bool Show = smod.GetSetting<int>(ShowKey, 0) == 1;
                     List<WordPair> SubSelectRaw = DecodeWordPairs(smod.GetSetting<byte[]>(SubSelectKey, new byte[0]));
                     List<WordPair> ModuleAliasRaw = DecodeWordPairs(smod.GetSetting<byte[]>(ModuleAliasKey, new byte[0]));
                     string Uninstall = smod.GetSetting<string>(UninstallCmdKey, "");
@@ -724,19 +720,9 @@ namespace Privevex.Noah.ClientCore
                     }
                 }
 
-                // When some entries were rejected, FixSubSelect compacts the accepted ones and
-                // drops null slots before files are checked. Otherwise the full array is filtered
-                // by SubSelect the same way.
-                if (NoOfMods < mm.Length)
-                {
-                    Module[] mmTmp = FixSubSelect(mm, NoOfMods);
-                    return FixMissingModules(mmTmp);
-                }
-
-                else
-                {
-                    return FixMissingModules(FixSubSelect(mm, NoOfMods));
-                }
+                // FixSubSelect compacts the accepted modules and drops null slots before files are
+                // checked.
+                return FixMissingModules(FixSubSelect(mm, NoOfMods));
             }
 
             return mm;
@@ -761,7 +747,7 @@ namespace Privevex.Noah.ClientCore
             int i = 0;
             if (bs != null)
                 while (i < bs.Length)
-                    wpl.Add(new WordPair((short)(((ushort)bs[i++]) + ((ushort)bs[i++]) * 0x100), (short)(((ushort)bs[i++]) + ((ushort)bs[i++]) * 0x100)));
+                    wpl.Add(new WordPair((short)(bs[i++] + bs[i++] * 0x100), (short)(bs[i++] + bs[i++] * 0x100)));
             return wpl;
         }
 
@@ -811,7 +797,7 @@ namespace Privevex.Noah.ClientCore
             {
                 // The shift puts the manufacturer in the upper half. For example, manufacturer
                 // 0x0102 and module 0x0304 give 0x01020304.
-                AddTwoBytes(i, ba, BitConverter.GetBytes((Int32)(((imm.ManufactureID(0) & 0xFFFF) << 16) + (imm.ManufactureModuleID(0) & 0xFFFF))));
+                AddTwoBytes(i, ba, BitConverter.GetBytes(((imm.ManufactureID(0) & 0xFFFF) << 16) + (imm.ManufactureModuleID(0) & 0xFFFF)));
                 i += 4;
             }
             return ba;
@@ -841,7 +827,7 @@ namespace Privevex.Noah.ClientCore
             int i = 0;
             foreach (IDataDescr imm in iddl)
             {
-                AddTwoBytes(i, ba, BitConverter.GetBytes((Int32)(((imm.DataType(0) & 0xFFFF) << 16) + (imm.DataFmtStd(0) & 0xFFFF))));
+                AddTwoBytes(i, ba, BitConverter.GetBytes(((imm.DataType(0) & 0xFFFF) << 16) + (imm.DataFmtStd(0) & 0xFFFF)));
                 i += 4;
             }
             return ba;
@@ -863,12 +849,12 @@ namespace Privevex.Noah.ClientCore
         }
 
         /// <summary>
-        /// Searches only the protocol table slots from NMakeProt through monNomakeProt. An unknown
+        /// Searches only the protocol table slots from NMakeProt through NNoMakeProt. An unknown
         /// code yields "", so that protocol is saved directly under the module key.
         /// </summary>
         private static string MakeProtocolName(short Code)
         {
-            for (int i = NMakeProt; i <= monNomakeProt; i++)
+            for (int i = NMakeProt; i <= NNoMakeProt; i++)
             {
                 if (ProtocolTable[i].Code == Code)
                     return ProtocolTable[i].Name;
@@ -890,7 +876,7 @@ namespace Privevex.Noah.ClientCore
             else
             {
                 // legacy module, install default protocols
-                for (int i = NMakeProt; i <= monNomakeProt; i++)
+                for (int i = NMakeProt; i <= NNoMakeProt; i++)
                 {
                     IProtocol ip = new Protocol(ProtocolTable[i].Code, new List<IDataDescr>());
                     SaveProtocol(sc, Key + "\\" + MakeProtocolName(ip.Code(0)), ip);
@@ -903,9 +889,9 @@ namespace Privevex.Noah.ClientCore
         /// module 3 give "...\{00120003}". An id above 0xFFFF widens its part and breaks the fixed
         /// 4+4 layout.
         /// </summary>
-        private static string MakeModuleKey(string ModuleRespositoryKey, int ManufactureID, int ManufactureModuleID)
+        private static string MakeModuleKey(string ModuleRepositoryKey, int ManufactureID, int ManufactureModuleID)
         {
-            return ModuleRespositoryKey + "\\" + "{" + string.Format("{0:X4}{1:X4}", ManufactureID, ManufactureModuleID) + "}";
+            return ModuleRepositoryKey + "\\" + "{" + string.Format("{0:X4}{1:X4}", ManufactureID, ManufactureModuleID) + "}";
         }
 
 
@@ -913,7 +899,7 @@ namespace Privevex.Noah.ClientCore
         /// Validates the manufacturer and category, adds the module to ClientRoot's module list,
         /// writes its settings and saves. A validation failure returns before anything is written.
         /// </summary>
-        public static bool RegisterModule(int InstanceID, string ModuleRespositoryKey, int ManufactureID, int ManufactureModuleID, string ModuleName, string Version, int ModuleCategory, string CLSIDorPath,
+        public static bool RegisterModule(int InstanceID, string ModuleRepositoryKey, int ManufactureID, int ManufactureModuleID, string ModuleName, string Version, int ModuleCategory, string CLSIDorPath,
             NoahVersionType ExeType, string ButtonDLLPath, string HelpPath, string PrintHandler, bool Show,
             List<IDataDescr> ActionMake, List<IDataDescr> ActionShow, List<IProtocol> Protocols, List<IManufacModulIds> SubSelect, List<IManufacModulIds> ModuleAlias, string IMCServer, string UninstallCmd)
         {
@@ -923,8 +909,8 @@ namespace Privevex.Noah.ClientCore
             if (imanu == null)
                 return Report(true, MethEnum.RegisterModule, 10, false, InstanceID, "", "", "", "Argument", "ManufactureID");
 
-            object o = ModuleCategories(InstanceID).FirstOrDefault(delegate(IModuleCategory imc) { return imc.Code(InstanceID) == ModuleCategory; });
-            if (o == null)
+            IModuleCategory category = ModuleCategories(InstanceID).FirstOrDefault(delegate(IModuleCategory imc) { return imc.Code(InstanceID) == ModuleCategory; });
+            if (category == null)
                 return Report(true, MethEnum.RegisterModule, 10, false,
                 InstanceID, "", "", "", "Argument", "ModuleCategory");
 
@@ -938,7 +924,7 @@ namespace Privevex.Noah.ClientCore
             Global.g_Root?.Modules.AddModule(m);
 
             SettingsCollection sc = ClientSettingsCollection();
-            string Key = MakeModuleKey(ModuleRespositoryKey, ManufactureID, ManufactureModuleID);
+            string Key = MakeModuleKey(ModuleRepositoryKey, ManufactureID, ManufactureModuleID);
             SetSetting(sc, Key, CLSIDKey, CLSIDorPath);
             SetSetting(sc, Key, ManufactureIDKey, ManufactureID);
             SetSetting(sc, Key, ManufactureModuleIDKey, ManufactureModuleID);
@@ -1151,7 +1137,7 @@ namespace Privevex.Noah.ClientCore
         public static bool RegisterActionConverterUnchecked(int InstanceID, NoahVersionType VersionType, string CLSIDorPath, short DataType, short FromDataFmt, short ToDataFmt, bool ValidateFlag)
         {
             // Skips the format checks.
-            if (RegisterActionConverter(InstanceID, false, (NoahVersionType)VersionType, CLSIDorPath, DataType, FromDataFmt, ToDataFmt, ValidateFlag))
+            if (RegisterActionConverter(InstanceID, false, VersionType, CLSIDorPath, DataType, FromDataFmt, ToDataFmt, ValidateFlag))
             {
                 ClientSettingsSave();
                 return true;
@@ -1195,7 +1181,7 @@ namespace Privevex.Noah.ClientCore
 
             if (ExistingType == (int)NoahAppType.Unknown || !OnlyIfNotExist)
             {
-                string RegistratioDate = sc.GetSetting<string>(OldKey, AppRegistrationDateKey, DateTime.Now.ToString("yyyyMMdd HH:mm:ss"));
+                string RegistrationDate = sc.GetSetting<string>(OldKey, AppRegistrationDateKey, DateTime.Now.ToString("yyyyMMdd HH:mm:ss"));
                 int ExistingPreferredType = sc.GetSetting<int>(OldKey, PreferredAppTypeKey, (int)NoahAppType.Unknown);
 
                 // The old entry's values are read first, so removing it here loses nothing that is
@@ -1203,7 +1189,7 @@ namespace Privevex.Noah.ClientCore
                 if (OldKey != NewKey)
                     sc.RemoveKey(OldKey);
 
-                sc.SetSetting(NewKey, AppRegistrationDateKey, RegistratioDate);
+                sc.SetSetting(NewKey, AppRegistrationDateKey, RegistrationDate);
                 sc.SetSetting(NewKey, AppTypeKey, (int)AppType);
 
                 if (ExistingPreferredType == (int)AppType)
@@ -1219,9 +1205,9 @@ namespace Privevex.Noah.ClientCore
 
         private static bool SetPreferredNoahApp(SettingsCollection sc, string NewKey, NoahAppType PreferredAppType, bool OnlyIfNotExist)
         {
-            int ExistingType = sc.GetSetting<int>(NewKey, PreferredAppTypeKey, (int)NoahAppType.Unknown);
+            int ExistingPreferredType = sc.GetSetting<int>(NewKey, PreferredAppTypeKey, (int)NoahAppType.Unknown);
 
-            if (ExistingType == (int)NoahAppType.Unknown || !OnlyIfNotExist)
+            if (ExistingPreferredType == (int)NoahAppType.Unknown || !OnlyIfNotExist)
             {
                 sc.SetSetting(NewKey, PreferredAppTypeKey, (int)PreferredAppType);
                 return true;
@@ -1475,9 +1461,9 @@ namespace Privevex.Noah.ClientCore
                 return;
             if (ManufactureID > ushort.MaxValue)
             {
-                int ModuleInstanceID = int.Parse(CurValue.Substring(5, 4), System.Globalization.NumberStyles.AllowHexSpecifier);
+                int ManufactureModuleID = int.Parse(CurValue.Substring(5, 4), System.Globalization.NumberStyles.AllowHexSpecifier);
 
-                string NewKey = ModulesRepositoryKey4 + "\\" + "{" + string.Format("{0:X4}{1:X4}", ((ManufactureID >> 16) & 0xFFFF), ModuleInstanceID) + "}";
+                string NewKey = ModulesRepositoryKey4 + "\\" + "{" + string.Format("{0:X4}{1:X4}", ((ManufactureID >> 16) & 0xFFFF), ManufactureModuleID) + "}";
                 sc.Rename(ModuleKey, NewKey, "NOAH3.0 module key " + ModuleKey + " renamed to " + NewKey);
                 ModuleKey = NewKey;
             }
@@ -1551,10 +1537,8 @@ namespace Privevex.Noah.ClientCore
             bool Fixed = false;
 
             //Rename PRIVEVEX to Noah4
-            string ModulesBaseKeyOld = ModulesRepositoryKey3;
-            string ModulesBaseKey = ModulesRepositoryKey4;
-            string OldModulesBaseKey = ModulesBaseKeyOld;
-            string NewModulesBaseKey = ModulesBaseKey;
+            string OldModulesBaseKey = ModulesRepositoryKey3;
+            string NewModulesBaseKey = ModulesRepositoryKey4;
 
             if (sc.HasAllSubKeyNames(OldModulesBaseKey))
             {
@@ -1569,7 +1553,7 @@ namespace Privevex.Noah.ClientCore
                 {
                     // ignore any entry w/ 3 curly brackets OR truncated entries
                     // but preserve those entry for now in another list
-                    if (s.ToLower().EndsWith("}}"))
+                    if (s.EndsWith("}}"))
                     {
                         // ignore 3 curly bracket entries                        
                         ExportedModules.Add(s);
@@ -1594,10 +1578,10 @@ namespace Privevex.Noah.ClientCore
 
             // RemoveKey1 returns the number of removed entries; any count above zero marks the
             // repository as changed.
-            if (sc.RemoveKey1(ModulesBaseKey + "\\" + "Mdality") > 0)
+            if (sc.RemoveKey1(NewModulesBaseKey + "\\" + "Mdality") > 0)
                 Fixed = true;
 
-            if (!sc.HasKey(ModulesBaseKey + "\\{1, 0}"))
+            if (!sc.HasKey(NewModulesBaseKey + "\\{1, 0}"))
             {
                 MakeNoah4ModuleEntries(sc);
                 Fixed = true;
@@ -1747,7 +1731,7 @@ namespace Privevex.Noah.ClientCore
             }
         }
 
-        private static void FixServerComunicationEntries(SettingsCollection sc, string ServerName)
+        private static void FixServerCommunicationEntries(SettingsCollection sc, string ServerName)
         {
             if (ServerName != null)
             {
@@ -1771,7 +1755,7 @@ namespace Privevex.Noah.ClientCore
         /// deletes the file and saves scTmp in its place. If the file does not exist, nothing is
         /// written.
         /// </summary>
-        private static void MergeWithExixtingSettings(SettingsCollection scTmp, string SettingsPath)
+        private static void MergeWithExistingSettings(SettingsCollection scTmp, string SettingsPath)
         {
             if (File.Exists(ClientSettingsFilePath))
             {
@@ -1779,9 +1763,9 @@ namespace Privevex.Noah.ClientCore
 
                 scUtil.Initialize();
 
-                int RepositoryVersion00 = scUtil.GetSetting<int>(SettingsKey, RepositoryVersionKey, 0);
+                int ExistingRepositoryVersion = scUtil.GetSetting<int>(SettingsKey, RepositoryVersionKey, 0);
 
-                if (RepositoryVersion00 == RepositoryVersion)
+                if (ExistingRepositoryVersion == RepositoryVersion)
                 {
                     scTmp.Merge(scUtil);
                 }

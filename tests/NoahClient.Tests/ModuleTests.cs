@@ -289,7 +289,7 @@ namespace NoahClient.Tests
             Assert.Empty(exported);
             Assert.Contains(@"Settings\LanguageID = 1044", dump);
             Assert.Contains(@"NOAH\Version-4.0\Modules\{1, 0}\Name = Mdality Driver", dump);
-            Assert.Equal(8000, RegistryBrowser.ClinetTCPPort);
+            Assert.Equal(8000, RegistryBrowser.ClientTCPPort);
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Privevex.Utility
         }
 
         /// <summary>
-        /// Stored by MergeWithExixtingSettings before the final save; nothing reads it back.
+        /// Stored by MergeWithExistingSettings before the final save; nothing reads it back.
         /// </summary>
         public bool ProductionMode { get; set; }
 
