@@ -58,7 +58,7 @@ namespace Privevex.Noah.ClientCore
             {
                  // Action.HandleRequest always returns false, so every action sees the
                  // notification.
-                 if ((t as IChainOfResponsibility).HandleRequest(nt)) return true; 
+                 if (t.HandleRequest(nt)) return true; 
             }
             switch (nt.EventType)
             {

@@ -88,9 +88,9 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 	#endregion Constructor/Destructor
 
 
-    #region IFactory implementation
+    #region Setup hashes and sessions
     // -----------------------------------------------------------------------------
-    private int GetIndexUserSetupSHA1List(int ModuleID) {
+    private int GetIndexPatientSetupSHA1List(int ModuleID) {
         int i;
         for (i = 0; i < PatientSetupSHA1.Count; i++) {
             if (PatientSetupSHA1[i].ModuleID == ModuleID) {
@@ -123,7 +123,7 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
         sha1.Dispose();
 
         // Hash is updated before the server write, so it changes even if that write fails.
-        PatientSetupSHA1[GetIndexUserSetupSHA1List(ModuleID)].SHA1 = thisSHA1;
+        PatientSetupSHA1[GetIndexPatientSetupSHA1List(ModuleID)].SHA1 = thisSHA1;
     }
 
 	// -----------------------------------------------------------------------------
@@ -143,7 +143,7 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
 		}
 	}
 
-	#endregion IFactory implementation
+	#endregion Setup hashes and sessions
 
     #region inner members
 	internal short      m_ActivePatient;	                        // enCfg
@@ -423,8 +423,7 @@ public class Patient : BaseObject , IPatient , IChainOfResponsibility {
             return null;
         }
 
-		IAction iAction = ISes.GetAction(InstanceID, ActionID);
-        return iAction ;
+		return ISes.GetAction(InstanceID, ActionID);
     }
 
 	#endregion Actions

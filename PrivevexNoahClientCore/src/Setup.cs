@@ -11,7 +11,7 @@ namespace Privevex.Noah.ClientCore {
 // ===============================================================================
 public class ClientApp {
 	#region Private static members
-	public static bool TrackRemoteObejcts = false ;
+	public static bool TrackRemoteObjects = false ;
 	#endregion Private static members
 
 	#region Private fields
@@ -175,10 +175,8 @@ public class ClientApp {
         Remoting.Initialize();
         TrackHandler = new NCTrackingHandler();
 
-        NoahClient coreImpl = new NoahClient();
-            this.InstanceID = 0;
-            ClientIF = coreImpl;
-            ClientCoreIF = (INoahClient)this.ClientIF;
+        ClientIF = new NoahClient();
+        ClientCoreIF = this.ClientIF;
 
         IID = this.InstanceID;
 
@@ -190,7 +188,7 @@ public class ClientApp {
 			// it would erase settings from a previous installation
 			// case 31102
 			GlobalSetting.Default.NextSettingsBackupSchedule =
-				(System.IO.File.Exists(System.IO.Path.Combine(Constants.NoahPath, "Settings.config"))) ?
+				File.Exists(Path.Combine(Constants.NoahPath, "Settings.config")) ?
 					DateTime.UtcNow.ToFileTimeUtc() + (long)(BackupWaitTimeMinutes * TimeSpan.TicksPerMinute)
 					: DateTime.MaxValue.ToFileTimeUtc() ;
         }
@@ -335,7 +333,7 @@ public class User : BaseObject, IUser {
 	public byte[] GetUserSetup(int InstanceID, int ModuleID)  {
         byte[] userSetup;
         var res = Global.g_NoahServer.GetUserSetup(InstanceID, this.m_UserInitials, ModuleID, out userSetup);
-        if (res == Constants.S_OK) {
+        if (res == NoahServerProxy.Constants.SUCCESS) {
             return userSetup;
         }
         return null;
@@ -354,7 +352,7 @@ public class User : BaseObject, IUser {
 
 	// -----------------------------------------------------------------------------
 	public void UserUpdated(int InstanceID)  {
-        NoahDataObjects.User u = new NoahDataObjects.User();
+        NoahDataObjects.User u;
 		Global.g_NoahServer.GetUser(InstanceID, this.m_UserInitials, out u);
         this.m_UserName = u.UserName;
         this.m_CreateDate = u.CreateDate;
@@ -372,7 +370,7 @@ public class User : BaseObject, IUser {
 
         byte[] setup ;
         // A failed read is treated as no setup, which stores an empty hash.
-        if (Global.g_NoahServer.GetUserSetup(InstanceID, this.m_UserInitials, ModuleID, out setup) != Constants.S_OK) {
+        if (Global.g_NoahServer.GetUserSetup(InstanceID, this.m_UserInitials, ModuleID, out setup) != NoahServerProxy.Constants.SUCCESS) {
             setup = null;
         }
         this.UpdateUserSetupSHA1List(ModuleID, setup);

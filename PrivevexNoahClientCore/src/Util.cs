@@ -19,10 +19,7 @@ namespace Privevex.Noah.ClientCore
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool IsGUID(string s)
 			{
-			Guid g;
-			bool valid = Guid.TryParse(s, out g);
-
-			return valid;
+			return Guid.TryParse(s, out _);
 			}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
