@@ -343,7 +343,7 @@ namespace NoahDatabaseCoreCE
         {
             Insert("MigrationData", false,
                 ("SourceDatabase", SqlDbType.NVarChar, SQLUtility.GetSQLData(settings.SourceDatabase)),
-                ("DatabaseVersion", SqlDbType.NVarChar, SQLUtility.GetSQLData(SQlCeVersionProvider.GetDatabaseVersion(DatabasePath))),
+                ("DatabaseVersion", SqlDbType.NVarChar, SQLUtility.GetSQLData(SqlCeVersionProvider.GetDatabaseVersion(DatabasePath))),
                 ("MigrationDate", SqlDbType.DateTime, SQLUtility.GetSQLDataNotNull(DateTime.Now)));
         }
 

@@ -67,7 +67,7 @@ namespace NoahDatabaseCoreCE {
             return o == null || o == System.DBNull.Value ? defaultValue : (short)o;
         }
         internal static short GetDataAsShort(object o) {
-            return GetDataAsShort(o, (short)0);
+            return GetDataAsShort(o, 0);
         }
         internal static DateTime GetDataAsDateTime(object o, DateTime defaultValue) {
             return o == null || o == System.DBNull.Value ? defaultValue : (DateTime)o;

@@ -32,7 +32,7 @@ namespace NoahDatabaseCoreCE
         /// fixed subfolder, not beside the assembly. Example:
         /// ProgramData\Jalterex\NoahDatabaseCoreCE.dll.config.
         /// </summary>
-        private static string CondigFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), string.Format("Jalterex{0}{1}", Path.DirectorySeparatorChar, Path.GetFileName(ConfigFile)));
+        private static string ConfigFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), string.Format("Jalterex{0}{1}", Path.DirectorySeparatorChar, ConfigFile));
 
         internal static int CompressBlobAt
         {
@@ -72,7 +72,7 @@ namespace NoahDatabaseCoreCE
         /// </summary>
         private static void LoadOptionalConfiguration()
         {
-            NameValueCollection section = GetNameValueCollectionSection("appSettings", CondigFilePath);
+            NameValueCollection section = GetNameValueCollectionSection("appSettings", ConfigFilePath);
             if (section != null)
             {
                 m_CompressBlobAt = getValue(section, "CompressBlobAt", m_CompressBlobAt);

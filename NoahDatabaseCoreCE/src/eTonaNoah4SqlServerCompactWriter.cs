@@ -37,7 +37,7 @@ namespace NoahDatabaseCoreCE
         /// </summary>
         public eTonaNoah4SqlServerCompactWriter()
         {
-            DatabasePath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonProgramFiles),
+            DatabasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles),
                  "PRIVEVEX Shared", DatabaseName);
             ConnectionString = String.Format("Data Source='{0}'", DatabasePath);
             // The size limits go into the connection string, so they apply to every connection

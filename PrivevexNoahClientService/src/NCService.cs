@@ -123,10 +123,10 @@ namespace Privevex.Noah.ClientService
             bool started;
             try
             {
-                INoahClient server = null;
+                INoahClient clientCore;
                 nc = new ClientApp();
 
-                started = nc.Start(args, out server, out InstanceID);
+                started = nc.Start(args, out clientCore, out InstanceID);
             }
             catch (Exception err)
             {
@@ -166,7 +166,7 @@ namespace Privevex.Noah.ClientService
 
         protected override bool OnPowerEvent(PowerBroadcastStatus powerStatus)
         {
-            log4net.LogManager.GetLogger("Privevex.Noah").DebugFormat("NCService::OnPowerEvent(), powerStatus = {0}"/*tp:MarkFor(Translate, Ignore)*/, powerStatus.ToString());
+            LogManager.GetLogger("Privevex.Noah").DebugFormat("NCService::OnPowerEvent(), powerStatus = {0}"/*tp:MarkFor(Translate, Ignore)*/, powerStatus);
 
             if (powerStatus == PowerBroadcastStatus.Suspend)
             {

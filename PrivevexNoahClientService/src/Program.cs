@@ -62,9 +62,9 @@ namespace Privevex.Noah.ClientService
                 new Thread(WaitForSignal) { IsBackground = true }.Start();
 
             ClientApp nc = new ClientApp();
-            INoahClient server;
+            INoahClient clientCore;
             int InstanceID;
-            if (!nc.Start(args, out server, out InstanceID))
+            if (!nc.Start(args, out clientCore, out InstanceID))
             {
                 LogError("Program::RunAsConsoleProgram(), NoahClient did not start");
                 return 1;

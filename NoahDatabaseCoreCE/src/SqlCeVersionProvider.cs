@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 
 namespace NoahDatabaseCoreCE
 {
-    internal class SQlCeVersionProvider
+    internal class SqlCeVersionProvider
     {
         /// <summary>
         /// NoInlining keeps this method in its own stack frame, so it shows up by name in stack
